@@ -114,7 +114,8 @@ namespace PowerShellServer.core
             TraceLevel traceLevel = (TraceLevel)(int)AppSettings.ReadSetting("PSTraceLevel", 3);
             Logger.SetLevel(traceLevel);
 
-            if (Environment.UserInteractive)
+            // Mono reports no interactive user; there a plain start (not mono-service) is interactive
+            if (Environment.UserInteractive || (Type.GetType("Mono.Runtime") != null && AppDomain.CurrentDomain.IsDefaultAppDomain()))
             {
                 if (IsSingletonApp())
                 {

@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("PowerShellSSHServer")]
+[assembly: InternalsVisibleTo("PeldeLix.PowerShellServer.Commands")]
+[assembly: InternalsVisibleTo("Tests")]
