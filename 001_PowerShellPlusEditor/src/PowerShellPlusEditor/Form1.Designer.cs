@@ -175,7 +175,7 @@ ref string lpString);
                 configText = sr.ReadToEnd();
                 sr.Close();
 
-                string configPath = System.IO.Path.Combine(installPath, "Internal\\Settings");
+                string configPath = System.IO.Path.Combine(installPath, "Internal", "Settings");
 
                 if (psversion == "2")
                 {
