@@ -10,6 +10,7 @@ namespace PowerShellServer.core
         private byte[] storeData;
         private string storePassword;
         private string subject;
+        private CryptoKeyBase key;
 
         public Certificate(int storeType, string store, string storePassword, string subject)
             : this(storeType, ByteUtilities.StringToBytes(store), storePassword, subject)
@@ -22,6 +23,46 @@ namespace PowerShellServer.core
             this.storeData = store;
             this.storePassword = storePassword;
             this.subject = subject;
+            if ((storeType == 6 || storeType == 10) && store != null && store.Length > 0)
+            {
+                CertificateStoreBase keyStore = new CertificateStoreBase();
+                keyStore.OpenStore(storeType, store, storePassword);
+                this.key = keyStore.ReadKey();
+            }
+        }
+
+        /// <summary>key type: 1 RSA, 2 DSA, 0 none</summary>
+        public int ab()
+        {
+            return key == null ? 0 : key.akd;
+        }
+
+        public int GetKeyType()
+        {
+            return ab();
+        }
+
+        /// <summary>whether a key was loaded</summary>
+        public bool i()
+        {
+            return key != null;
+        }
+
+        /// <summary>the private key object (RsaCrtPrivateKey / DsaPrivateKey), or null</summary>
+        public object j()
+        {
+            return key == null ? null : key.akb;
+        }
+
+        public object GetPrivateKey()
+        {
+            return j();
+        }
+
+        /// <summary>the public key object (IOutputSession / IConsoleSession), or null</summary>
+        public object ap()
+        {
+            return key == null ? null : key.akc;
         }
 
         public int GetStoreType()

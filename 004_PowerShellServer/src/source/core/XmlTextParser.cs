@@ -183,7 +183,7 @@ namespace PowerShellServer.core {
             }
         }
 
-        protected internal override string GetConfigProperty(ConfigEntry entry) {
+        protected internal override string GetConfigProperty(AuthOptions entry) {
             bool other = !entry.Matches("IgnoreBadAttributePrefixes");
             if (!other) {
                 other = !entry.IsQuery();

@@ -116,7 +116,7 @@ namespace PowerShellServer.core {
 
         protected internal override void ProcessKexInit(ByteWriter packet) {
             base.ProcessKexInit(packet);
-            if (!AlgorithmNames.f(box)) {
+            if (!AlgorithmNames.f(KeyExchangeAlgorithm)) {
                 InitializeDhGroup();
             }
         }
@@ -152,7 +152,7 @@ namespace PowerShellServer.core {
 
         protected internal void SetDhGroup(int bits) {
             try {
-                if (box.Equals(AlgorithmNames.b2)) {
+                if (KeyExchangeAlgorithm.Equals(AlgorithmNames.b2)) {
                     ExchangeHashAlgorithm = CryptoHelper.c("SHA256");
                 } else {
                     ExchangeHashAlgorithm = CryptoHelper.c("SHA1");
@@ -170,7 +170,7 @@ namespace PowerShellServer.core {
             SendKeyExchangeReply(new BigInteger(1, packet.m()));
             ComputeExchangeHash();
             try {
-                if (AlgorithmNames.f(box)) {
+                if (AlgorithmNames.f(KeyExchangeAlgorithm)) {
                     replyType = 33;
                 }
                 ByteWriter reply = CreateMessage(replyType);
@@ -292,7 +292,7 @@ namespace PowerShellServer.core {
                 if (!ByteUtilities.d(method, "none")) {
                     string[] allowed = ByteUtilities.e(methods[0], ",");
                     bool hasSignature = false;
-                    if (!ByteUtilities.a(allowed, method)) {
+                    if (Array.IndexOf(allowed, method) < 0) {
                         SendAuthFailure(methods, false);
                     } else if (ByteUtilities.d(method, "password")) {
                         hasSignature = request.g();
@@ -453,7 +453,7 @@ namespace PowerShellServer.core {
         }
 
         private bool HandleKeyExchangeMessage(ByteWriter packet) {
-            if (AlgorithmNames.f(box)) {
+            if (AlgorithmNames.f(KeyExchangeAlgorithm)) {
                 switch (ReadMessageType(packet)) {
                 case 30:
                     if (kexState != 1) {

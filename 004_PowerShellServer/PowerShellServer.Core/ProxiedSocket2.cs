@@ -1,0 +1,247 @@
+using System;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace PowerShellServer.core
+{
+	/// <summary>
+	/// TCP connection component under SshTransport (role of 003 TlsConnection, without the
+	/// proxy and TLS parts): opens or adopts a socket through a SocketConnection, sends raw
+	/// bytes and text lines, reads the version line, and raises the data, connected and
+	/// disconnected events to subclasses.
+	/// </summary>
+	internal class ProxiedSocket2 : ServerSession
+	{
+		/// <summary>The SocketConnection that hands its events back to this component.</summary>
+		private class Link : SocketConnection
+		{
+			private ProxiedSocket2 owner;
+
+			internal Link(ProxiedSocket2 owner, Socket socket, object syncRoot) : base(owner, socket, syncRoot)
+			{
+				this.owner = owner;
+			}
+
+			public override void OnClosed(ServerException exception)
+			{
+				if (exception == null)
+					owner.FireStatus(0, "OK");
+				else
+					owner.FireStatus(exception.ErrorCode(), exception.GetMessageText());
+			}
+
+			public override void OnConnectError(ServerException exception)
+			{
+				if (exception == null)
+					owner.FireDisconnect(0, "OK");
+				else
+					owner.FireDisconnect(exception.ErrorCode(), exception.GetMessageText());
+			}
+
+			public override void OnReceive(byte[] data, bool endOfLine)
+			{
+				owner.OnReceived(data, endOfLine);
+			}
+
+			public override void OnErrorOccurred(ServerException exception)
+			{
+				owner.RaiseError(exception);
+			}
+		}
+
+		protected internal SocketConnection Transport = null;
+
+		private string remoteHost = "";
+
+		private int remotePort = 0;
+
+		private bool acceptData = true;
+
+		private bool singleLineMode = false;
+
+		private byte[] lineTerminator = ConnectionBase.EmptyBytes;
+
+		private bool tcpNoDelay = false;
+
+		private byte[] lineBuffer = null;
+
+		private string lastLine = null;
+
+		internal ProxiedSocket2(object sink, Socket socket, object syncRoot) : base(syncRoot)
+		{
+			Transport = new Link(this, socket, syncRoot);
+			if (socket != null)
+			{
+				remoteHost = PlatformUtil.GetRemoteAddress(socket);
+				remotePort = PlatformUtil.GetRemotePort(socket);
+			}
+		}
+
+		public string GetRemoteHost()
+		{
+			return Transport.IsConnected() ? Transport.GetRemoteHost() : remoteHost;
+		}
+
+		public void SetRemoteHost(string value)
+		{
+			remoteHost = value;
+		}
+
+		public int GetRemotePort()
+		{
+			return Transport.IsConnected() ? Transport.GetRemotePort() : remotePort;
+		}
+
+		public void SetRemotePort(int value)
+		{
+			remotePort = value;
+		}
+
+		public string GetLocalHost()
+		{
+			return Transport.GetLocalHost();
+		}
+
+		public bool IsConnected()
+		{
+			return Transport.IsConnected();
+		}
+
+		/// <summary>Chunk size of the data events.</summary>
+		public void SetBufferSize(int size)
+		{
+			Transport.SetReceiveChunkSize(size);
+		}
+
+		/// <summary>Whether received data is passed on (AcceptData).</summary>
+		public void SetKeepOpen(bool value)
+		{
+			lock (SyncRoot)
+			{
+				acceptData = value;
+				if (Transport.IsConnected())
+					Transport.SetAutoReceive(value);
+			}
+		}
+
+		public void SetTcpNoDelay(bool value)
+		{
+			tcpNoDelay = value;
+			if (Transport.IsConnected())
+				Transport.GetSocket().NoDelay = value;
+		}
+
+		/// <summary>The line terminator of the data events.</summary>
+		public void SetSendBuffer(byte[] value)
+		{
+			lock (SyncRoot)
+			{
+				lineTerminator = value;
+				if (Transport.IsConnected())
+					Transport.SetReceiveFilterPattern(value);
+			}
+		}
+
+		/// <summary>Whether data events are cut at each line end.</summary>
+		public void SetSingleLineMode(bool value)
+		{
+			lock (SyncRoot)
+			{
+				singleLineMode = value;
+				if (Transport.IsConnected())
+					Transport.BoolToText(value);
+			}
+		}
+
+		public bool GetSingleLineMode()
+		{
+			return singleLineMode;
+		}
+
+		/// <summary>Connects (or adopts the accepted socket) or disconnects.</summary>
+		public void SetOpen(bool value)
+		{
+			ConnectInternal(value, true);
+		}
+
+		internal void ConnectInternal(bool connect, bool wait)
+		{
+			lock (SyncRoot)
+			{
+				if (!connect)
+				{
+					Transport.Disconnect(false, false);
+					return;
+				}
+				ResetTimeout();
+				Transport.ConfigureReceive(lineTerminator, Transport.GetReceiveChunkSize(), acceptData);
+				Transport.BoolToText(singleLineMode);
+				Transport.StringToText(remoteHost);
+				Transport.SetRemotePort(remotePort);
+				Transport.Disconnect(true, wait);
+				if (Transport.IsConnected())
+					Transport.GetSocket().NoDelay = tcpNoDelay;
+			}
+		}
+
+		public void WriteRawCount(byte[] data, int offset, int length, int priority)
+		{
+			Transport.SendInternal(data, offset, length, priority, true);
+		}
+
+		public void SendTextLine(string text)
+		{
+			byte[] data = System.Text.Encoding.UTF8.GetBytes(text + ConnectionBase.NewLine);
+			WriteRawCount(data, 0, data.Length, 1);
+		}
+
+		/// <summary>Receives the next line (single-line mode) and stops accepting data after it.</summary>
+		public string ReadResponseLine()
+		{
+			lock (SyncRoot)
+			{
+				lastLine = null;
+				lineBuffer = ConnectionBase.EmptyBytes;
+				SetKeepOpen(true);
+				while (lastLine == null)
+				{
+					if (!Transport.IsConnected())
+						throw new ServerException(1117, "Action impossible while not connected.");
+					WaitForTimeout();
+				}
+				return lastLine;
+			}
+		}
+
+		private void OnReceived(byte[] data, bool endOfLine)
+		{
+			if (lineBuffer != null)
+			{
+				byte[] joined = new byte[lineBuffer.Length + data.Length];
+				Array.Copy(lineBuffer, 0, joined, 0, lineBuffer.Length);
+				Array.Copy(data, 0, joined, lineBuffer.Length, data.Length);
+				lineBuffer = joined;
+				if (endOfLine)
+				{
+					lastLine = System.Text.Encoding.UTF8.GetString(lineBuffer);
+					lineBuffer = null;
+					SetKeepOpen(false);
+					PlatformUtil.NotifyAllWaiters(SyncRoot);
+				}
+			}
+			FireData(data, endOfLine);
+		}
+
+		public virtual void FireData(byte[] data, bool endOfLine)
+		{
+		}
+
+		public virtual void FireStatus(int code, string description)
+		{
+		}
+
+		public virtual void FireDisconnect(int code, string description)
+		{
+		}
+	}
+}

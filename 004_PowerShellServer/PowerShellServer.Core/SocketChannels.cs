@@ -1,0 +1,38 @@
+namespace PowerShellServer.core
+{
+	/// <summary>
+	/// The socket side seen by a secure channel filter (SocketConnection): it takes the
+	/// decrypted bytes and sends the encrypted ones.
+	/// </summary>
+	internal interface ISocketChannel
+	{
+		int Append(byte[] data, int offset, int length);
+
+		void SendCounted(byte[] data, int offset, int length, int priority, int reportedCount);
+
+		void NotifySent(byte[] data);
+
+		void OnAbort(ServerException exception);
+
+		void OnIdle();
+	}
+
+	/// <summary>
+	/// A filter between a SocketConnection and its socket (TLS): attach, has data,
+	/// read decrypted, receive encrypted, send, shut down.
+	/// </summary>
+	internal interface ISecureChannel
+	{
+		void bb(ISocketChannel channel);
+
+		bool bc();
+
+		int bd(byte[] buffer, int offset, int count);
+
+		void be(byte[] buffer, int offset, int count);
+
+		void bf(byte[] buffer, int offset, int count, int priority);
+
+		void bg();
+	}
+}

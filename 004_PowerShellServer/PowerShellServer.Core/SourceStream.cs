@@ -1,0 +1,80 @@
+using System.IO;
+
+namespace PowerShellServer.core
+{
+	/// <summary>
+	/// A stream handed to the engine (upload/download source or target).
+	/// </summary>
+	internal class SourceStream
+	{
+		internal Stream InnerStream;
+
+		internal SourceStream(Stream stream)
+		{
+			InnerStream = stream;
+		}
+
+		internal static Stream ToStream(SourceStream stream)
+		{
+			return stream.InnerStream;
+		}
+
+		internal virtual long GetLength()
+		{
+			return InnerStream.Length;
+		}
+
+		internal void ed(int value)
+		{
+			InnerStream.WriteByte((byte)value);
+		}
+
+		internal void bi(uint value)
+		{
+			InnerStream.WriteByte((byte)value);
+		}
+
+		internal void ee(byte[] data)
+		{
+			InnerStream.Write(data, 0, data.Length);
+		}
+	}
+
+	/// <summary>
+	/// A SourceStream in memory.
+	/// </summary>
+	internal class MemoryBuffer : SourceStream
+	{
+		internal MemoryBuffer() : base(new MemoryStream())
+		{
+		}
+
+		internal byte[] ToArray()
+		{
+			return ((MemoryStream)InnerStream).ToArray();
+		}
+
+		internal long GetSize()
+		{
+			return InnerStream.Length;
+		}
+	}
+
+	/// <summary>
+	/// A file or directory path.
+	/// </summary>
+	internal class FileEntry
+	{
+		private string path;
+
+		internal FileEntry(string path)
+		{
+			this.path = path;
+		}
+
+		internal bool Exists()
+		{
+			return File.Exists(path) || Directory.Exists(path);
+		}
+	}
+}
