@@ -52,6 +52,7 @@ public class ServerStartTests
             var msg = Message.Create(form.Handle, Program.RestoreWindowMessage, IntPtr.Zero, IntPtr.Zero);
             form.GetType().GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { msg });
             Assert.Equal(FormWindowState.Normal, form.WindowState);
+            form.Close();
         }
         Trace.Listeners.Remove(listener);
     }

@@ -11,9 +11,21 @@ namespace PowerShellServer.core
     /// </summary>
     internal class PowerShellService : ServiceBase
     {
+        private SshDaemonController controller = new SshDaemonController();
+
         public PowerShellService()
         {
             ServiceName = "PowerShell Server";
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            controller.Start();
+        }
+
+        protected override void OnStop()
+        {
+            controller.Stop();
         }
     }
 }
