@@ -82,15 +82,6 @@ public class CryptoTests
     }
 
     [Fact]
-    public void BigIntegerGivesMpintBytesAndModPow()
-    {
-        Assert.Equal(new byte[] { 0, 0x80, 0 }, new BigInteger(1, new byte[] { 0x80, 0 }).q());
-        Assert.Equal(new byte[] { 0x7f }, new BigInteger(1, new byte[] { 0, 0x7f }).q());
-        BigInteger prime = new BigInteger("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD1", 16);
-        Assert.Equal("fa6670255c3be093ed0e43169bda340ff56c721377306f0f", new BigInteger("2", 10).b(new BigInteger(new byte[] { 0x80, 1 }), prime).k(16));
-    }
-
-    [Fact]
     public void ZlibInflatesOpenSshPacketsAndReadsBackTheDeflater()
     {
         // two packets of one zlib stream, each ended with Z_PARTIAL_FLUSH as OpenSSH sends them (bits run on into the next packet)

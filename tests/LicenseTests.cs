@@ -15,8 +15,6 @@ public class LicenseTests : IDisposable
     readonly string dir = Path.Combine(Path.GetTempPath(), "LicenseTests-" + Guid.NewGuid().ToString("N"));
     readonly string regKey = @"Software\Melretro-Tests-" + Guid.NewGuid().ToString("N");
 
-    // The console runner shadow-copies assemblies but not native libraries: put the License.dll stand-in beside the copy
-    // of FENSAREX.License.dll (not needed with -noshadow)
     // Each test keeps its licence file and registry values in places of its own, with nothing stored
     public LicenseTests()
     {
