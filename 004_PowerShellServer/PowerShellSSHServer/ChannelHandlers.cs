@@ -225,16 +225,59 @@ namespace PowerShellServer.core
     }
 
     /// <summary>
+    /// A handler that works on its own thread over what the client sends on the channel
+    /// </summary>
+    internal abstract class ChannelStreamHandler : IChannelHandler
+    {
+        protected readonly ChannelReader _input = new ChannelReader();
+        protected SshChannel2 _channel = null;
+
+        public void a(SshChannel2 channel)
+        {
+            _channel = channel;
+        }
+
+        public void ev()
+        {
+            new Thread(Run) { IsBackground = true }.Start();
+        }
+
+        protected abstract void Run();
+
+        public void ex(byte[] data)
+        {
+            _input.Write(data);
+        }
+
+        public void ca()
+        {
+            _input.End();
+        }
+
+        public void ew()
+        {
+            _input.End();
+        }
+
+        public void ey(int rows, int columns)
+        {
+        }
+
+        public string ez(string path)
+        {
+            return Path.GetFullPath(path);
+        }
+    }
+
+    /// <summary>
     /// The server side of SCP: "scp -t PATH" receives the files the client sends, "scp -f PATH" sends
     /// them; -r for directories
     /// </summary>
-    internal class ScpChannel : IChannelHandler
+    internal class ScpChannel : ChannelStreamHandler
     {
-        private readonly ChannelReader _input = new ChannelReader();
         private readonly bool _sink = false;
         private readonly bool _recursive = false;
         private readonly string _path;
-        private SshChannel2 _channel = null;
 
         public ScpChannel(string line)
         {
@@ -253,17 +296,7 @@ namespace PowerShellServer.core
             _path = string.Join(" ", words, i, words.Length - i).Trim('\'', '"');
         }
 
-        public void a(SshChannel2 channel)
-        {
-            _channel = channel;
-        }
-
-        public void ev()
-        {
-            new Thread(Run) { IsBackground = true }.Start();
-        }
-
-        private void Run()
+        protected override void Run()
         {
             int status = 0;
             try
@@ -382,30 +415,6 @@ namespace PowerShellServer.core
         {
             _channel.connection.SendData(_channel.channelId, Encoding.UTF8.GetBytes(text));
         }
-
-        public void ex(byte[] data)
-        {
-            _input.Write(data);
-        }
-
-        public void ca()
-        {
-            _input.End();
-        }
-
-        public void ew()
-        {
-            _input.End();
-        }
-
-        public void ey(int rows, int columns)
-        {
-        }
-
-        public string ez(string path)
-        {
-            return Path.GetFullPath(path);
-        }
     }
 
     /// <summary>
@@ -413,29 +422,17 @@ namespace PowerShellServer.core
     /// the client's first data is [byte 0][string path][int64 offset]; the answer [byte 0], or [byte 99]
     /// [string message] on failure; then the file's bytes from the offset on, up to the end of the channel
     /// </summary>
-    internal class FileTransferChannel : IChannelHandler
+    internal class FileTransferChannel : ChannelStreamHandler
     {
         private const byte FAILED = 99;
-        private readonly ChannelReader _input = new ChannelReader();
         private readonly bool _get;
-        private SshChannel2 _channel = null;
 
         public FileTransferChannel(bool get)
         {
             _get = get;
         }
 
-        public void a(SshChannel2 channel)
-        {
-            _channel = channel;
-        }
-
-        public void ev()
-        {
-            new Thread(Run) { IsBackground = true }.Start();
-        }
-
-        private void Run()
+        protected override void Run()
         {
             try
             {
@@ -486,30 +483,6 @@ namespace PowerShellServer.core
             {
                 _channel.connection.Close(_channel.channelId);
             }
-        }
-
-        public void ex(byte[] data)
-        {
-            _input.Write(data);
-        }
-
-        public void ca()
-        {
-            _input.End();
-        }
-
-        public void ew()
-        {
-            _input.End();
-        }
-
-        public void ey(int rows, int columns)
-        {
-        }
-
-        public string ez(string path)
-        {
-            return Path.GetFullPath(path);
         }
     }
 
