@@ -4,7 +4,7 @@ namespace PowerShellServer.core
     /// A certificate or key and the store it comes from: store type (0/1 system stores,
     /// 2 PFX file, 6 PEM key file, ...), the store itself, its password and the subject
     /// </summary>
-    public class Certificate
+    public partial class Certificate
     {
         private int storeType;
         private byte[] storeData;

@@ -8,7 +8,7 @@ namespace PowerShellServer.core
 	/// VerifySignature, GetAuthenticatedUser, GetSecurityToken, ReleaseToken), which is not built
 	/// yet (it waits for the SSPI types); until it is, every call refuses the method.
 	/// </summary>
-	internal class GssapiContext
+	internal partial class GssapiContext
 	{
 		private static ServerException Unavailable()
 		{
