@@ -19,14 +19,14 @@ public class ShellTests
     }
 
     // Sends the channel requests as the controller passes them on, then the keys typed, and waits for the end
-    static Client Run(string request, ByteWriter data, string keys = null)
+    static Client Run(string request, ByteWriter data, string keys = null, string term = "xterm")
     {
         var client = new Client();
         var channel = new SshChannel2(client, "1.0", new ChannelContext());
         if (keys != null)
         {
             var pty = new ByteWriter();
-            pty.b("xterm"); pty.h(80); pty.h(24); pty.h(0); pty.h(0); pty.b("");
+            pty.b(term); pty.h(80); pty.h(24); pty.h(0); pty.h(0); pty.b("");
             Assert.True(channel.HandleRequest("pty-req", new ByteWriter(pty.e())));
         }
         Assert.True(channel.HandleRequest(request, new ByteWriter(data.e())));
@@ -70,5 +70,20 @@ public class ShellTests
         Assert.StartsWith(nsoftware.core.Properties.Resources.DefaultBanner + "\r\nPS> ", output);
         Assert.Equal(2, output.Split(new[] { "\r\n25\r\n" }, System.StringSplitOptions.None).Length - 1);
         Assert.Equal(0, client.ExitStatus);
+    }
+
+    [Fact]
+    public void CmdletClientGetsEachLineAnsweredAsXml()
+    {
+        Client client = Run("shell", new ByteWriter(), "Get-Item /etc/hostname; 1,2\nGet-Item /nonexistent\nexit\n", CmdletReply.TERMINAL_TYPE);
+        string[] replies = client.Output.ToString().Split(new[] { "</PSResult>" }, System.StringSplitOptions.None);
+        Assert.Equal(4, replies.Length);
+        Assert.StartsWith("<PSResult>\n<Object Type=\"System.IO.FileInfo\">", replies[0]);
+        Assert.Contains("<Property Name=\"Name\" Type=\"System.String\" IsNull=\"false\" Value=\"hostname\"/>", replies[0]);
+        Assert.Contains("<Property Name=\"Length\" Type=\"System.Int64\" IsNull=\"false\" Value=\"" + new System.IO.FileInfo("/etc/hostname").Length + "\"/>", replies[0]);
+        Assert.EndsWith("</Object>\n<Scalar Type=\"System.Int32\" Value=\"1\"/>\n<Scalar Type=\"System.Int32\" Value=\"2\"/>\n", replies[0]);
+        Assert.Equal("<PSResult>\n<Error Code=\"PathNotFound,Microsoft.PowerShell.Commands.GetItemCommand\" Message=\"Cannot find path '/nonexistent' because it does not exist.\"/>\n", replies[1]);
+        Assert.Equal("<PSResult>\n", replies[2]);
+        Assert.Equal("", replies[3]);
     }
 }

@@ -149,7 +149,8 @@ namespace PowerShellServer.core
         public void a(SshChannel2 channel)
         {
             _channel = channel;
-            _io = new InputStream(channel.connection, channel.channelId, channel.terminalType.Length > 0);
+            bool cmdlet = channel.terminalType == CmdletReply.TERMINAL_TYPE;
+            _io = new InputStream(channel.connection, channel.channelId, channel.terminalType.Length > 0 && !cmdlet, cmdlet);
             SshShellHost host = new SshShellHost();
             host.Send(_io);
             _session = host;
@@ -173,7 +174,9 @@ namespace PowerShellServer.core
                 }
                 else
                 {
-                    _session.Connect();
+                    // the cmdlet client gets no banner
+                    if (!_io.IsCmdlet)
+                        _session.Connect();
                     _session.Reset();
                 }
                 _channel.connection.SendExitStatus(_channel.channelId, _session.GetExitCode());

@@ -118,13 +118,15 @@ namespace PowerShellServer.core
     /// <summary>
     /// The terminal of an SSH session channel: the client's keys come in as channel data and are edited
     /// into lines (echoed, with the cursor keys, Home, End, Backspace and Delete, when the client asked
-    /// for a terminal); what is written goes out as channel data
+    /// for a terminal); what is written goes out as channel data. For the cmdlet client the lines come
+    /// as they are sent, and only the replies go out
     /// </summary>
     public class InputStream : IRawConsole
     {
         private readonly IFileTransfer _connection;
         private readonly string _channelId;
         private readonly bool _terminal;
+        private readonly bool _cmdlet;
         private readonly ChannelReader _input = new ChannelReader();
         private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
         private readonly StringBuilder _line = new StringBuilder();
@@ -136,14 +138,18 @@ namespace PowerShellServer.core
         private EventHandler _edited = null;
         internal Action Interrupt = null;
 
-        internal InputStream(IFileTransfer connection, string channelId, bool terminal)
+        internal InputStream(IFileTransfer connection, string channelId, bool terminal, bool cmdlet)
         {
             _connection = connection;
             _channelId = channelId;
             _terminal = terminal;
+            _cmdlet = cmdlet;
         }
 
         public bool IsTerminal { get { return _terminal; } }
+
+        /// <summary>The client is the cmdlet client (Invoke-PowerShellServer): it reads XML replies</summary>
+        public bool IsCmdlet { get { return _cmdlet; } }
 
         /// <summary>
         /// Data from the client; Ctrl+C while no line is read stops the running command
@@ -179,7 +185,14 @@ namespace PowerShellServer.core
 
         public void Write(string text)
         {
-            _connection.SendData(_channelId, Encoding.UTF8.GetBytes(text));
+            if (!_cmdlet)
+                _connection.SendData(_channelId, Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>Sends the reply to a command line of the cmdlet client</summary>
+        internal void Reply(string xml)
+        {
+            _connection.SendData(_channelId, Encoding.UTF8.GetBytes(xml));
         }
 
         public void ea(string text)
@@ -271,6 +284,11 @@ namespace PowerShellServer.core
                 _lastCr = ch == '\r';
                 if (lf)
                     continue;
+                if (_cmdlet && ch > 0 && ch != '\r' && ch != '\n')
+                {
+                    Insert((char)ch);
+                    continue;
+                }
                 switch (ch)
                 {
                     case -1:

@@ -63,8 +63,8 @@ namespace PowerShellServer.core
 
     /// <summary>
     /// The PowerShell host of an SSH session: owns the runspace, has SshHostUserInterface on the session's
-    /// terminal as its UI, runs each command line with its output and errors written to the UI, and runs
-    /// the prompt loop of a shell
+    /// terminal as its UI, runs each command line with its output and errors written to the UI (for the
+    /// cmdlet client: sent as one XML reply, CmdletReply), and runs the prompt loop of a shell
     /// </summary>
     internal class ShellHost : PSHost, ServerOptions, IDisposable
     {
@@ -135,24 +135,37 @@ namespace PowerShellServer.core
         }
 
         /// <summary>
-        /// Runs a command line: its output to the UI, then its errors
+        /// Runs a command line: its output to the UI, then its errors; for the cmdlet client its output
+        /// objects and errors as the line's reply
         /// </summary>
         public void eg(string command)
         {
             if (command.Trim().Length == 0)
+            {
+                if (_io.IsCmdlet)
+                    _io.Reply(CmdletReply.Write(new PSObject[0], new ErrorRecord[0], null));
                 return;
+            }
             PowerShell ps = PowerShell.Create();
             ps.Runspace = _runspace;
             _current = ps;
             try
             {
+                if (_io.IsCmdlet)
+                {
+                    _io.Reply(CmdletReply.Write(ps.AddScript(command).Invoke(), ps.Streams.Error, null));
+                    return;
+                }
                 ps.AddScript(command).AddCommand("Out-Default").Invoke();
                 foreach (ErrorRecord error in ps.Streams.Error)
                     _ui.WriteErrorLine(error.ToString());
             }
             catch (Exception ex)
             {
-                _ui.WriteErrorLine(ex.Message);
+                if (_io.IsCmdlet)
+                    _io.Reply(CmdletReply.Write(new PSObject[0], ps.Streams.Error, ex));
+                else
+                    _ui.WriteErrorLine(ex.Message);
             }
             finally
             {

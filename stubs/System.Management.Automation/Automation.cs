@@ -1,8 +1,10 @@
 // Stand-in for the PowerShell engine (System.Management.Automation), which has no build for Mono:
 // the types and members that PowerShell Server's host (ShellHost, SshHostUserInterface, ConsoleOutput)
 // uses. It takes the place of the PowerShellStandard reference assembly in the server's output folder.
-// Each pipeline's script runs in a pwsh process (PowerShell 7.6.10); what pwsh prints comes back:
-// its output to the host's UI (Out-Default) or as the results, its errors as the Error stream.
+// Each pipeline's script runs in a pwsh process (PowerShell 7.6.10): piped to Out-Default, what it
+// prints goes to the host's UI and its errors' text to the Error stream; else its output objects come
+// back as the results and its error records as the Error stream, both through CliXml (CliXml.cs), each
+// object with its type names and properties; what it writes to the host (Write-Host) goes to the UI.
 // `exit` in a script calls the host's SetShouldExit; the location carries over to the next pipeline.
 using System;
 using System.Collections;
@@ -23,10 +25,46 @@ namespace System.Management.Automation
 {
     public class PSObject
     {
+        private readonly Collection<string> typeNames = new Collection<string>();
+        private readonly PSMemberInfoCollection<PSPropertyInfo> properties = new PSMemberInfoCollection<PSPropertyInfo>();
+        private readonly string text;
         public PSObject(object obj) { BaseObject = obj; }
+        internal PSObject(object obj, IEnumerable<string> typeNames, string text) : this(obj)
+        {
+            foreach (string name in typeNames)
+                this.typeNames.Add(name);
+            this.text = text;
+        }
         public object BaseObject { get; private set; }
+        public Collection<string> TypeNames { get { return typeNames; } }
+        public PSMemberInfoCollection<PSPropertyInfo> Properties { get { return properties; } }
         public static PSObject AsPSObject(object obj) { return obj as PSObject ?? new PSObject(obj); }
-        public override string ToString() { return Convert.ToString(BaseObject, CultureInfo.CurrentCulture); }
+        public override string ToString() { return text ?? Convert.ToString(BaseObject, CultureInfo.CurrentCulture); }
+    }
+
+    /// <summary>The base object of an object that is only its properties</summary>
+    public class PSCustomObject { }
+
+    public abstract class PSMemberInfo
+    {
+        public string Name { get; protected set; }
+        public abstract object Value { get; set; }
+    }
+
+    public abstract class PSPropertyInfo : PSMemberInfo { }
+
+    public class PSNoteProperty : PSPropertyInfo
+    {
+        public PSNoteProperty(string name, object value) { Name = name; Value = value; }
+        public override object Value { get; set; }
+    }
+
+    public class PSMemberInfoCollection<T> : IEnumerable<T> where T : PSMemberInfo
+    {
+        private readonly List<T> members = new List<T>();
+        internal void Add(T member) { members.Add(member); }
+        public IEnumerator<T> GetEnumerator() { return members.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return members.GetEnumerator(); }
     }
 
     public sealed class PSCredential
@@ -44,7 +82,8 @@ namespace System.Management.Automation
     public class ErrorRecord
     {
         private readonly string text;
-        internal ErrorRecord(string text) { this.text = text; }
+        internal ErrorRecord(string text, string id) { this.text = text; FullyQualifiedErrorId = id; }
+        public string FullyQualifiedErrorId { get; private set; }
         public override string ToString() { return text; }
     }
 
@@ -103,12 +142,19 @@ namespace System.Management.Automation
     public sealed class PowerShell : IDisposable
     {
         // Runs the script (command.ps1) dot-sourced, so that `exit` ends only it: a script that parsed
-        // and did not reach its end without ending pwsh (as a thrown error would) called exit. Its output
-        // is formatted to the host's width, its errors go to stderr as their text.
-        private const string Driver =
+        // and did not reach its end without ending pwsh (as a thrown error would) called exit.
+        private const string DriverStart =
             "$PSStyle.OutputRendering = 'PlainText'\n" +
-            "$errors = $null; $null = [Management.Automation.Language.Parser]::ParseFile(\"$PSScriptRoot/command.ps1\", [ref]$null, [ref]$errors)\n" +
-            ". \"$PSScriptRoot/command.ps1\" 2>&1 | ForEach-Object { if ($_ -is [Management.Automation.ErrorRecord]) { [Console]::Error.WriteLine($_.ToString()) } else { $_ } } | Out-String -Stream -Width $args[0]\n" +
+            "$errors = $null; $null = [Management.Automation.Language.Parser]::ParseFile(\"$PSScriptRoot/command.ps1\", [ref]$null, [ref]$errors)\n";
+        // Out-Default: the output is formatted to the host's width, the errors go to stderr as their text
+        private const string ToHost =
+            ". \"$PSScriptRoot/command.ps1\" 2>&1 | ForEach-Object { if ($_ -is [Management.Automation.ErrorRecord]) { [Console]::Error.WriteLine($_.ToString()) } else { $_ } } | Out-String -Stream -Width $args[0]\n";
+        // Results: the output objects to output.xml, the error records (a thrown one too) to errors.xml
+        private const string ToResults =
+            "$failed = [Collections.Generic.List[object]]::new()\n" +
+            "& { try { . \"$PSScriptRoot/command.ps1\" 2>&1 } catch { $_ } } | ForEach-Object { if ($_ -is [Management.Automation.ErrorRecord]) { $failed.Add($_) } else { $_ } } | Export-Clixml -Depth 1 \"$PSScriptRoot/output.xml\"\n" +
+            "$failed | Export-Clixml -Depth 1 \"$PSScriptRoot/errors.xml\"\n";
+        private const string DriverEnd =
             "if (-not $errors -and -not $global:__finished) { [IO.File]::WriteAllText(\"$PSScriptRoot/exit\", \"$LASTEXITCODE\") }\n" +
             "[IO.File]::WriteAllText(\"$PSScriptRoot/location\", (Get-Location -PSProvider FileSystem).ProviderPath)\n";
         private string script = "";
@@ -142,7 +188,7 @@ namespace System.Management.Automation
             try
             {
                 File.WriteAllText(Path.Combine(dir, "command.ps1"), script + "\n$global:__finished = 1\n");
-                File.WriteAllText(Path.Combine(dir, "run.ps1"), Driver);
+                File.WriteAllText(Path.Combine(dir, "run.ps1"), DriverStart + (outDefault ? ToHost : ToResults) + DriverEnd);
                 ProcessStartInfo info = new ProcessStartInfo(FindPwsh(), "-NoProfile -NonInteractive -NoLogo -File \"" + Path.Combine(dir, "run.ps1") + "\" " + Runspace.host.UI.RawUI.WindowSize.Width);
                 info.UseShellExecute = false;
                 info.WorkingDirectory = Runspace.location;
@@ -155,14 +201,11 @@ namespace System.Management.Automation
                     {
                         if (e.Data == null) return;
                         lock (results)
-                        {
-                            if (outDefault) Runspace.host.UI.WriteLine(e.Data);
-                            else results.Add(new PSObject(e.Data));
-                        }
+                            Runspace.host.UI.WriteLine(e.Data);
                     };
                     p.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e)
                     {
-                        if (e.Data != null) streams.Error.Add(new ErrorRecord(e.Data));
+                        if (e.Data != null) streams.Error.Add(new ErrorRecord(e.Data, null));
                     };
                     p.Start();
                     process = p;
@@ -172,6 +215,12 @@ namespace System.Management.Automation
                     p.WaitForExit();
                     process = null;
                 }
+                if (File.Exists(Path.Combine(dir, "output.xml")))
+                    foreach (PSObject result in CliXml.Read(Path.Combine(dir, "output.xml")))
+                        results.Add(result);
+                if (File.Exists(Path.Combine(dir, "errors.xml")))
+                    foreach (PSObject error in CliXml.Read(Path.Combine(dir, "errors.xml")))
+                        streams.Error.Add(new ErrorRecord(error.ToString(), CliXml.Property(error, "FullyQualifiedErrorId")));
                 if (File.Exists(Path.Combine(dir, "location")))
                     Runspace.location = File.ReadAllText(Path.Combine(dir, "location"));
                 if (File.Exists(Path.Combine(dir, "exit")))
