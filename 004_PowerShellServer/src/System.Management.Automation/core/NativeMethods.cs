@@ -316,7 +316,7 @@ namespace PowerShellServer.core
             &length
           );
           if( !ok )
-            throw new CertificateException( CryptErrorInfo. b( ) );
+            throw new CertificateException( Win32Native. GetLastErrorText( ) );
           Byte[ ] buffer= new Byte[length];
           fixed ( Byte* pb2= buffer )
           {
@@ -331,7 +331,7 @@ namespace PowerShellServer.core
               &length
             );
             if( !ok )
-              throw new CertificateException( CryptErrorInfo. b( ) );
+              throw new CertificateException( Win32Native. GetLastErrorText( ) );
           }
           Byte[ ] result= new Byte[length];
           Array. Copy ( buffer, 0x00000000, result, 0x00000000, length );
@@ -372,7 +372,7 @@ namespace PowerShellServer.core
           null
         );
         if( !ok )
-          throw new CertificateException( CryptErrorInfo. a( ) + ": " + CryptErrorInfo. b( ) );
+          throw new CertificateException( Win32Native. GetLastErrorCode( ) + ": " + Win32Native. GetLastErrorText( ) );
         Byte[ ] buffer= new Byte[length];
         fixed ( Byte* pb0= buffer )
         {
@@ -386,7 +386,7 @@ namespace PowerShellServer.core
             null
           );
           if( !ok )
-            throw new CertificateException( CryptErrorInfo. a( ) + ": " + CryptErrorInfo. b( ) );
+            throw new CertificateException( Win32Native. GetLastErrorCode( ) + ": " + Win32Native. GetLastErrorText( ) );
         }
         Byte[ ] result= new Byte[length];
         Array. Copy ( buffer, 0x00000000, result, 0x00000000, length );

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using System.Management.Automation;
 using System.Reflection.Emit;
 using System.Security.Permissions;
 using PowerShellServer.core;

@@ -1,0 +1,8 @@
+namespace PowerShellServer.core
+{
+    /// <summary>What MessageCrypto.EncryptMessage calls when it is done with the recipients (b: release).</summary>
+    internal interface ICryptoCleanup
+    {
+        void b();
+    }
+}
