@@ -8,12 +8,12 @@ namespace PowerShellServer.core
     internal unsafe struct ProcessInfoBlock
     {
         internal int a;
-        internal int b;
+        internal uint b;
         internal int c;
         internal int d;
         internal void* e;
 
-        internal int Status
+        internal uint Status
         {
             get { return b; }
         }

@@ -70,7 +70,7 @@ namespace PowerShellServer.core
 			char[] buffer = new char[1001];
 			fixed (char* text = buffer)
 			{
-				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Subject, 536870915U, text, buffer.Length) != 0)
+				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Issuer, 536870915U, text, buffer.Length) != 0)
 				{
 					result = new string(text);
 				}
@@ -85,7 +85,7 @@ namespace PowerShellServer.core
 			char[] buffer = new char[1001];
 			fixed (char* text = buffer)
 			{
-				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Issuer, 536870915U, text, buffer.Length) != 0)
+				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Subject, 536870915U, text, buffer.Length) != 0)
 				{
 					result = new string(text);
 				}
