@@ -29,6 +29,7 @@ namespace PowerShellServer.core
         private SshServerSession session = null;
         private int connectionCount = 0;
         private Hashtable channels = Hashtable.Synchronized(new Hashtable());
+        private Hashtable forwards = Hashtable.Synchronized(new Hashtable());
 
         public bool IsRunning()
         {
@@ -79,13 +80,23 @@ namespace PowerShellServer.core
 
         /// <summary>
         /// User authentication request: the password (also typed as a keyboard-interactive
-        /// answer) is checked as a Windows account logon and the account against the security group
+        /// answer) is checked as a Windows account logon and the account against the security group;
+        /// a GSSAPI login brings the account's token. The "none" request gets the methods offered:
+        /// gssapi-with-mic among them when GSSAPI is enabled (never in the free edition)
         /// </summary>
         public void PtyRequest(string connectionID, string userName, string service, string method, string data, bool[] accept, string[] reply)
         {
+            if (method == "none" && AppSettings.IsGssapiAuthEnabled() && Array.IndexOf(reply[0].Split(','), "gssapi-with-mic") < 0)
+            {
+                reply[0] += ",gssapi-with-mic";
+            }
             if (method == "password" || method.StartsWith("keyboard-interactive-"))
             {
                 accept[0] = Logon(userName, data);
+            }
+            else if (method == "gssapi-with-mic")
+            {
+                accept[0] = AppSettings.IsGssapiAuthEnabled() && InSecurityGroup(new IntPtr(Convert.ToInt64(data, 16)));
             }
             else if (method != "keyboard-interactive")
             {
@@ -110,13 +121,18 @@ namespace PowerShellServer.core
                 return false;
             try
             {
-                string group = AppSettings.GetSecurityGroup();
-                return string.IsNullOrEmpty(group) || new WindowsPrincipal(new WindowsIdentity(token)).IsInRole(group);
+                return InSecurityGroup(token);
             }
             finally
             {
                 CloseHandle(token);
             }
+        }
+
+        private static bool InSecurityGroup(IntPtr token)
+        {
+            string group = AppSettings.GetSecurityGroup();
+            return string.IsNullOrEmpty(group) || new WindowsPrincipal(new WindowsIdentity(token)).IsInRole(group);
         }
 
         /// <summary>
@@ -128,16 +144,43 @@ namespace PowerShellServer.core
         }
 
         /// <summary>
-        /// Channel-open request: session channels are served
+        /// Channel-open request: session channels are served, and "direct-tcpip" (ssh -L) channels
+        /// when EnableSSHTunnel is on; the data of those names the host and port to connect to and the
+        /// originator's address and port
         /// </summary>
         public void ChannelData(string channelID, string channelType, byte[] data, bool[] accept)
         {
+            if (channelType == "direct-tcpip")
+            {
+                accept[0] = AppSettings.IsSshTunnelEnabled();
+                if (accept[0])
+                {
+                    ByteWriter open = new ByteWriter(data);
+                    forwards[channelID] = new object[] { open.a(), open.b(), open.a(), open.b() };
+                }
+                Logger.c("Forwarding request on channel {0} {1}", channelID, accept[0] ? "accepted" : "refused: EnableSSHTunnel is off");
+                return;
+            }
             accept[0] = channelType == "session";
         }
 
         public void ChannelAdded(string channelID)
         {
-            channels[channelID] = new SshChannel2(this, channelID, new ChannelContext());
+            SshChannel2 channel = new SshChannel2(this, channelID, new ChannelContext());
+            channels[channelID] = channel;
+            object[] forward = (object[])forwards[channelID];
+            if (forward == null)
+                return;
+            forwards.Remove(channelID);
+            try
+            {
+                channel.StartForwarding((string)forward[0], (int)forward[1], (string)forward[2], (int)forward[3]);
+            }
+            catch (Exception ex)
+            {
+                Logger.a("Forwarding to {0}:{1} failed: {2}", forward[0], forward[1], ex.Message);
+                Cancel(channelID);
+            }
         }
 
         /// <summary>

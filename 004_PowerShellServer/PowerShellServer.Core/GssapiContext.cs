@@ -2,52 +2,48 @@ using System;
 
 namespace PowerShellServer.core
 {
-	/// <summary>
-	/// GSSAPI (Kerberos/NTLM) server context of the gssapi-with-mic login. Its counterpart is
-	/// 004 AuthenticationClient (Windows SSPI: SetPackageName, IsKerberos, NegotiateTokens,
-	/// VerifySignature, GetAuthenticatedUser, GetSecurityToken, ReleaseToken), which is not built
-	/// yet (it waits for the SSPI types); until it is, every call refuses the method.
-	/// </summary>
-	internal partial class GssapiContext
-	{
-		private static ServerException Unavailable()
-		{
-			return new ServerException(1300, "GSSAPI authentication is not available: the SSPI client (AuthenticationClient) is not built.");
-		}
+    /// <summary>
+    /// GSSAPI (Kerberos/NTLM) server context of the gssapi-with-mic login, run through the SSPI
+    /// client AuthenticationClient: its package (mechanism), the token exchange (AcceptSecurityContext),
+    /// the MIC check (VerifySignature), the authenticated user and the user's token.
+    /// </summary>
+    internal partial class GssapiContext
+    {
+        private AuthenticationClient client = new AuthenticationClient();
 
-		internal void b(string mechanism)
-		{
-			throw Unavailable();
-		}
+        internal void b(string mechanism)
+        {
+            client.SetPackageName(mechanism);
+        }
 
-		internal bool f()
-		{
-			throw Unavailable();
-		}
+        internal bool f()
+        {
+            return client.IsKerberos();
+        }
 
-		internal bool a(string spn, bool initial, bool useCurrentUser, byte[] input, out byte[] output)
-		{
-			throw Unavailable();
-		}
+        internal bool a(string spn, bool initial, bool useCurrentUser, byte[] input, out byte[] output)
+        {
+            return client.NegotiateTokens(spn, initial, useCurrentUser, input, out output);
+        }
 
-		internal void a(byte[] message, byte[] signature)
-		{
-			throw Unavailable();
-		}
+        internal void a(byte[] message, byte[] signature)
+        {
+            client.VerifySignature(message, signature);
+        }
 
-		internal string d()
-		{
-			throw Unavailable();
-		}
+        internal string d()
+        {
+            return client.GetAuthenticatedUser();
+        }
 
-		internal IntPtr e()
-		{
-			throw Unavailable();
-		}
+        internal IntPtr e()
+        {
+            return client.GetSecurityToken();
+        }
 
-		internal void a(IntPtr token)
-		{
-			throw Unavailable();
-		}
-	}
+        internal void a(IntPtr token)
+        {
+            client.ReleaseToken(token);
+        }
+    }
 }
