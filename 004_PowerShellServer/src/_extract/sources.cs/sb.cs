@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using System.Management.Automation;
 using System.Reflection.Emit;
 using System.Security.Permissions;
 using PowerShellServer.core;
@@ -71,7 +70,7 @@ namespace PowerShellServer.core
 			char[] buffer = new char[1001];
 			fixed (char* text = buffer)
 			{
-				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Subject, 536870915U, text, buffer.Length) != 0)
+				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Issuer, 536870915U, text, buffer.Length) != 0)
 				{
 					result = new string(text);
 				}
@@ -86,7 +85,7 @@ namespace PowerShellServer.core
 			char[] buffer = new char[1001];
 			fixed (char* text = buffer)
 			{
-				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Issuer, 536870915U, text, buffer.Length) != 0)
+				if (CryptApi.CertNameToStr(context.EncodingType, ref context.CertInfo->Subject, 536870915U, text, buffer.Length) != 0)
 				{
 					result = new string(text);
 				}
