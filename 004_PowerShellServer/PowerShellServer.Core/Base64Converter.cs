@@ -69,6 +69,13 @@ namespace PowerShellServer.core
 				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
 		}
 
+		/// <summary>The base64 text of data, in lines (true) or in one line.</summary>
+		internal static byte[] a(byte[] data, bool lineBreaks)
+		{
+			return System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(data,
+				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+		}
+
 		internal void Decode(int mode)
 		{
 			if (format == 2)

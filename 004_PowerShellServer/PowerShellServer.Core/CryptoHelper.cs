@@ -51,6 +51,16 @@ namespace PowerShellServer.core
             algorithm.Key = key;
         }
 
+        public static void a(SymmetricAlgorithm algorithm, byte[] key)
+        {
+            algorithm.Key = key;
+        }
+
+        public static void b(SymmetricAlgorithm algorithm, byte[] iv)
+        {
+            algorithm.IV = iv;
+        }
+
         public static void a(SymmetricAlgorithm algorithm, CipherMode mode)
         {
             algorithm.Mode = mode;

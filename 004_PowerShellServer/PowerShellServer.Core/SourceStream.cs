@@ -38,6 +38,24 @@ namespace PowerShellServer.core
 		{
 			InnerStream.Write(data, 0, data.Length);
 		}
+
+		internal void eh(byte[] data, int offset, int count)
+		{
+			InnerStream.Write(data, offset, count);
+		}
+
+		/// <summary>Reads up to count bytes; -1 at the end of the stream.</summary>
+		internal int eq(byte[] buffer, int offset, int count)
+		{
+			int read = InnerStream.Read(buffer, offset, count);
+			return read == 0 && count > 0 ? -1 : read;
+		}
+
+		/// <summary>Reads up to buffer.Length bytes; -1 at the end of the stream.</summary>
+		internal int cq(byte[] buffer)
+		{
+			return eq(buffer, 0, buffer.Length);
+		}
 	}
 
 	/// <summary>

@@ -53,6 +53,12 @@ namespace PowerShellServer.core
 			defaultTimeout = value;
 		}
 
+		/// <summary>The default timeout under its obfuscated name (ResilientTarget sets it to 0).</summary>
+		internal void n(int value)
+		{
+			SetDefaultTimeout(value);
+		}
+
 		public bool IsSecureMode()
 		{
 			return listener != null;
