@@ -17,6 +17,12 @@ namespace PowerShellServer.core
 		{
 		}
 
+		internal int Format
+		{
+			get { return format; }
+			set { format = value; }
+		}
+
 		internal void SetFormat(int value)
 		{
 			format = value;
@@ -74,6 +80,17 @@ namespace PowerShellServer.core
 		{
 			return System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(data,
 				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+		}
+
+		internal void Decode()
+		{
+			Decode(0);
+		}
+
+		/// <summary>The byte of the two hex digits at data[offset].</summary>
+		internal static byte HexToByte(byte[] data, int offset)
+		{
+			return Convert.ToByte(System.Text.Encoding.ASCII.GetString(data, offset, 2), 16);
 		}
 
 		internal void Decode(int mode)

@@ -69,6 +69,7 @@ namespace PowerShellServer.core
 
 		internal ProxiedSocket2(object sink, Socket socket, object syncRoot) : base(syncRoot)
 		{
+			sinkAttached = sink != null;
 			Transport = new Link(this, socket, syncRoot);
 			if (socket != null)
 			{
@@ -193,6 +194,87 @@ namespace PowerShellServer.core
 		{
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(text + ConnectionBase.NewLine);
 			WriteRawCount(data, 0, data.Length, 1);
+		}
+
+		/// <summary>"Connection closed" code of a BufferedConnection that loses its connection.</summary>
+		public const int ErrorGeneralFailure = SocketConnection.ErrorConnectionDropped;
+
+		/// <summary>Whether an event sink was handed to the constructor.</summary>
+		protected internal bool sinkAttached = false;
+
+		/// <summary>The connect mode that ComputeConnectMode chooses.</summary>
+		protected internal int connectMode = 0;
+
+		protected internal int sslNegotiationState = 0;
+
+		/// <summary>The configured connect mode: 3, no TLS (this component does not speak it).</summary>
+		public int GetConnectTimeout()
+		{
+			return 3;
+		}
+
+		/// <summary>Whether a caller's stream is closed once a transfer ends.</summary>
+		public bool GetCloseStreamAfterTransfer()
+		{
+			return true;
+		}
+
+		/// <summary>Chunk size of stream uploads.</summary>
+		public int GetOutBufferSize()
+		{
+			return 2048;
+		}
+
+		/// <summary>The line terminator of the data events.</summary>
+		public byte[] GetSendBuffer()
+		{
+			return lineTerminator;
+		}
+
+		/// <summary>Sends what is left in a stream.</summary>
+		public void SendStream(SourceStream stream)
+		{
+			byte[] chunk = new byte[GetOutBufferSize()];
+			int count;
+			while ((count = stream.Read(chunk, 0, chunk.Length)) != -1)
+			{
+				WriteRawCount(chunk, 0, count, 1);
+			}
+		}
+
+		/// <summary>Whether the connection is held (ClientConnection keeps the flag).</summary>
+		public virtual void SetCursorVisible(bool value)
+		{
+		}
+
+		public virtual bool GetCursorVisible()
+		{
+			return false;
+		}
+
+		/// <summary>Connected event.</summary>
+		public virtual void ByteArrayHelper()
+		{
+		}
+
+		/// <summary>Certificate event: the peer's certificate, subject, issuer, status; accept[0] is the answer.</summary>
+		public virtual void ValidateCertificateCore(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+		}
+
+		/// <summary>Text event.</summary>
+		public virtual void SendText(string text)
+		{
+		}
+
+		/// <summary>Sent-bytes event: count and the bytes.</summary>
+		public virtual void FireRaw(int count, byte[] data)
+		{
+		}
+
+		/// <summary>Chooses the connect mode before connecting.</summary>
+		internal virtual void ComputeConnectMode()
+		{
 		}
 
 		/// <summary>Receives the next line (single-line mode) and stops accepting data after it.</summary>

@@ -9,6 +9,10 @@ namespace PowerShellServer.core
 	{
 		internal Stream InnerStream;
 
+		internal SourceStream()
+		{
+		}
+
 		internal SourceStream(Stream stream)
 		{
 			InnerStream = stream;
@@ -56,6 +60,45 @@ namespace PowerShellServer.core
 		{
 			return eq(buffer, 0, buffer.Length);
 		}
+
+		internal Stream BaseStream
+		{
+			get { return InnerStream; }
+		}
+
+		/// <summary>Bytes left to read.</summary>
+		internal long GetRemaining()
+		{
+			return InnerStream.Length - InnerStream.Position;
+		}
+
+		/// <summary>Reads up to count bytes; -1 at the end of the stream.</summary>
+		public virtual int Read(byte[] buffer, int offset, int count)
+		{
+			return eq(buffer, offset, count);
+		}
+
+		/// <summary>The next byte; -1 at the end of the stream.</summary>
+		public virtual int ReadByte()
+		{
+			return InnerStream.ReadByte();
+		}
+
+		internal void Write(byte[] data, int offset, int count)
+		{
+			InnerStream.Write(data, offset, count);
+		}
+
+		internal void Write(byte[] data)
+		{
+			InnerStream.Write(data, 0, data.Length);
+		}
+
+		/// <summary>Ends the stream: the callers call it once a transfer is done with it.</summary>
+		public virtual void Flush()
+		{
+			InnerStream.Close();
+		}
 	}
 
 	/// <summary>
@@ -93,6 +136,16 @@ namespace PowerShellServer.core
 		internal bool Exists()
 		{
 			return File.Exists(path) || Directory.Exists(path);
+		}
+
+		internal long GetSize()
+		{
+			return new FileInfo(path).Length;
+		}
+
+		internal void Remove()
+		{
+			File.Delete(path);
 		}
 	}
 }

@@ -171,6 +171,43 @@ namespace PowerShellServer.core
 		{
 		}
 
+		/// <summary>Connected event of a ClientConnection.</summary>
+		internal void OnClientStatus(string connectionID, int code, string description)
+		{
+			a(connectionID, code, description);
+		}
+
+		/// <summary>Disconnected event of a ClientConnection.</summary>
+		internal void OnClientDisconnect(string connectionID, int code, string description)
+		{
+			b(connectionID, code, description);
+		}
+
+		/// <summary>Ready-to-send event of a ClientConnection.</summary>
+		protected internal virtual void OnClientReady(string connectionID)
+		{
+		}
+
+		/// <summary>Data event of a ClientConnection.</summary>
+		protected internal virtual void OnClientData(string connectionID, byte[] data, bool endOfLine)
+		{
+		}
+
+		/// <summary>Error event of a ClientConnection.</summary>
+		protected internal virtual void OnClientReport(string connectionID, int code, string description)
+		{
+		}
+
+		/// <summary>Certificate event of a ClientConnection; accept[0] is the answer.</summary>
+		protected internal virtual void OnClientCertificate(string connectionID, byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+		}
+
+		/// <summary>Text event of a ClientConnection.</summary>
+		protected internal virtual void OnClientText(string connectionID, string text)
+		{
+		}
+
 		/// <summary>Connected event of a connection.</summary>
 		internal void a(object connectionID, int code, string description)
 		{
