@@ -13,9 +13,9 @@ namespace PowerShellServer.core
         internal int d;
         internal void* e;
 
-        internal int Status
+        internal uint Status
         {
-            get { return b; }
+            get { return (uint)b; }
         }
     }
 

@@ -10,7 +10,7 @@ namespace PowerShellServer.core
 	/// bytes and text lines, reads the version line, and raises the data, connected and
 	/// disconnected events to subclasses.
 	/// </summary>
-	internal class ProxiedSocket2 : ServerSession
+	internal class ProxiedSocket2 : ServerSession, IUploader
 	{
 		/// <summary>The SocketConnection that hands its events back to this component.</summary>
 		private class Link : SocketConnection
@@ -239,6 +239,22 @@ namespace PowerShellServer.core
 			while ((count = stream.Read(chunk, 0, chunk.Length)) != -1)
 			{
 				WriteRawCount(chunk, 0, count, 1);
+			}
+		}
+
+		/// <summary>Drops the connection (a secure channel that aborts).</summary>
+		public void Disconnect()
+		{
+			ConnectInternal(false, true);
+		}
+
+		/// <summary>End of a secure channel's handshake: a failed one is kept as the error and drops the connection.</summary>
+		public virtual void OnSslNegotiated(ServerException error)
+		{
+			if (error != null)
+			{
+				SetError(error);
+				Disconnect();
 			}
 		}
 

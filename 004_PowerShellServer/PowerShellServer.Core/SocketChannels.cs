@@ -15,6 +15,8 @@ namespace PowerShellServer.core
 		void OnAbort(ServerException exception);
 
 		void OnIdle();
+
+		void FinishFilter(bool closeConnection);
 	}
 
 	/// <summary>
@@ -23,16 +25,16 @@ namespace PowerShellServer.core
 	/// </summary>
 	internal interface ISecureChannel
 	{
-		void bb(ISocketChannel channel);
+		void Connect(ISocketChannel channel);
 
-		bool bc();
+		bool HasBufferedData();
 
-		int bd(byte[] buffer, int offset, int count);
+		int ReadDecrypted(byte[] buffer, int offset, int count);
 
-		void be(byte[] buffer, int offset, int count);
+		void ReceiveEncrypted(byte[] buffer, int offset, int count);
 
-		void bf(byte[] buffer, int offset, int count, int priority);
+		void SendData(byte[] buffer, int offset, int count, int priority);
 
-		void bg();
+		void TryShutdown();
 	}
 }

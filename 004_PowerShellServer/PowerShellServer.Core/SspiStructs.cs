@@ -50,13 +50,13 @@ namespace PowerShellServer.core
     [StructLayout(LayoutKind.Sequential)]
     internal struct ConnectionInfo
     {
-        internal int Protocol;
-        internal int Cipher;
-        internal int CipherStrength;
-        internal int Hash;
-        internal int HashStrength;
-        internal int Exchange;
-        internal int ExchangeStrength;
+        internal uint Protocol;
+        internal uint Cipher;
+        internal uint CipherStrength;
+        internal uint Hash;
+        internal uint HashStrength;
+        internal uint Exchange;
+        internal uint ExchangeStrength;
     }
 
     /// <summary>sspi.h SecPkgContext_StreamSizes.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Management.Automation;
 using System.Net.Sockets;
 using System.Drawing;
 using System.Security.Cryptography;
@@ -7,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Windows.Forms;
-using Microsoft.VisualBasic.Devices;
 using Microsoft.Win32;
 
 namespace PowerShellServer.core
@@ -233,7 +231,7 @@ namespace PowerShellServer.core
 			{
 				SendShutdown();
 
-				channel.SetRemoteClosed(true);
+				channel.FinishFilter(true);
 			}
 
 			return count;
@@ -311,7 +309,7 @@ namespace PowerShellServer.core
 
 			if (remoteClosed && bufferedCount == 0)
 			{
-				channel.SetRemoteClosed(true);
+				channel.FinishFilter(true);
 			}
 		}
 

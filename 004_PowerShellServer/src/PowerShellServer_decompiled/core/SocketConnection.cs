@@ -1588,7 +1588,7 @@ namespace PowerShellServer.core
 			filterPending = !receiveReady;
 			filterStopped = false;
 			filter = channel;
-			filter.bb(this);
+			filter.Connect(this);
 			if (receiveReady)
 			{
 				pumping = false;
@@ -1606,7 +1606,7 @@ namespace PowerShellServer.core
 				{
 					if (closeOnComplete)
 					{
-						filter.bg();
+						filter.TryShutdown();
 					}
 					else
 					{
@@ -1643,9 +1643,9 @@ namespace PowerShellServer.core
 			int offset = writeIndex;
 			if (filter != null)
 			{
-				if (filter.bc())
+				if (filter.HasBufferedData())
 				{
-					int read = filter.bd(buffer, offset, count);
+					int read = filter.ReadDecrypted(buffer, offset, count);
 					session.RecordOutputRange(1, buffer, offset, read);
 					writeIndex = AdvanceIndex(writeIndex, read);
 					receiveReady = true;
@@ -1727,12 +1727,12 @@ namespace PowerShellServer.core
 					{
 						if (filterPending)
 						{
-							filter.be(receiveBuffer, readIndex, count);
+							filter.ReceiveEncrypted(receiveBuffer, readIndex, count);
 							filterPending = false;
 						}
 						else
 						{
-							filter.be(filterBuffer, 0, count);
+							filter.ReceiveEncrypted(filterBuffer, 0, count);
 						}
 						count = 0;
 					}
@@ -1778,7 +1778,7 @@ namespace PowerShellServer.core
 				{
 					if (state != 0 && state != 2)
 					{
-						filter.bg();
+						filter.TryShutdown();
 					}
 					filter = null;
 					filterBuffer = null;
@@ -1902,7 +1902,7 @@ namespace PowerShellServer.core
 			session.RecordOutputRange(0, data, offset, length);
 			if (filter != null)
 			{
-				filter.bf(data, offset, length, priority);
+				filter.SendData(data, offset, length, priority);
 			}
 			else
 			{
