@@ -8,7 +8,7 @@ namespace PowerShellServer.core
     internal unsafe struct ProcessInfoBlock
     {
         internal int a;
-        internal int b;
+        internal uint b;
         internal int c;
         internal int d;
         internal void* e;
