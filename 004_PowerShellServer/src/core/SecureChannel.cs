@@ -171,7 +171,7 @@ namespace PowerShellServer.core
 				{
 					try
 					{
-						credentials = PowerShellServer.core.CredentialFactory.AcquireCredentials(securityFlags,
+						credentials = PowerShellServer.core.CertificateUtilities.AcquireCredentials(securityFlags,
 							isClient, verifyPeer, credentialFlag, credentialOptions, serviceName, credentialName,
 							certificate == null ?
 								IntPtr.Zero :
@@ -336,7 +336,7 @@ namespace PowerShellServer.core
 
 						try
 						{
-							length = SchannelApi.EncryptMessage(sendBuffer, headerSize, trailerSize, chunk, context);
+							length = SspiBufferHelper.EncryptBuffers(sendBuffer, headerSize, trailerSize, chunk, context);
 						}
 						catch (CertificateException ex)
 						{
@@ -383,7 +383,7 @@ namespace PowerShellServer.core
 			flags |= 16384u;
 			flags |= 32768u;
 
-			int status = SchannelApi.InitializeContext(
+			int status = SspiBufferHelper.InitializeContextCore(
 				credentials,
 				targetHost,
 				flags,
@@ -393,7 +393,7 @@ namespace PowerShellServer.core
 				ref token);
 
 			if (status == SEC_I_CONTINUE_NEEDED && token.Size != 0 &&
-				SchannelApi.GetBufferPointer(token) != IntPtr.Zero)
+				SspiBufferHelper.GetBufferPointer(token) != IntPtr.Zero)
 			{
 				try
 				{
@@ -409,7 +409,7 @@ namespace PowerShellServer.core
 				}
 				finally
 				{
-					SchannelApi.FreeBuffer(token);
+					SspiBufferHelper.FreeBuffer(token);
 				}
 			}
 		}
@@ -438,7 +438,7 @@ namespace PowerShellServer.core
 				flags |= 2u;
 			}
 
-			status = SchannelApi.ContinueHandshake(receiveBuffer, buffers, flags,
+			status = SspiBufferHelper.ProcessMessage(receiveBuffer, buffers, flags,
 				credentials, isServer,
 				bufferedCount, decryptedCount,
 				ref token, ref context, ref contextAttributes,
@@ -448,7 +448,7 @@ namespace PowerShellServer.core
 				(status < 0 && (contextAttributes & 16384u) != 0))
 			{
 				if (token.Size != 0 &&
-					SchannelApi.GetBufferPointer(token) != IntPtr.Zero)
+					SspiBufferHelper.GetBufferPointer(token) != IntPtr.Zero)
 				{
 					try
 					{
@@ -459,7 +459,7 @@ namespace PowerShellServer.core
 					}
 					finally
 					{
-						SchannelApi.FreeBuffer(token);
+						SspiBufferHelper.FreeBuffer(token);
 					}
 				}
 			}
@@ -472,7 +472,7 @@ namespace PowerShellServer.core
 			{
 				string message = string.Format(
 					"Error during handshake: {0}",
-					NativeError.GetMessage(status));
+					NativeMethods.GetErrorMessage(status));
 
 				inHandshake = false;
 
@@ -483,7 +483,7 @@ namespace PowerShellServer.core
 
 			bufferedCount = decryptedCount;
 
-			SchannelApi.HandleExtraData(receiveBuffer, buffers, ref bufferedCount);
+			SspiBufferHelper.CopyTrailerBuffer(receiveBuffer, buffers, ref bufferedCount);
 
 			if (status == 0)
 			{
@@ -497,7 +497,7 @@ namespace PowerShellServer.core
 
 					try
 					{
-						int result = SchannelApi.QueryRemoteCertificate(context, ref remoteCertificate);
+						int result = SspiBufferHelper.QueryConnectionHandle(context, ref remoteCertificate);
 
 						if (result != 0)
 						{
@@ -594,7 +594,7 @@ namespace PowerShellServer.core
 		private bool DecryptData()
 		{
 			BufferInfo[] buffers = new BufferInfo[4];
-			int status = SchannelApi.DecryptMessage(buffers, context, receiveBuffer, decryptedCount, bufferedCount);
+			int status = SspiBufferHelper.DecryptBuffers(buffers, context, receiveBuffer, decryptedCount, bufferedCount);
 
 			if (status == SEC_E_INCOMPLETE_MESSAGE)
 			{
@@ -640,7 +640,7 @@ namespace PowerShellServer.core
 			}
 			else if (status != 0)
 			{
-				string str = "Error decrypting data: " + NativeError.GetMessage(status);
+				string str = "Error decrypting data: " + NativeMethods.GetErrorMessage(status);
 
 				throw new ServerException(284, str);
 			}
@@ -658,8 +658,8 @@ namespace PowerShellServer.core
 
 			int result = 0;
 
-			subject = PowerShellServer.core.CredentialFactory.GetSubjectName(certificateContext);
-			issuer = PowerShellServer.core.CredentialFactory.GetIssuerName(certificateContext);
+			subject = PowerShellServer.core.CertificateUtilities.GetSubjectName(certificateContext);
+			issuer = PowerShellServer.core.CertificateUtilities.GetIssuerName(certificateContext);
 
 			try
 			{
@@ -677,13 +677,13 @@ namespace PowerShellServer.core
 
 				ProcessInfoBlock policyStatus = new ProcessInfoBlock();
 
-				bool verified = SchannelApi.VerifyChainPolicy(serverName, chain, authType, chainPolicyFlags, ref policyStatus);
+				bool verified = SspiBufferHelper.VerifyCertificateChain(serverName, chain, authType, chainPolicyFlags, ref policyStatus);
 
 				if (!verified)
 				{
 					result = 275;
 
-					string str = "Cannot verify certificate chain: " + NativeError.GetLastErrorMessage();
+					string str = "Cannot verify certificate chain: " + NativeMethods.GetLastErrorMessage();
 
 					Fail(new ServerException(275, str));
 
@@ -816,7 +816,7 @@ namespace PowerShellServer.core
 		private void InitStreamSizes()
 		{
 			SslStreamSizes sizes = new SslStreamSizes();
-			int status = SchannelApi.QueryStreamSizes(context, ref sizes);
+			int status = SspiBufferHelper.QueryStreamSizes(context, ref sizes);
 
 			if (status != 0)
 			{
@@ -866,7 +866,7 @@ namespace PowerShellServer.core
 
 		private void SendToken(BufferInfo token)
 		{
-			byte[] data = SchannelApi.GetBufferBytes(token);
+			byte[] data = SspiBufferHelper.CopyBufferBytes(token);
 
 			if (channel != null)
 			{
@@ -894,7 +894,7 @@ namespace PowerShellServer.core
 			uint contextAttributes = 0u;
 			ulong expiry = 0uL;
 
-			if (SchannelApi.ApplyShutdownToken(ref token, ref context) < 0)
+			if (SspiBufferHelper.ApplySequenceNumber(ref token, ref context) < 0)
 				return;
 
 			uint flags = 4u;
@@ -905,7 +905,7 @@ namespace PowerShellServer.core
 			flags |= 16384u;
 			flags |= 32768u;
 
-			int status = SchannelApi.InitializeContext(credentials,
+			int status = SspiBufferHelper.InitializeContextCore(credentials,
 				targetHost,
 				flags,
 				ref contextAttributes,
@@ -914,7 +914,7 @@ namespace PowerShellServer.core
 				ref token);
 
 			if (status >= 0 &&
-				SchannelApi.GetBufferPointer(token) != IntPtr.Zero &&
+				SspiBufferHelper.GetBufferPointer(token) != IntPtr.Zero &&
 				token.Size != 0)
 			{
 				try
@@ -923,7 +923,7 @@ namespace PowerShellServer.core
 				}
 				finally
 				{
-					SchannelApi.FreeBuffer(token);
+					SspiBufferHelper.FreeBuffer(token);
 				}
 			}
 
@@ -963,7 +963,7 @@ namespace PowerShellServer.core
 		{
 			ConnectionInfo info = new ConnectionInfo();
 
-			if (SchannelApi.QueryConnectionInfo(context, ref info) != 0)
+			if (SspiBufferHelper.QueryConnectionInfo(context, ref info) != 0)
 				return "Connection info not available.";
 
 			string text = "Negotiated SSL parameters:";
