@@ -17,6 +17,12 @@ namespace PowerShellServer.core
 		{
 		}
 
+		internal int Format
+		{
+			get { return format; }
+			set { format = value; }
+		}
+
 		internal void SetFormat(int value)
 		{
 			format = value;
@@ -67,6 +73,24 @@ namespace PowerShellServer.core
 			}
 			encodedData = System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(decodedData,
 				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+		}
+
+		/// <summary>The base64 text of data, in lines (true) or in one line.</summary>
+		internal static byte[] a(byte[] data, bool lineBreaks)
+		{
+			return System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(data,
+				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+		}
+
+		internal void Decode()
+		{
+			Decode(0);
+		}
+
+		/// <summary>The byte of the two hex digits at data[offset].</summary>
+		internal static byte HexToByte(byte[] data, int offset)
+		{
+			return Convert.ToByte(System.Text.Encoding.ASCII.GetString(data, offset, 2), 16);
 		}
 
 		internal void Decode(int mode)

@@ -15,7 +15,7 @@ namespace PowerShellServer.core
 
         internal uint Status
         {
-            get { return b; }
+            get { return (uint)b; }
         }
     }
 

@@ -9,6 +9,10 @@ namespace PowerShellServer.core
 	{
 		internal Stream InnerStream;
 
+		internal SourceStream()
+		{
+		}
+
 		internal SourceStream(Stream stream)
 		{
 			InnerStream = stream;
@@ -37,6 +41,63 @@ namespace PowerShellServer.core
 		internal void ee(byte[] data)
 		{
 			InnerStream.Write(data, 0, data.Length);
+		}
+
+		internal void eh(byte[] data, int offset, int count)
+		{
+			InnerStream.Write(data, offset, count);
+		}
+
+		/// <summary>Reads up to count bytes; -1 at the end of the stream.</summary>
+		internal int eq(byte[] buffer, int offset, int count)
+		{
+			int read = InnerStream.Read(buffer, offset, count);
+			return read == 0 && count > 0 ? -1 : read;
+		}
+
+		/// <summary>Reads up to buffer.Length bytes; -1 at the end of the stream.</summary>
+		internal int cq(byte[] buffer)
+		{
+			return eq(buffer, 0, buffer.Length);
+		}
+
+		internal Stream BaseStream
+		{
+			get { return InnerStream; }
+		}
+
+		/// <summary>Bytes left to read.</summary>
+		internal long GetRemaining()
+		{
+			return InnerStream.Length - InnerStream.Position;
+		}
+
+		/// <summary>Reads up to count bytes; -1 at the end of the stream.</summary>
+		public virtual int Read(byte[] buffer, int offset, int count)
+		{
+			return eq(buffer, offset, count);
+		}
+
+		/// <summary>The next byte; -1 at the end of the stream.</summary>
+		public virtual int ReadByte()
+		{
+			return InnerStream.ReadByte();
+		}
+
+		internal void Write(byte[] data, int offset, int count)
+		{
+			InnerStream.Write(data, offset, count);
+		}
+
+		internal void Write(byte[] data)
+		{
+			InnerStream.Write(data, 0, data.Length);
+		}
+
+		/// <summary>Ends the stream: the callers call it once a transfer is done with it.</summary>
+		public virtual void Flush()
+		{
+			InnerStream.Close();
 		}
 	}
 
@@ -75,6 +136,16 @@ namespace PowerShellServer.core
 		internal bool Exists()
 		{
 			return File.Exists(path) || Directory.Exists(path);
+		}
+
+		internal long GetSize()
+		{
+			return new FileInfo(path).Length;
+		}
+
+		internal void Remove()
+		{
+			File.Delete(path);
 		}
 	}
 }
