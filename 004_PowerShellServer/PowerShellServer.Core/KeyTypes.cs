@@ -93,7 +93,7 @@ namespace PowerShellServer.core
         }
     }
 
-    internal abstract class KeyParameters
+    internal abstract class KeyParameters : KeyBlob
     {
     }
 

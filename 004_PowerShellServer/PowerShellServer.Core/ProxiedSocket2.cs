@@ -243,5 +243,20 @@ namespace PowerShellServer.core
 		public virtual void FireDisconnect(int code, string description)
 		{
 		}
+
+		public virtual void FireLog(string message, int level, string logType, string extra)
+		{
+		}
+
+		/// <summary>Hands the component's events to another listener object.</summary>
+		public virtual void AttachListener(object listener)
+		{
+		}
+
+		/// <summary>The service principal name of a Kerberos login (none set: derived from the host).</summary>
+		public string GetKerberosSpn()
+		{
+			return ConnectionBase.EmptyText;
+		}
 	}
 }

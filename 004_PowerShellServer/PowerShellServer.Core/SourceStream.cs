@@ -19,6 +19,11 @@ namespace PowerShellServer.core
 			return stream.InnerStream;
 		}
 
+		internal static Stream GetStream(SourceStream stream)
+		{
+			return stream.InnerStream;
+		}
+
 		internal virtual long GetLength()
 		{
 			return InnerStream.Length;

@@ -47,6 +47,12 @@ namespace PowerShellServer.core
             return this;
         }
 
+        public TextBuilder AppendBuilder(TextBuilder value)
+        {
+            builder.Append(value.ToText());
+            return this;
+        }
+
         public void Truncate(int length)
         {
             builder.Length = length;

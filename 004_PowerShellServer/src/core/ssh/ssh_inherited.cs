@@ -213,7 +213,7 @@ namespace PowerShellServer.core
         {
             if (option.a("UseNone"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + this.useNoneAuth;
                 }
@@ -221,7 +221,7 @@ namespace PowerShellServer.core
             }
             else if ((option.a("AcceptAnyServerCert")) || (option.a("SSHAcceptAnyServerHostKey")))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return ConnectionBase.EmptyText + this.IsHostKeyTrusted();
                 }
@@ -229,7 +229,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("SSHAcceptServerHostKeyFingerPrint"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return acceptedFingerprint;
                 }
@@ -237,7 +237,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("DoNotRepeatAuthMethods"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + this.doNotRepeatAuthMethods;
                 }
@@ -245,7 +245,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("ClientSSHVersion"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return this.GetLocalVersionString();
                 }
@@ -253,7 +253,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("KerberosRealm"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return kerberosRealm;
                 }
@@ -261,7 +261,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("KerberosDelegation"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + this.kerberosDelegation;
                 }
@@ -269,7 +269,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("GSSAPIMechanisms"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + this.GetGssapiMechanisms();
                 }
@@ -277,7 +277,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("KerberosCacheCredentials"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + GssapiContext.c();
                 }
@@ -285,7 +285,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("KerberosCacheExpiration"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + GssapiContext.a();
                 }
@@ -297,7 +297,7 @@ namespace PowerShellServer.core
             }
             else if (option.a("PreferredDHGroupBits"))
             {
-                if (!option.b())
+                if (option.b())
                 {
                     return "" + this.MinGroupBits;
                 }
@@ -486,7 +486,7 @@ namespace PowerShellServer.core
         {
             base.ProcessKexInit(packet);
 
-            if (AlgorithmNames.f(box))
+            if (AlgorithmNames.f(KeyExchangeAlgorithm))
             {
                 // Request group keys from the server.
                 SendDhGroupRequest();
@@ -523,7 +523,7 @@ namespace PowerShellServer.core
 
             try
             {
-                if (box.Equals(AlgorithmNames.b2))
+                if (KeyExchangeAlgorithm.Equals(AlgorithmNames.b2))
                 {
                     ExchangeHashAlgorithm = CryptoHelper.c("SHA256");
                 }
@@ -564,8 +564,8 @@ namespace PowerShellServer.core
 
                 if (trustedHostKey != null)
                 {
-                    KeyBlob trustedKey = trustedHostKey.ap();
-                    KeyBlob receivedKey = serverHostKey.ap();
+                    KeyBlob trustedKey = (KeyBlob)trustedHostKey.ap();
+                    KeyBlob receivedKey = (KeyBlob)serverHostKey.ap();
                     if ((trustedKey != null) && (receivedKey != null))
                     {
                         accepted[0] = trustedKey.Equals(receivedKey);
@@ -608,8 +608,8 @@ namespace PowerShellServer.core
 
                 Certificate renewedHostKey = new Certificate(10, hostKey, "", "");
 
-                KeyBlob returnedKey = renewedHostKey.ap();
-                KeyBlob serverKey = serverHostKey.ap();
+                KeyBlob returnedKey = (KeyBlob)renewedHostKey.ap();
+                KeyBlob serverKey = (KeyBlob)serverHostKey.ap();
                 bool matches = false;
 
                 if ((returnedKey != null) && (serverKey != null))
@@ -737,7 +737,7 @@ namespace PowerShellServer.core
                     }
                     while ((SshTransport.ReadMessageType(reply) != 52) && (SshTransport.ReadMessageType(reply) != 51));
                 }
-                else if (ByteUtilities.a(methods, "publickey") && (GetKeySize() != 0) && !attempted[3])
+                else if ((System.Array.IndexOf(methods, "publickey") >= 0) && (GetKeySize() != 0) && !attempted[3])
                 {
                     method = "Public key";
                     LogMessage("Attempting public key authentication.");
@@ -794,7 +794,7 @@ namespace PowerShellServer.core
                         attempted[3] = true;
                     }
                 }
-                else if (ByteUtilities.a(methods, "gssapi-with-mic") && (GetAuthMode() == 5) && !attempted[5])
+                else if ((System.Array.IndexOf(methods, "gssapi-with-mic") >= 0) && (GetAuthMode() == 5) && !attempted[5])
                 {
                     method = "GSS-API with MIC";
                     LogMessage("Attempting GSS-API with MIC authentication.");
@@ -928,7 +928,7 @@ namespace PowerShellServer.core
                         attempted[5] = true;
                     }
                 }
-                else if (ByteUtilities.a(methods, "password") && (password != null) && (password.Length > 0) && !attempted[2])
+                else if ((System.Array.IndexOf(methods, "password") >= 0) && (password != null) && (password.Length > 0) && !attempted[2])
                 {
                     method = "Password";
                     LogMessage("Attempting password authentication.");
@@ -975,7 +975,7 @@ namespace PowerShellServer.core
                         attempted[2] = true;
                     }
                 }
-                else if (ByteUtilities.a(methods, "keyboard-interactive") && !attempted[4])
+                else if ((System.Array.IndexOf(methods, "keyboard-interactive") >= 0) && !attempted[4])
                 {
                     method = "Keyboard-Interactive";
                     LogMessage("Attempting keyboard-interactive authentication.");
@@ -1143,7 +1143,7 @@ namespace PowerShellServer.core
 
         private bool HandleKeyExchangeMessage(ByteWriter packet)
         {
-            if (AlgorithmNames.f(box))
+            if (AlgorithmNames.f(KeyExchangeAlgorithm))
             {
                 switch (SshTransport.ReadMessageType(packet))
                 {

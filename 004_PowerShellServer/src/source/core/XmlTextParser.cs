@@ -1850,25 +1850,25 @@ namespace PowerShellServer.core {
 
         public virtual void OnEntity(string value) {
             if (this.handler != null) {
-                this.handler.OnCharacters(TextCodec.GetBytes(value, this.GetCharset()));
+                this.handler.OnRawData(TextCodec.GetBytes(value, this.GetCharset()));
             }
         }
 
         public virtual void OnAttribute(string prefix, string uri) {
             if (this.handler != null) {
-                this.handler.OnStartPrefixMapping(prefix, uri);
+                this.handler.OnResponse(prefix, uri);
             }
         }
 
         public virtual void OnStartElement(string value) {
             if (this.handler != null) {
-                this.handler.OnEndPrefixMapping(value);
+                this.handler.OnStatus(value);
             }
         }
 
         public virtual void OnComment(string value) {
             if (this.handler != null) {
-                this.handler.OnIgnorableWhitespace(value);
+                this.handler.OnMessage(value);
             }
         }
 
@@ -1878,7 +1878,7 @@ namespace PowerShellServer.core {
                 string[] buffer = new string[1];
                 buffer[0] = value.ToText();
                 values = buffer;
-                this.handler.OnEvalEntity(name, values);
+                this.handler.OnListing(name, values);
                 value.Truncate(0);
                 value.AppendString(values[0]);
             }
@@ -1886,43 +1886,43 @@ namespace PowerShellServer.core {
 
         public virtual void OnStartElementWithPrefix(string namespaceUri, string localName, string qualifiedName, bool isEmpty) {
             if (this.handler != null) {
-                this.handler.OnStartElement(namespaceUri, localName, qualifiedName, isEmpty);
+                this.handler.DispatchReply(namespaceUri, localName, qualifiedName, isEmpty);
             }
         }
 
         public virtual void OnEndElementWithPrefix(string namespaceUri, string localName, string qualifiedName, bool isEmpty) {
             if (this.handler != null) {
-                this.handler.OnEndElement(namespaceUri, localName, qualifiedName, isEmpty);
+                this.handler.HandleReply(namespaceUri, localName, qualifiedName, isEmpty);
             }
         }
 
         public virtual void OnDeclaration(string value) {
             if (this.handler != null) {
-                this.handler.OnMeta(value);
+                this.handler.OnDirectory(value);
             }
         }
 
         public virtual void OnProcessingInstruction(string value) {
             if (this.handler != null) {
-                this.handler.OnComment(value);
+                this.handler.OnError(value);
             }
         }
 
         public virtual void OnAttributeWithValue(string sectionId, string value) {
             if (this.handler != null) {
-                this.handler.OnSpecialSection(sectionId, value);
+                this.handler.OnNotice(sectionId, value);
             }
         }
 
         public virtual void OnDocType(string value) {
             if (this.handler != null) {
-                this.handler.OnDocumentType(value);
+                this.handler.OnProgress(value);
             }
         }
 
         public override void Report(int code, string message) {
             if (this.handler != null) {
-                this.handler.OnError(code, message);
+                this.handler.Report(code, message);
             }
         }
     }
