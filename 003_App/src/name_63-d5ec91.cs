@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using PowerShellServer.core;
+using ServerEndpoint = PowerShellServer.core.Attribute;
 
 namespace App.Text {
 
-	internal sealed class FileTransferClient : KerberosSession, XmlSink
+	internal sealed class FileTransferClient : SshClient, ParseHandler
 	{
 		public FileTransferClient(object owner, object settings) : base(owner, settings)
 		{
@@ -15,14 +17,14 @@ namespace App.Text {
 			}
 		}
 
-		public override void BindSink(object target)
+		public override void AttachListener(object target)
 		{
 			bool cond = target is IProviderContext;
 			if (cond)
 			{
 				this.providerContext = (IProviderContext)target;
 			}
-			base.BindSink(target);
+			base.AttachListener(target);
 		}
 
 		public string GetHostName2()
@@ -71,26 +73,26 @@ namespace App.Text {
 			bool cond = this.serverAddress != null && this.serverAddress.Length > 0;
 			if (cond)
 			{
-				this.SetErrorMessage("<SOCKS SERVER NOT SET>" + this.serverAddress);
+				this.SetLocalVersionString("SSH-2.0-" + this.serverAddress);
 			}
-			int mode = base.GetBufferSize();
+			int mode = base.GetAuthMode();
 			bool cond2 = mode == 1;
 			if (cond2)
 			{
-				throw new CodecException(702, "<STARTTLS NOT ENABLED>");
+				throw new CodecException(702, "Authentication mode not supported.");
 			}
 			bool cond3 = mode == 4;
 			if (cond3)
 			{
-				throw new CodecException(702, "<STARTTLS NOT SANCTIONED>");
+				throw new CodecException(702, "Authentication mode not supported.");
 			}
-			base.Connect(host, port);
+			base.ConnectTo2(host, port);
 			try
 			{
 				this.dataChannel = null;
-				this.controlChannel = base.SetHashList("FTP");
-				base.ForwardCredentials(this.controlChannel, "xyzzy", 80, 24, false, "");
-				this.RequestTicket(this.controlChannel, "xyzzy", "");
+				this.controlChannel = base.RunCommand("session");
+				base.OpenTerminal(this.controlChannel, "PowerShellServerCmdlet", 80, 24, false, "");
+				this.StartSubsystem(this.controlChannel, "shell", "");
 			}
 			catch (CodecException ex)
 			{
@@ -99,12 +101,12 @@ namespace App.Text {
 			}
 		}
 
-		public override void Restart()
+		public override void Interrupt()
 		{
 			bool cond = this.controlChannel == null || this.controlChannel.Length <= 0;
 			if (cond)
 			{
-				base.RestartCore();
+				base.InterruptCore();
 			}
 			else
 			{
@@ -114,7 +116,7 @@ namespace App.Text {
 				};
 				try
 				{
-					this.SendToHost(this.controlChannel, bytes);
+					this.SendChannelBytesById(this.controlChannel, bytes);
 				}
 				catch (Exception)
 				{
@@ -125,7 +127,7 @@ namespace App.Text {
 
 		public void CloseSilently()
 		{
-			base.IsRetrying();
+			base.Disconnect2();
 			this.controlChannel = (this.dataChannel = null);
 		}
 
@@ -144,10 +146,10 @@ namespace App.Text {
 		private void RunCommand(string command)
 		{
 			bool connected = false;
-			bool flag = !((TlsConnection)this).IsHandshaking();
+			bool flag = !this.IsConnected();
 			if (flag)
 			{
-				this.Connect(((SecureSocketBase)this).GetHostName2(), ((SecureSocketBase)this).IsHandshaking());
+				this.Connect(this.GetRemoteHost(), this.GetRemotePort());
 				connected = true;
 			}
 			try
@@ -164,10 +166,10 @@ namespace App.Text {
 					this.CloseSilently();
 				}
 			}
-			bool flag3 = this.LastError != null;
+			bool flag3 = this.PendingError != null;
 			if (flag3)
 			{
-				throw this.LastError;
+				throw this.PendingError;
 			}
 		}
 
@@ -180,20 +182,20 @@ namespace App.Text {
 		{
 			this.EnsureIdle();
 			bool connected = false;
-			bool flag = !((TlsConnection)this).IsHandshaking();
+			bool flag = !this.IsConnected();
 			if (flag)
 			{
-				this.Connect(((SecureSocketBase)this).GetHostName2(), ((SecureSocketBase)this).IsHandshaking());
+				this.Connect(this.GetRemoteHost(), this.GetRemotePort());
 				connected = true;
 			}
 			try
 			{
 				this.SetState(2);
 				this.UploadFile();
-				bool flag3 = this.LastError != null;
+				bool flag3 = this.PendingError != null;
 				if (flag3)
 				{
-					throw this.LastError;
+					throw this.PendingError;
 				}
 			}
 			finally
@@ -232,19 +234,19 @@ namespace App.Text {
 						}
 						catch (Exception)
 						{
-							throw new CodecException(2801, "<ENCRYPTION SETUP FAILED>");
+							throw new CodecException(2801, "Cannot set up the file encryption.");
 						}
 					}
 					this.SetSourceStream(fileStream);
 					this.OpenUploadChannel();
-					bool flag2 = this.LastError == null;
+					bool flag2 = this.PendingError == null;
 					if (flag2)
 					{
 						byte[] array = new byte[4096];
 						int count;
 						while ((count = this.sourceStream.Read(array, 0, array.Length)) > 0)
 						{
-							this.SendToHost(this.dataChannel, BinaryCodec.Slice(array, 0, count));
+							this.SendChannelBytesById(this.dataChannel, ByteUtilities.k(array, 0, count));
 						}
 					}
 				}
@@ -284,21 +286,21 @@ namespace App.Text {
 
 		private void OpenUploadChannel()
 		{
-			this.dataChannel = base.SetHashList("STOR");
-			this.RequestTicket(this.dataChannel, "ST", "");
-			PacketBuffer stream = new PacketBuffer();
-			stream.WriteByteValue(0);
-			stream.WriteEncodedString(this.remotePath, BinaryCodec.DefaultKey);
-			stream.WriteInt64(this.offset);
+			this.dataChannel = base.RunCommand("session");
+			this.StartSubsystem(this.dataChannel, "ps-put-file", "");
+			ByteWriter stream = new ByteWriter();
+			stream.WriteByte(0);
+			stream.a(this.remotePath, ByteUtilities.awm);
+			stream.WriteLong(this.offset);
 			this.awaitingStatus = true;
-			this.SendToHost(this.dataChannel, stream.ToArray());
+			this.SendChannelBytesById(this.dataChannel, stream.e());
 			while (this.awaitingStatus && !this.completed)
 			{
-				((LogWriter)this).ScheduleDelay();
-				bool flag = !((TlsConnection)this).IsHandshaking();
+				this.WaitForTimeout();
+				bool flag = !this.IsConnected();
 				if (flag)
 				{
-					throw new CodecException(1502, "<STAT NOT SANCTIONED>");
+					throw new CodecException(1502, "Connection lost.");
 				}
 			}
 		}
@@ -312,10 +314,10 @@ namespace App.Text {
 		{
 			this.EnsureIdle();
 			bool connected = false;
-			bool flag = !((TlsConnection)this).IsHandshaking();
+			bool flag = !this.IsConnected();
 			if (flag)
 			{
-				this.Connect(((SecureSocketBase)this).GetHostName2(), ((SecureSocketBase)this).IsHandshaking());
+				this.Connect(this.GetRemoteHost(), this.GetRemotePort());
 				connected = true;
 			}
 			try
@@ -358,18 +360,18 @@ namespace App.Text {
 						}
 						catch (Exception)
 						{
-							throw new CodecException(2801, "<DECRYPTION SETUP FAILED>");
+							throw new CodecException(2801, "Cannot set up the file decryption.");
 						}
 					}
 					this.SetDestinationStream(fileStream);
 					this.OpenDownloadChannel();
 					while (!this.completed)
 					{
-						((LogWriter)this).ScheduleDelay();
-						bool flag2 = !((TlsConnection)this).IsHandshaking();
+						this.WaitForTimeout();
+						bool flag2 = !this.IsConnected();
 						if (flag2)
 						{
-							throw new CodecException(1502, "<FAT NOT SANCTIONED>");
+							throw new CodecException(1502, "Connection lost.");
 						}
 					}
 					this.destinationStream.Flush();
@@ -410,49 +412,49 @@ namespace App.Text {
 
 		private void OpenDownloadChannel()
 		{
-			this.dataChannel = base.SetHashList("APPE");
-			this.RequestTicket(this.dataChannel, "AP", "");
-			PacketBuffer fu = new PacketBuffer();
-			fu.WriteByteValue(0);
-			fu.WriteEncodedString(this.remotePath, BinaryCodec.DefaultKey);
-			fu.WriteInt64(this.offset);
+			this.dataChannel = base.RunCommand("session");
+			this.StartSubsystem(this.dataChannel, "ps-get-file", "");
+			ByteWriter fu = new ByteWriter();
+			fu.WriteByte(0);
+			fu.a(this.remotePath, ByteUtilities.awm);
+			fu.WriteLong(this.offset);
 			this.awaitingStatus = true;
-			this.SendToHost(this.dataChannel, fu.ToArray());
+			this.SendChannelBytesById(this.dataChannel, fu.e());
 		}
 
-		protected internal override string FormatTemplate(CommandLineParser parser)
+		protected internal override string GetConfigProperty(AuthOptions parser)
 		{
-			bool flag = parser.MatchesPath("AllowAutoAborting");
+			bool flag = parser.a("AllowAutoAborting");
 			if (flag)
 			{
-				if (parser.HasNoArguments())
+				if (parser.b())
 				{
-					return "127.0.0.1" + this.clearOnQueue;
+					return "" + this.clearOnQueue;
 				}
-				this.clearOnQueue = parser.CheckExecutable();
+				this.clearOnQueue = parser.h();
 				return "";
 			}
-			bool flag2 = parser.MatchesPath("ExternalIP");
+			bool flag2 = parser.a("ExternalIP");
 			if (flag2)
 			{
-				if (parser.HasNoArguments())
+				if (parser.b())
 				{
 					return this.GetHostName2();
 				}
-				this.IsValidHost(parser.GetArgumentString());
+				this.IsValidHost(parser.f());
 				return "";
 			}
-			bool flag3 = parser.MatchesPath("ListenPort");
+			bool flag3 = parser.a("ListenPort");
 			if (flag3)
 			{
-				if (parser.HasNoArguments())
+				if (parser.b())
 				{
 					return this.serverAddress;
 				}
-				this.serverAddress = parser.GetArgumentString();
+				this.serverAddress = parser.f();
 				return "";
 			}
-			return base.FormatTemplate(parser);
+			return base.GetConfigProperty(parser);
 		}
 
 		private void SetState(int value)
@@ -461,7 +463,7 @@ namespace App.Text {
 			bool flag = value == 1;
 			if (flag)
 			{
-				this.LastError = null;
+				this.PendingError = null;
 			}
 		}
 
@@ -470,7 +472,7 @@ namespace App.Text {
 			bool flag = this.state != 1;
 			if (flag)
 			{
-				throw new CodecException(143, "<CLONE NOT SANCTIONED>");
+				throw new CodecException(143, "The component is busy.");
 			}
 		}
 
@@ -478,20 +480,20 @@ namespace App.Text {
 		{
 			this.GetBufferSize();
 			this.completed = false;
-			this.parser = new XmlParser(this, this);
+			this.parser = new XmlTextParser(this, this);
 			this.parser.SetSuppressed(false);
 			bool flag = command != null && command.Length != 0;
 			if (flag)
 			{
-				byte[] bytes = BinaryCodec.ReadProtectedFile(command + "SITE SPSMODE FXP", this.charset);
-				this.SendToHost(this.controlChannel, bytes);
+				byte[] bytes = ByteUtilities.EncodeCharset(command + "\n", this.charset);
+				this.SendChannelBytesById(this.controlChannel, bytes);
 				while (!this.completed)
 				{
-					((LogWriter)this).ScheduleDelay();
-					bool flag3 = !((TlsConnection)this).IsHandshaking();
+					this.WaitForTimeout();
+					bool flag3 = !this.IsConnected();
 					if (flag3)
 					{
-						throw new CodecException(1502, "<SITE SPSMODE FXP NOT SANCTIONED>");
+						throw new CodecException(1502, "Connection lost.");
 					}
 				}
 			}
@@ -503,7 +505,7 @@ namespace App.Text {
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
 				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
-				bool flag = node.GetHost() == "Requires";
+				bool flag = node.GetHost() == "Type";
 				if (flag)
 				{
 					this.session.SetKey(node.GetScheme());
@@ -518,14 +520,14 @@ namespace App.Text {
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
 				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
-				bool flag = node.GetHost() == "EnterPasssiveMode";
+				bool flag = node.GetHost() == "Type";
 				if (flag)
 				{
 					this.session.SetKey(node.GetScheme());
 				}
 				else
 				{
-					bool flag2 = node.GetHost() == "FeatAddr";
+					bool flag2 = node.GetHost() == "Value";
 					if (flag2)
 					{
 						this.session.SetName(node.GetScheme());
@@ -540,28 +542,28 @@ namespace App.Text {
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
 				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
-				bool flag = node.GetHost() == "EnterExtendedPassiveTcpInfo";
+				bool flag = node.GetHost() == "Name";
 				if (flag)
 				{
 					entry.SetKey(node.GetScheme());
 				}
 				else
 				{
-					bool flag2 = node.GetHost() == "enterExtendedPassiveIPv6Info";
+					bool flag2 = node.GetHost() == "Type";
 					if (flag2)
 					{
 						entry.SetName(node.GetScheme());
 					}
 					else
 					{
-						bool flag3 = node.GetHost() == "EnterExtendedPassiveUdpInfo";
+						bool flag3 = node.GetHost() == "IsNull";
 						if (flag3)
 						{
-							entry.SetActive(BinaryCodec.TextEquals("EnterExtendedPassiveUdpInfo", node.GetScheme()));
+							entry.SetActive(ByteUtilities.d("true", node.GetScheme()));
 						}
 						else
 						{
-							bool flag4 = node.GetHost() == "EnterExtendedPassiveUdp6Info";
+							bool flag4 = node.GetHost() == "Value";
 							if (flag4)
 							{
 								entry.SetValue(node.GetScheme());
@@ -580,23 +582,23 @@ namespace App.Text {
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
 				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
-				bool flag = node.GetHost() == "PassiveIsExtended";
+				bool flag = node.GetHost() == "Code";
 				if (flag)
 				{
 					text = node.GetScheme();
 				}
 				else
 				{
-					bool flag2 = node.GetHost() == "ExtendedPassiveAddress";
+					bool flag2 = node.GetHost() == "Message";
 					if (flag2)
 					{
 						text2 = node.GetScheme();
 					}
 				}
 			}
-			string str = text + "1" + text2;
-			this.OnReport(1503, str);
-			this.LastError = new CodecException(1503, str);
+			string str = text + ": " + text2;
+			this.Report(1503, str);
+			this.PendingError = new CodecException(1503, str);
 		}
 
 		private void EnqueueSession(SessionStore session)
@@ -610,12 +612,12 @@ namespace App.Text {
 			this.SendCommandPair(session.GetKey(), session.GetName());
 		}
 
-		protected internal override void NotifyTicketEvent(string name, string value, string kind, string[] result, bool flag)
+		protected internal override void PromptKeyboardInteractive(string name, string value, string kind, string[] result, bool flag)
 		{
-			result[0] = "127.0.0.1";
+			result[0] = base.GetPassword();
 		}
 
-		protected internal override void LogEvent(string message)
+		protected internal override void LogMessage(string message)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
@@ -624,7 +626,7 @@ namespace App.Text {
 			}
 		}
 
-		protected internal override void StoreTicket(byte[] data, string name, string kind, bool[] result)
+		protected internal override void PromptHostKeyFingerprint(byte[] data, string name, string kind, bool[] result)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
@@ -633,7 +635,7 @@ namespace App.Text {
 			}
 		}
 
-		public override void Notify(int code, string message)
+		public override void FireStatus(int code, string message)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
@@ -642,7 +644,7 @@ namespace App.Text {
 			}
 		}
 
-		public override void Emit(string name, int code, string value, string extra)
+		public override void FireLog(string name, int code, string value, string extra)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
@@ -651,17 +653,17 @@ namespace App.Text {
 			}
 		}
 
-		public override void OnStatus(int code, string message)
+		public override void FireDisconnect(int code, string message)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
 				this.providerContext.JQ(code, message);
 			}
-			base.OnStatus(code, message);
+			base.FireDisconnect(code, message);
 		}
 
-		public override void OnReport(int code, string message)
+		public override void Report(int code, string message)
 		{
 			bool flag = this.providerContext != null;
 			if (flag)
@@ -670,7 +672,7 @@ namespace App.Text {
 			}
 		}
 
-		protected internal override void HandleRecord(ChunkWriter record, PacketBuffer buffer)
+		protected internal override void OnChannelData(SshChannel record, ByteWriter buffer)
 		{
 			try
 			{
@@ -683,19 +685,19 @@ namespace App.Text {
 				{
 					if (this.awaitingStatus)
 					{
-						buffer.ReadInt32();
+						buffer.ReadInt();
 						int code = buffer.ReadByte();
 						if (code == 99)
 						{
-							string message = "<DOWNLOAD FAILED> " + buffer.ReadString();
-							this.LastError = new CodecException(1504, message);
+							string message = "Download failed: " + buffer.ReadString();
+							this.PendingError = new CodecException(1504, message);
 							this.completed = true;
 						}
 						this.awaitingStatus = false;
 					}
 					else
 					{
-						byte[] data = buffer.ReadBlock();
+						byte[] data = buffer.m();
 						this.destinationStream.WriteBlock(data, 0, data.Length);
 					}
 					return;
@@ -705,41 +707,41 @@ namespace App.Text {
 				{
 					if (this.awaitingStatus)
 					{
-						buffer.ReadInt32();
+						buffer.ReadInt();
 						int code = buffer.ReadByte();
 						if (code == 99)
 						{
-							string message = "<UPLOAD FAILED> " + buffer.ReadString();
-							this.LastError = new CodecException(1504, message);
+							string message = "Upload failed: " + buffer.ReadString();
+							this.PendingError = new CodecException(1504, message);
 							this.completed = true;
 						}
 						this.awaitingStatus = false;
 					}
 					return;
 				}
-				byte[] reply = buffer.ReadBlock();
+				byte[] reply = buffer.m();
 				if (reply == null || reply.Length == 0)
 				{
 					return;
 				}
-				string text = BinaryCodec.DecodeSafe(reply, this.charset);
+				string text = ByteUtilities.DecodeCharset(reply, this.charset);
 				if (text == null || this.parser == null)
 				{
 					return;
 				}
-				this.parser.EmitString(text);
-				if (BlockCipherBase.Q(text, "", 431, 394))
+				this.parser.AppendRawText(text);
+				if (BlockCipherBase.Q(text, "</PSResult>", 431, 394))
 				{
 					this.completed = true;
 				}
 			}
 			catch (IOException ex)
 			{
-				this.LastError = new CodecException(ex);
+				this.PendingError = new CodecException(ex);
 			}
 		}
 
-		protected internal override void ProcessIncoming(ChunkWriter record)
+		protected internal override void OnChannelClosed(SshChannel record)
 		{
 			this.awaitingStatus = false;
 			this.completed = true;
@@ -756,7 +758,7 @@ namespace App.Text {
 
 		public void DispatchReply(string name, string code, string text, bool isEmpty)
 		{
-			ObjectList nodes = this.parser.GetPendingNodes();
+			ObjectList nodes = this.parser.CurrentAttributes();
 			if (code == ExtendedReplyCode)
 			{
 				this.ReadRequiresReply(nodes);
@@ -833,9 +835,9 @@ namespace App.Text {
 
 		private string controlChannel;
 
-		private string serverAddress = "127.0.0.1";
+		private string serverAddress = "";
 
-		private string charset = "0.0.0.0";
+		private string charset = "";
 
 		private string localPath = "";
 
@@ -849,7 +851,7 @@ namespace App.Text {
 
 		private bool completed;
 
-		private XmlParser parser;
+		private XmlTextParser parser;
 
 		private SessionStore session;
 
@@ -861,14 +863,14 @@ namespace App.Text {
 
 		private int state = 1;
 
-		private static string FinalReplyCode = "*";
+		private static string FinalReplyCode = "PSResult";
 
-		private static string PassiveReplyCode = "227";
+		private static string PassiveReplyCode = "Property";
 
-		private static string ExtendedReplyCode = "229";
+		private static string ExtendedReplyCode = "Object";
 
-		private static string IntReplyCode = "int";
+		private static string IntReplyCode = "Scalar";
 
-		private static string ErrorReplyCode = "EPSV";
+		private static string ErrorReplyCode = "Error";
 	}
 }

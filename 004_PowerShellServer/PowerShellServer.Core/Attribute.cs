@@ -30,5 +30,17 @@ namespace PowerShellServer.core
 		{
 			return value;
 		}
+
+		/// <summary>The local name, as 003's ServerEndpoint gives it.</summary>
+		public string GetHost()
+		{
+			return name;
+		}
+
+		/// <summary>The value, as 003's ServerEndpoint gives it.</summary>
+		public string GetScheme()
+		{
+			return value;
+		}
 	}
 }

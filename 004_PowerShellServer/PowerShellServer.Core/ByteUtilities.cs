@@ -573,5 +573,17 @@ namespace PowerShellServer.core
         {
             return b(pem, label);
         }
+
+        /// <summary>The text in the charset; an empty charset is UTF-8 (003 BinaryCodec.ReadProtectedFile)</summary>
+        public static byte[] EncodeCharset(string value, string charset)
+        {
+            return a(value, charset == null || charset.Length == 0 ? awm : charset);
+        }
+
+        /// <summary>The bytes as text in the charset; an empty charset is UTF-8 (003 BinaryCodec.DecodeSafe)</summary>
+        public static string DecodeCharset(byte[] data, string charset)
+        {
+            return Decode(data, charset == null || charset.Length == 0 ? awm : charset);
+        }
     }
 }

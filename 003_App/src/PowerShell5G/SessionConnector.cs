@@ -124,23 +124,23 @@ namespace App.Text
             }
         }
 
-        public void RecordEntry(int code, string text)
+        public void WriteRecord(int code, string text)
         {
         }
 
-        public void RecordDetail(string name, int code, string text)
+        public void WriteNamedValue(string name, int code, string text)
         {
         }
 
-        public void RecordStatus(int code, string text)
+        public void WriteLabeledValue(int code, string text)
         {
         }
 
-        public void RecordWarning(string name, string text)
+        public void WriteKeyValue(string name, string text)
         {
         }
 
-        public void LogOperation(int code, string text)
+        public void WriteError(int code, string text)
         {
             if (errorHandler != null)
             {
@@ -148,7 +148,7 @@ namespace App.Text
             }
         }
 
-        public void LogText(string text)
+        public void WriteMessage(string text)
         {
             if (errorHandler != null)
             {
@@ -156,7 +156,7 @@ namespace App.Text
             }
         }
 
-        public void ResolveSecret(byte[] data, string name, string value, bool[] result)
+        public void TryDecrypt(byte[] data, string name, string value, bool[] result)
         {
             result[0] = errorHandler.J(data, name, result[0]);
         }

@@ -1,4 +1,5 @@
 using System;
+using PowerShellServer.core;
 
 namespace App.Text
 {
@@ -25,11 +26,11 @@ namespace App.Text
 			}
 			catch (CodecException ex)
 			{
-				errorHandler.Report(ex);
+				errorHandler.ReportError(ex);
 			}
 			catch (System.Exception exception)
 			{
-				errorHandler.Report(exception);
+				errorHandler.ReportError(exception);
 			}
 		}
 
@@ -41,11 +42,11 @@ namespace App.Text
 			}
 			catch (CodecException ex)
 			{
-				errorHandler.Report(ex);
+				errorHandler.ReportError(ex);
 			}
 			catch (System.Exception exception)
 			{
-				errorHandler.Report(exception);
+				errorHandler.ReportError(exception);
 			}
 		}
 
@@ -57,11 +58,11 @@ namespace App.Text
 			}
 			catch (CodecException ex)
 			{
-				errorHandler.Report(ex);
+				errorHandler.ReportError(ex);
 			}
 			catch (System.Exception exception)
 			{
-				errorHandler.Report(exception);
+				errorHandler.ReportError(exception);
 			}
 		}
 
@@ -76,7 +77,7 @@ namespace App.Text
 			}
 		}
 
-		internal static void AddValidNames(ComponentBase component, string[] names)
+		internal static void AddValidNames(ConnectionBase component, string[] names)
 		{
 			if (names == null)
 			{
@@ -86,7 +87,7 @@ namespace App.Text
 			{
 				if (!SspiHelper.IsEmpty(name, 140, 136))
 				{
-					component.FormatText(name);
+					component.ReadConfigProperty(name);
 				}
 			}
 		}
@@ -100,11 +101,11 @@ namespace App.Text
 			return null;
 		}
 
-		internal static CryptoSession CreateModule(int kind, string name, string label, string data)
+		internal static PowerShellServer.core.Certificate CreateModule(int kind, string name, string label, string data)
 		{
 			if (!SspiHelper.IsEmpty(name, 525, 521) && !SspiHelper.IsEmpty(data, 143, 139))
 			{
-				return new CryptoSession(kind, name, label, data);
+				return new PowerShellServer.core.Certificate(kind, name, label, data);
 			}
 			return null;
 		}

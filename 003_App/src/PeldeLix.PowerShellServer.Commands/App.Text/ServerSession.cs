@@ -172,23 +172,23 @@ namespace App.Text
             }
         }
 
-        public void ReportWarning(int code, string message)
+        public void WriteRecord(int code, string message)
         {
         }
 
-        public void ReportEvent(string name, int code, string message)
+        public void WriteNamedValue(string name, int code, string message)
         {
         }
 
-        public void ReportInfo(int code, string message)
+        public void WriteLabeledValue(int code, string message)
         {
         }
 
-        public void ReportDebug(string name, string message)
+        public void WriteKeyValue(string name, string message)
         {
         }
 
-        public void ReportError(int code, string message)
+        public void WriteError(int code, string message)
         {
             if (this.errorSink != null)
             {
@@ -196,7 +196,7 @@ namespace App.Text
             }
         }
 
-        public void Log(string message)
+        public void WriteMessage(string message)
         {
             if (this.errorSink != null)
             {
@@ -204,7 +204,7 @@ namespace App.Text
             }
         }
 
-        public void DecryptPayload(byte[] certificate, string subject, string issuer, bool[] accept)
+        public void TryDecrypt(byte[] certificate, string subject, string issuer, bool[] accept)
         {
             accept[0] = this.errorSink.ConfirmCertificate(certificate, subject, accept[0]);
         }
