@@ -230,7 +230,7 @@ namespace PeldeLix.PowerShellServer.Commands
         {
             PrepareConnection();
             fShell.SetErrorHandler(AsHost());
-            AsHost().Info("Starting " + GetCmdletName() + " (http://www.peldelix.com)");
+            AsHost().SetLocation("Starting " + GetCmdletName() + " (http://www.peldelix.com)");
             fShell.TryStart();
         }
 
@@ -247,7 +247,7 @@ namespace PeldeLix.PowerShellServer.Commands
         protected internal override void OnEndProcessing()
         {
 
-            AsHost().Info("Exiting " + GetCmdletName() + ".");
+            AsHost().SetLocation("Exiting " + GetCmdletName() + ".");
             try
             {
                 fShell.TryStop();
@@ -290,13 +290,13 @@ namespace PeldeLix.PowerShellServer.Commands
 
         internal override object ResolveTarget(string certificate)
         {
-            object Cert = new Certificate(CertStoreTypes.cstPEMKeyBlob, certificate, StringDecryptor.DecryptString3(1537393799), StringDecryptor.DecodeString(1698793363));
+            object Cert = new global::PowerShellServer.core.Certificate(7, certificate, StringDecryptor.DecryptString3(1537393799), StringDecryptor.DecodeString(1698793363));
             return Cert;
         }
 
         internal override object ResolveTarget(byte[] certificate)
         {
-            object Cert = new Certificate(CertStoreTypes.cstSSHPublicKey, certificate, StringDecryptor.DecodeString4(748154502), StringDecryptor.GetText(1768585048));
+            object Cert = new global::PowerShellServer.core.Certificate(10, certificate, StringDecryptor.DecodeString4(748154502), StringDecryptor.GetText(1768585048));
             return Cert;
         }
 

@@ -588,7 +588,7 @@ namespace PeldeLix.PowerShellServer.Commands
 		{
 			_wrapper.SetErrorHandler(AsHost());
 
-			AsHost().a(MessageFormatter.J(StringDecryptor.DecryptString3(1537393680), GetCmdletName(), StringDecryptor.DecryptString2(2062723196), 905, 916));
+			AsHost().SetLocation(MessageFormatter.J(StringDecryptor.DecryptString3(1537393680), GetCmdletName(), StringDecryptor.DecryptString2(2062723196), 905, 916));
 			_wrapper.TryStart();
 		}
 
@@ -607,7 +607,7 @@ namespace PeldeLix.PowerShellServer.Commands
 		// Called by base class. Override to close session.
 		protected internal override void OnEndProcessing()
 		{
-			AsHost().a(MessageFormatter.J(StringDecryptor.DecodeString(1698793340), GetCmdletName(), StringDecryptor.DecodeString3(1452862081), 172, 177));
+			AsHost().SetLocation(MessageFormatter.J(StringDecryptor.DecodeString(1698793340), GetCmdletName(), StringDecryptor.DecodeString3(1452862081), 172, 177));
 			try
 			{
 				_wrapper.TryStop();
@@ -644,12 +644,12 @@ namespace PeldeLix.PowerShellServer.Commands
 
 		internal override object ResolveTarget(string fingerPrint)
 		{
-			return new Certificate(CertStoreTypes.cstPEMKeyBlob, fingerPrint, StringDecryptor.DecodeString3(1452862072), StringDecryptor.DecryptString2(2062723308));
+			return new global::PowerShellServer.core.Certificate(7, fingerPrint, StringDecryptor.DecodeString3(1452862072), StringDecryptor.DecryptString2(2062723308));
 		}
 
 		internal override object ResolveTarget(byte[] bytes)
 		{
-			return new Certificate(CertStoreTypes.cstSSHPublicKey, bytes, StringDecryptor.DecodeString2(838501840), StringDecryptor.Decode(1153487656));
+			return new global::PowerShellServer.core.Certificate(10, bytes, StringDecryptor.DecodeString2(838501840), StringDecryptor.Decode(1153487656));
 		}
 	}
 

@@ -45,7 +45,7 @@ namespace App.Text {
 			{
 				return null;
 			}
-			return (SessionStore)this.pendingSessions.GetElement(this.sessionIndex);
+			return (SessionStore)this.pendingSessions.GetAt(this.sessionIndex);
 		}
 
 		public void SetHostName(string value)
@@ -274,7 +274,7 @@ namespace App.Text {
 				{
 					try
 					{
-						this.CloseSession(this.dataChannel);
+						this.CloseChannelById(this.dataChannel);
 					}
 					catch (Exception)
 					{
@@ -400,7 +400,7 @@ namespace App.Text {
 				{
 					try
 					{
-						this.CloseSession(this.dataChannel);
+						this.CloseChannelById(this.dataChannel);
 					}
 					catch (Exception)
 					{
@@ -481,7 +481,7 @@ namespace App.Text {
 			this.GetBufferSize();
 			this.completed = false;
 			this.parser = new XmlTextParser(this, this);
-			this.parser.SetSuppressed(false);
+			this.parser.SetBuildDom(false);
 			bool flag = command != null && command.Length != 0;
 			if (flag)
 			{
@@ -504,7 +504,7 @@ namespace App.Text {
 			this.session = new SessionStore();
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
-				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
+				ServerEndpoint node = (ServerEndpoint)nodes.GetAt(i);
 				bool flag = node.GetHost() == "Type";
 				if (flag)
 				{
@@ -519,7 +519,7 @@ namespace App.Text {
 			this.session = new SessionStore();
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
-				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
+				ServerEndpoint node = (ServerEndpoint)nodes.GetAt(i);
 				bool flag = node.GetHost() == "Type";
 				if (flag)
 				{
@@ -541,7 +541,7 @@ namespace App.Text {
 			SessionEntry entry = new SessionEntry();
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
-				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
+				ServerEndpoint node = (ServerEndpoint)nodes.GetAt(i);
 				bool flag = node.GetHost() == "Name";
 				if (flag)
 				{
@@ -581,7 +581,7 @@ namespace App.Text {
 			string text2 = "";
 			for (int i = 0; i < nodes.CountItems(); i++)
 			{
-				ServerEndpoint node = (ServerEndpoint)nodes.GetElement(i);
+				ServerEndpoint node = (ServerEndpoint)nodes.GetAt(i);
 				bool flag = node.GetHost() == "Code";
 				if (flag)
 				{
@@ -622,7 +622,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.Xp(message);
+				this.providerContext.WriteMessage(message);
 			}
 		}
 
@@ -631,7 +631,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.p(data, name, kind, result);
+				this.providerContext.TryDecrypt(data, name, kind, result);
 			}
 		}
 
@@ -640,7 +640,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.z(code, message);
+				this.providerContext.WriteRecord(code, message);
 			}
 		}
 
@@ -649,7 +649,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.p(name, code, value);
+				this.providerContext.WriteNamedValue(name, code, value);
 			}
 		}
 
@@ -658,7 +658,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.JQ(code, message);
+				this.providerContext.WriteLabeledValue(code, message);
 			}
 			base.FireDisconnect(code, message);
 		}
@@ -668,7 +668,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.s(code, message);
+				this.providerContext.WriteError(code, message);
 			}
 		}
 
@@ -752,7 +752,7 @@ namespace App.Text {
 			bool flag = this.providerContext != null;
 			if (flag)
 			{
-				this.providerContext.JJ(key, name);
+				this.providerContext.WriteKeyValue(key, name);
 			}
 		}
 

@@ -102,6 +102,19 @@ namespace PowerShellServer.core
 			return Transport.GetLocalHost();
 		}
 
+		/// <summary>The local address to bind to before connecting (LocalHost).</summary>
+		public void SetLocalHost(string value)
+		{
+			Transport.SetLocalHost(value);
+		}
+
+		/// <summary>The firewall (proxy) to connect through: this component connects directly, so one given is refused.</summary>
+		public void SetFirewall(object settings)
+		{
+			if (settings != null)
+				throw new ServerException(1117, "Connecting through a firewall is not supported.");
+		}
+
 		public bool IsConnected()
 		{
 			return Transport.IsConnected();

@@ -12,7 +12,7 @@ namespace App.Text
         public override void SetErrorHandler(ErrorSink handler)
         {
             base.SetErrorHandler(handler);
-            this.settings = ((CommandSettings) handler.Q());
+            this.settings = ((CommandSettings) handler.GetProperties());
             this.client = new FileTransferClient(this, this.syncRoot);
         }
 
@@ -22,11 +22,11 @@ namespace App.Text
             string localIP;
             CredentialHandle handle;
 
-            client.BindSink(this);
-            client.SetRetries(settings.GetTimeout());
+            client.AttachListener(this);
+            client.SetElapsed(settings.GetTimeout());
             SafeRunnerBase.AddValidNames(client, settings.GetConfig());
 
-            if (client != null && client.IsHandshaking())
+            if (client != null && ((PowerShellServer.core.ProxiedSocket2)client).IsConnected())
             {
                 return;
             }
@@ -35,50 +35,50 @@ namespace App.Text
             if (credential != null)
             {
                 handle = new CredentialHandle(credential);
-                client.SetHostName(handle.GetDomainUser());
-                client.SetPrincipalName(handle.ToPlainText());
+                ((PowerShellServer.core.SshClient)client).SetUserName(handle.GetDomainUser());
+                ((PowerShellServer.core.SshClient)client).SetPassword(handle.ToPlainText());
             }
             else if (settings.GetUser() != null && settings.GetPassword() != null)
             {
-                client.SetHostName(settings.GetUser());
-                client.SetPrincipalName(settings.GetPassword());
+                ((PowerShellServer.core.SshClient)client).SetUserName(settings.GetUser());
+                ((PowerShellServer.core.SshClient)client).SetPassword(settings.GetPassword());
             }
 
             localIP = settings.GetLocalIP();
             if (!SspiHelper.IsEmpty(localIP, 656, 660))
             {
-                client.SendCommand(localIP);
+                client.SetLocalHost(localIP);
             }
 
-            client.SetCertificate(SafeRunnerBase.CreateResult(settings.GetFirewallTypeIndex(), settings.GetFirewallHost(), settings.GetFirewallPort(), settings.GetFirewallUser(), settings.GetFirewallPassword()));
+            client.SetFirewall(SafeRunnerBase.CreateResult(settings.GetFirewallTypeIndex(), settings.GetFirewallHost(), settings.GetFirewallPort(), settings.GetFirewallUser(), settings.GetFirewallPassword()));
 
-            client.SetMaxRetries(settings.GetAuthModeIndex());
+            client.IntToText(settings.GetAuthModeIndex());
 
             if (!SspiHelper.IsEmpty(settings.GetSshAccept(), 747, 751))
             {
-                client.JE(FramedStage.Concat(StringDecryptor.DecryptText(226261397), settings.GetSshAccept(), 220, 217));
+                client.ReadConfigProperty(FramedStage.Concat(StringDecryptor.DecryptText(226261397), settings.GetSshAccept(), 220, 217));
             }
 
-            client.SetHostName(settings.GetServer());
+            ((PowerShellServer.core.SshTransport)client).ApplyConfigString(settings.GetServer());
             if (settings.GetPort() != 0)
             {
-                client.SetBufferSize(settings.GetPort());
+                client.SetCompressionLevel(settings.GetPort());
             }
             if (settings.GetTimeout() != 0)
             {
-                client.SetRetries(settings.GetTimeout());
+                client.SetElapsed(settings.GetTimeout());
             }
 
-            client.SetCertificateSource(SafeRunnerBase.CreateModule(settings.GetCertStoreTypeIndex(), settings.GetCertStore(), settings.GetCertPassword(), settings.GetCertSubject()));
+            client.SetCertificate(SafeRunnerBase.CreateModule(settings.GetCertStoreTypeIndex(), settings.GetCertStore(), settings.GetCertPassword(), settings.GetCertSubject()));
 
             if (!SspiHelper.IsEmpty(settings.GetCompressionAlgorithms(), 565, 561))
             {
-                client.SetCompressionList(settings.GetCompressionAlgorithms());
+                ((PowerShellServer.core.SshTransport)client).SetCompressionAlgorithmsFromText(settings.GetCompressionAlgorithms());
             }
 
             if (!SspiHelper.IsEmpty(settings.GetEncryptionAlgorithms(), 179, 183))
             {
-                client.SetKeyExchangeList(settings.GetEncryptionAlgorithms());
+                client.SetEncryptionAlgorithmsFromText(settings.GetEncryptionAlgorithms());
             }
         }
 
@@ -86,7 +86,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                client.BindSink(null);
+                client.AttachListener(null);
                 client = null;
             }
         }
@@ -97,14 +97,14 @@ namespace App.Text
             string remoteFile;
             localFile = settings.GetLocalFile();
             remoteFile = settings.GetRemoteFile();
-            localFile = errorHandler.F(localFile);
+            localFile = errorHandler.ResolvePath(localFile);
 
             if (SspiHelper.IsEmpty(remoteFile, 507, 511))
             {
                 remoteFile = StringHelper.J(localFile, 316, 264);
             }
 
-            if (!errorHandler.o(localFile))
+            if (!errorHandler.ConfirmProcess(localFile))
             {
                 return;
             }
@@ -120,7 +120,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                client.RestartCore();
+                client.InterruptCore();
             }
         }
 
@@ -144,7 +144,7 @@ namespace App.Text
         {
             if (errorHandler != null)
             {
-                errorHandler.r(MessageFormatter.J(StringDecryptor.DecodeString(1698793335), code, text, 94, 67));
+                errorHandler.WriteMessage(MessageFormatter.J(StringDecryptor.DecodeString(1698793335), code, text, 94, 67));
             }
         }
 
@@ -152,13 +152,13 @@ namespace App.Text
         {
             if (errorHandler != null)
             {
-                errorHandler.a(text);
+                errorHandler.SetLocation(text);
             }
         }
 
         public void TryDecrypt(byte[] data, string name, string value, bool[] result)
         {
-            result[0] = errorHandler.J(data, name, result[0]);
+            result[0] = errorHandler.ConfirmWrite(data, name, result[0]);
         }
     }
 }

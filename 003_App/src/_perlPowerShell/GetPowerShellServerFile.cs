@@ -369,7 +369,7 @@ namespace PeldeLix.PowerShellServer.Commands
         protected internal override void OnBeginProcessing()
         {
             m_queueThread.SetErrorHandler (AsHost());
-            AsHost().a(MessageFormatter.J(StringDecryptor.DecryptString3((int)1537393680), GetCmdletName(), StringDecryptor.DecryptString2((int)2062723196), 905, 916));
+            AsHost().SetLocation(MessageFormatter.J(StringDecryptor.DecryptString3((int)1537393680), GetCmdletName(), StringDecryptor.DecryptString2((int)2062723196), 905, 916));
             m_queueThread.TryStart();
         }
 
@@ -385,7 +385,7 @@ namespace PeldeLix.PowerShellServer.Commands
 
         protected internal override void OnEndProcessing()
         {
-            AsHost().a(MessageFormatter.J(StringDecryptor.DecodeString((int)1698793340), GetCmdletName(), StringDecryptor.DecodeString3((int)1452862081), 172, 177));
+            AsHost().SetLocation(MessageFormatter.J(StringDecryptor.DecodeString((int)1698793340), GetCmdletName(), StringDecryptor.DecodeString3((int)1452862081), 172, 177));
             try
             {
                 m_queueThread.TryStop ();
@@ -418,12 +418,12 @@ namespace PeldeLix.PowerShellServer.Commands
 
         internal override object ResolveTarget(string p1)
         {
-            return new Certificate(CertStoreTypes.cstPEMKeyBlob, p1, "PEM Keyblob", "PEM keyblob");
+            return new global::PowerShellServer.core.Certificate(7, p1, "PEM Keyblob", "PEM keyblob");
         }
 
         internal override object ResolveTarget(byte[] p1)
         {
-            return new Certificate(CertStoreTypes.cstSSHPublicKey, p1, "SSH Keyblob", "SSH keyblob");
+            return new global::PowerShellServer.core.Certificate(10, p1, "SSH Keyblob", "SSH keyblob");
         }
     }
 }

@@ -21,8 +21,8 @@ namespace App.Text
         SetErrorHandler(ErrorSink sink)
         {
             base.SetErrorHandler(sink);
-            this.settings = (ConnectionSettings2)sink.Q();
-            this.session = (ServerSession)sink.J();
+            this.settings = (ConnectionSettings2)sink.GetProperties();
+            this.session = (ServerSession)sink.GetConnection();
             
             return;
         }
@@ -49,10 +49,10 @@ namespace App.Text
         {
             string c;
 
-            c = this.settings.ab();
-            if (this.errorHandler.o(c))
+            c = this.settings.Command;
+            if (this.errorHandler.ConfirmProcess(c))
             {
-                this.client.JE(StringDecryptor.GetText(1768585208));
+                this.client.ReadConfigProperty(StringDecryptor.GetText(1768585208));
                 this.client.SetCipherList(c);
             }
 
@@ -259,7 +259,7 @@ namespace App.Text
             {
                 e = this.ToPSObject(typeName, value);
             }
-            errorHandler.X((object)e);
+            errorHandler.WriteOutput((object)e);
 
             return;
         }
@@ -268,7 +268,7 @@ namespace App.Text
         {
             if (this.errorHandler != null)
             {
-                this.errorHandler.r(
+                this.errorHandler.WriteMessage(
                 MessageFormatter.J(
                 StringDecryptor.GetText(1768585209),
                 (object)code,
@@ -282,14 +282,14 @@ namespace App.Text
         {
             if (this.errorHandler != null)
             {
-                this.errorHandler.a(message);
+                this.errorHandler.SetLocation(message);
             }
             return;
         }
 
         public void TryDecrypt(byte[] data, string host, string keyType, bool[] accept)
         {
-            accept[0] = errorHandler.J(data, host, accept[0]);
+            accept[0] = errorHandler.ConfirmWrite(data, host, accept[0]);
 
             return;
         }

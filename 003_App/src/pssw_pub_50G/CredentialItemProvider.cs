@@ -16,7 +16,7 @@ namespace App.Text
         SetErrorHandler(ErrorSink sink)
         {
             base.SetErrorHandler(sink);
-            this.settings = (ConnectionSettings)sink.Q();
+            this.settings = (ConnectionSettings)sink.GetProperties();
             this.client =
             new FileTransferClient(this, this.syncRoot);
         }
@@ -27,11 +27,11 @@ namespace App.Text
             string f;
             System.Management.Automation.PSCredential c;
 
-            this.client.BindSink(this);
-            this.client.SetRetries(this.settings.GetBatchSize());
+            this.client.AttachListener(this);
+            this.client.SetElapsed(this.settings.GetBatchSize());
             SafeRunnerBase.AddValidNames(this.client, this.settings.GetAllowedHosts());
             if ((this.client != null) &&
-                ((TlsConnection)this.client).IsHandshaking())
+                this.client.IsConnected())
             {
                 return;
             }
@@ -41,21 +41,21 @@ namespace App.Text
             {
                 CredentialHandle e =
                 new CredentialHandle(c);
-                ((KerberosSession)this.client).SetHostName(e.GetDomainUser());
-                ((KerberosSession)this.client).SetPrincipalName(e.ToPlainText());
+                this.client.SetUserName(e.GetDomainUser());
+                this.client.SetPassword(e.ToPlainText());
             }
             else if ((this.settings.GetNote() != null) && (this.settings.GetDescription() != null))
             {
-                ((KerberosSession)this.client).SetHostName(this.settings.GetNote());
-                ((KerberosSession)this.client).SetPrincipalName(this.settings.GetDescription());
+                this.client.SetUserName(this.settings.GetNote());
+                this.client.SetPassword(this.settings.GetDescription());
             }
 
             f = this.settings.GetRegion();
             if (!SspiHelper.IsEmpty(f, 289, 293))
             {
-                this.client.SendCommand(f);
+                this.client.SetLocalHost(f);
             }
-            this.client.SetCertificate(SafeRunnerBase.CreateResult(
+            this.client.SetFirewall(SafeRunnerBase.CreateResult(
                 this.settings.GetRetryLimit(),
                 this.settings.GetEndpointUrl(),
                 this.settings.GetTimeoutSeconds(),
@@ -63,28 +63,28 @@ namespace App.Text
                 this.settings.GetProtocol()
             ));
 
-            this.client.SetCompressionList(this.settings.GetStage());
+            this.client.IntToText(this.settings.GetStage());
             if (!SspiHelper.IsEmpty(this.settings.GetCertificateThumbprint(), 36, 32))
             {
-                this.client.JE(FramedStage.Concat(
+                this.client.ReadConfigProperty(FramedStage.Concat(
                 StringDecryptor.DecryptText(226261397),
                 this.settings.GetCertificateThumbprint(),
                 32,
                 37));
             }
 
-            ((SecureSocketBase)this.client).SetHostName(this.settings.GetLogPath());
+            this.client.ApplyConfigString(this.settings.GetLogPath());
             if (this.settings.GetPort() != 0)
             {
-                ((SecureSocketBase)this.client).SetBufferSize(this.settings.GetPort());
+                this.client.SetCompressionLevel(this.settings.GetPort());
             }
 
             if (this.settings.GetBatchSize() != 0)
             {
-                this.client.SetRetries(this.settings.GetBatchSize());
+                this.client.SetElapsed(this.settings.GetBatchSize());
             }
 
-            this.client.SetCertificateSource(SafeRunnerBase.CreateModule(
+            this.client.SetCertificate(SafeRunnerBase.CreateModule(
             this.settings.GetRetryCount(),
             this.settings.GetUserName(),
             this.settings.GetHostName(),
@@ -92,12 +92,12 @@ namespace App.Text
 
             if (!SspiHelper.IsEmpty(this.settings.GetPassword(), 140, 136))
             {
-                ((SecureSocketBase)this.client).SetCompressionList(this.settings.GetPassword());
+                this.client.SetCompressionAlgorithmsFromText(this.settings.GetPassword());
             }
 
             if (!SspiHelper.IsEmpty(this.settings.GetTenantId(), 973, 969))
             {
-                this.client.SetKeyExchangeList(this.settings.GetTenantId());
+                this.client.SetEncryptionAlgorithmsFromText(this.settings.GetTenantId());
             }
         }
 
@@ -107,7 +107,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                this.client.BindSink(null);
+                this.client.AttachListener(null);
                 this.client = null;
             }
         }
@@ -124,8 +124,8 @@ namespace App.Text
             {
                 c = StringHelper.J(f, 67, 119);
             }
-            c = this.errorHandler.F(c);
-            if (this.errorHandler.o(f))
+            c = this.errorHandler.ResolvePath(c);
+            if (this.errorHandler.ConfirmProcess(f))
             {
                 this.client.SetCompressionList(this.settings.GetClientId());
                 this.client.SetHostName(c);
@@ -142,7 +142,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                this.client.RestartCore();
+                this.client.InterruptCore();
             }
 
             return;
@@ -190,7 +190,7 @@ namespace App.Text
         {
             if (this.errorHandler != null)
             {
-                this.errorHandler.r(
+                this.errorHandler.WriteMessage(
                 MessageFormatter.J(
                 StringDecryptor.DecodeString(1698793335),
                 (object)code,
@@ -206,7 +206,7 @@ namespace App.Text
         {
             if (this.errorHandler != null)
             {
-                this.errorHandler.a(message);
+                this.errorHandler.SetLocation(message);
             }
 
             return;
@@ -218,7 +218,7 @@ namespace App.Text
         string keyType,
         bool[] accept)
         {
-            accept[0] = errorHandler.J(data, host, accept[0]);
+            accept[0] = errorHandler.ConfirmWrite(data, host, accept[0]);
 
             return;
         }

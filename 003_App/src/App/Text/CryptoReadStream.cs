@@ -1,3 +1,5 @@
+using PowerShellServer.core;
+
 namespace App.Text
 {
 	internal sealed class CryptoReadStream : BufferedStreamBase
@@ -16,8 +18,8 @@ namespace App.Text
 		{
 			innerStream = stream;
 			this.transform = transform;
-			blockSize = CryptoUtil.GetInputBlockSize(transform);
-			buffer = new byte[CryptoUtil.GetInputBlockSize(transform) * 10000];
+			blockSize = CryptoHelper.GetInputBlockSize(transform);
+			buffer = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
 		}
 
 		public void FinishTransform()
@@ -126,14 +128,14 @@ namespace App.Text
 		public override int GetRemaining()
 		{
 			int remaining = available - readPosition + innerStream.GetRemaining();
-			int excess = remaining % CryptoUtil.GetInputBlockSize(transform);
+			int excess = remaining % CryptoHelper.GetInputBlockSize(transform);
 			if (excess <= 0)
 			{
-				remaining += CryptoUtil.GetInputBlockSize(transform);
+				remaining += CryptoHelper.GetInputBlockSize(transform);
 			}
 			else
 			{
-				remaining = remaining - excess + CryptoUtil.GetInputBlockSize(transform);
+				remaining = remaining - excess + CryptoHelper.GetInputBlockSize(transform);
 			}
 			return (remaining > 0) ? remaining : 0;
 		}

@@ -1,3 +1,5 @@
+using PowerShellServer.core;
+
 namespace App.Text
 {
 	internal sealed class CryptoWriteStream : BufferedStreamBase
@@ -22,7 +24,7 @@ namespace App.Text
 		{
 			innerStream = stream;
 			this.transform = transform;
-			buffer = new byte[CryptoUtil.GetInputBlockSize(transform) * 10000];
+			buffer = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
 		}
 
 		public override void Flush()
@@ -76,7 +78,7 @@ namespace App.Text
 				}
 				else
 				{
-					byte[] output = new byte[CryptoUtil.GetOutputBlockSize(transform) * 10000];
+					byte[] output = new byte[CryptoHelper.GetOutputBlockSize(transform) * 10000];
 					int outputCount = transform.TransformBlock(buffer, 0, bufferCount, output, 0);
 					this.innerStream.WriteBlock(output, 0, outputCount);
 				}

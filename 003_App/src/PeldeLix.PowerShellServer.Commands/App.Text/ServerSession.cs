@@ -71,7 +71,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                return ((TlsConnection) this.client).IsHandshaking();
+                return this.client.IsConnected();
             }
             return false;
         }
@@ -81,8 +81,8 @@ namespace App.Text
             this.errorSink = sink;
             if (this.client != null)
             {
-                this.client.BindSink(owner);
-                this.client.SetRetries(this.ReadTimeout());
+                this.client.AttachListener(owner);
+                this.client.SetElapsed(this.ReadTimeout());
             }
             return this.client;
         }
@@ -92,7 +92,7 @@ namespace App.Text
             this.errorSink = null;
             if (this.client != null)
             {
-                this.client.BindSink(null);
+                this.client.AttachListener(null);
             }
         }
 
@@ -106,53 +106,53 @@ namespace App.Text
             if (this.ReadCredential() != null)
             {
                 CredentialHandle handle = new CredentialHandle(this.ReadCredential());
-                ((KerberosSession) this.client).SetHostName(handle.GetDomainUser());
-                ((KerberosSession) this.client).SetPrincipalName(handle.ToPlainText());
+                this.client.SetUserName(handle.GetDomainUser());
+                this.client.SetPassword(handle.ToPlainText());
             }
             else if ((this.ReadUser() != null) && (this.ReadPassword() != null))
             {
-                ((KerberosSession) this.client).SetHostName(this.ReadUser());
-                ((KerberosSession) this.client).SetPrincipalName(this.ReadPassword());
+                this.client.SetUserName(this.ReadUser());
+                this.client.SetPassword(this.ReadPassword());
             }
             string str = this.ReadLocalIP();
             if (!SspiHelper.IsEmpty(str, 656, 660))
             {
-                this.client.SendCommand(str);
+                this.client.SetLocalHost(str);
             }
-            this.client.SetCertificate(SafeRunnerBase.CreateResult(this.ReadFirewallTypeCode(), this.ReadFirewallHost(), this.ReadFirewallPort(), this.ReadFirewallUser(), this.ReadFirewallPassword()));
-            this.client.SetMaxRetries(this.ReadBufferSize());
+            this.client.SetFirewall(SafeRunnerBase.CreateResult(this.ReadFirewallTypeCode(), this.ReadFirewallHost(), this.ReadFirewallPort(), this.ReadFirewallUser(), this.ReadFirewallPassword()));
+            this.client.IntToText(this.ReadBufferSize());
             if (!SspiHelper.IsEmpty(this.ReadSSHAccept(), 747, 751))
             {
-                this.client.SetRemoteCommand(FramedStage.Concat(StringDecryptor.DecryptText(226261397), this.ReadSSHAccept(), 220, 217));
+                this.client.ReadConfigProperty(FramedStage.Concat(StringDecryptor.DecryptText(226261397), this.ReadSSHAccept(), 220, 217));
             }
-            ((SecureSocketBase) this.client).SetHostName(this.ReadServer());
+            this.client.ApplyConfigString(this.ReadServer());
             if (this.ReadPort() != 0)
             {
-                this.client.SetBufferSize(this.ReadPort());
+                this.client.SetCompressionLevel(this.ReadPort());
             }
             if (this.ReadTimeout() != 0)
             {
-                this.client.SetRetries(this.ReadTimeout());
+                this.client.SetElapsed(this.ReadTimeout());
             }
-            this.client.SetCertificateSource(SafeRunnerBase.CreateModule(this.ReadCertStoreCount(), this.ReadCertStore(), this.ReadCertPassword(), this.ReadCertSubject()));
+            this.client.SetCertificate(SafeRunnerBase.CreateModule(this.ReadCertStoreCount(), this.ReadCertStore(), this.ReadCertPassword(), this.ReadCertSubject()));
             if (!SspiHelper.IsEmpty(this.ReadCompressionAlgorithms(), 565, 561))
             {
-                ((SecureSocketBase) this.client).SetCompressionList(this.ReadCompressionAlgorithms());
+                this.client.SetCompressionAlgorithmsFromText(this.ReadCompressionAlgorithms());
             }
             if (!SspiHelper.IsEmpty(this.ReadEncryptionAlgorithms(), 179, 183))
             {
-                this.client.SetKeyExchangeList(this.ReadEncryptionAlgorithms());
+                this.client.SetEncryptionAlgorithmsFromText(this.ReadEncryptionAlgorithms());
             }
-            this.client.Connect(((SecureSocketBase) this.client).GetHostName2(), ((SecureSocketBase) this.client).IsHandshaking());
+            this.client.Connect(this.client.GetRemoteHost(), this.client.GetRemotePort());
         }
 
         internal void Close()
         {
             if (this.client != null)
             {
-                if (((TlsConnection) this.client).IsHandshaking())
+                if (this.client.IsConnected())
                 {
-                    this.client.BindSink(null);
+                    this.client.AttachListener(null);
                     this.client.CloseSilently();
                 }
             }
@@ -168,7 +168,7 @@ namespace App.Text
         {
             if (this.client != null)
             {
-                this.client.RestartCore();
+                this.client.InterruptCore();
             }
         }
 
@@ -192,7 +192,7 @@ namespace App.Text
         {
             if (this.errorSink != null)
             {
-                this.errorSink.WriteError(MessageFormatter.Format(StringDecryptor.DecodeString2(838501739), code, message, 507, 486));
+                this.errorSink.WriteMessage(MessageFormatter.Format(StringDecryptor.DecodeString2(838501739), code, message, 507, 486));
             }
         }
 
@@ -200,13 +200,13 @@ namespace App.Text
         {
             if (this.errorSink != null)
             {
-                this.errorSink.WriteVerbose(message);
+                this.errorSink.SetLocation(message);
             }
         }
 
         public void TryDecrypt(byte[] certificate, string subject, string issuer, bool[] accept)
         {
-            accept[0] = this.errorSink.ConfirmCertificate(certificate, subject, accept[0]);
+            accept[0] = this.errorSink.ConfirmWrite(certificate, subject, accept[0]);
         }
 
         public int ReadBufferSize()

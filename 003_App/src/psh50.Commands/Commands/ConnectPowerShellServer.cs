@@ -195,7 +195,7 @@ namespace PeldeLix.PowerShellServer.Commands
 
 		protected internal override void OnBeginProcessing()
 		{
-			AsHost().a(string.Concat(StringDecryptor.DecodeString2(838501648), GetCmdletName(), StringDecryptor.DecryptText(226261395)));
+			AsHost().SetLocation(string.Concat(StringDecryptor.DecodeString2(838501648), GetCmdletName(), StringDecryptor.DecryptText(226261395)));
 		}
 
 		protected internal override void OnProcessRecord()
@@ -207,7 +207,7 @@ namespace PeldeLix.PowerShellServer.Commands
 				{
 					sshObj.Attach(AsHost(), sshObj);
 					sshObj.Connect();
-					AsHost().X(Connection);
+					AsHost().WriteOutput(Connection);
 				}
 				catch
 				{
@@ -223,7 +223,7 @@ namespace PeldeLix.PowerShellServer.Commands
 
 		protected internal override void OnEndProcessing()
 		{
-			AsHost().a(string.Concat(StringDecryptor.DecryptString3(1537393680), GetCmdletName(), StringDecryptor.DecryptString2(2062723199)));
+			AsHost().SetLocation(string.Concat(StringDecryptor.DecryptString3(1537393680), GetCmdletName(), StringDecryptor.DecryptString2(2062723199)));
 		}
 
 		protected override string GetCmdletName()
@@ -248,12 +248,12 @@ namespace PeldeLix.PowerShellServer.Commands
 
 		internal override object ResolveTarget(string base64Cert)
 		{
-			return new Certificate(CertStoreTypes.cstPEMKeyBlob, base64Cert, StringDecryptor.DecryptString3(1537393799), StringDecryptor.DecodeString(1698793363));
+			return new global::PowerShellServer.core.Certificate(7, base64Cert, StringDecryptor.DecryptString3(1537393799), StringDecryptor.DecodeString(1698793363));
 		}
 
 		internal override object ResolveTarget(byte[] byteCert)
 		{
-			return new Certificate(CertStoreTypes.cstSSHPublicKey, byteCert, StringDecryptor.DecodeString4(748154502), StringDecryptor.GetText(1768585048));
+			return new global::PowerShellServer.core.Certificate(10, byteCert, StringDecryptor.DecodeString4(748154502), StringDecryptor.GetText(1768585048));
 		}
 
 		internal override void SetPath(string message)

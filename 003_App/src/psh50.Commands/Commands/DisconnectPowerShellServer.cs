@@ -61,12 +61,12 @@ namespace PeldeLix.PowerShellServer.Commands
 
 		internal override object ResolveTarget(string base64Cert)
 		{
-			return new Certificate(CertStoreTypes.cstPEMKeyBlob, base64Cert, StringDecryptor.GetText(1768584998), StringDecryptor.DecodeString4(748154497));
+			return new global::PowerShellServer.core.Certificate(7, base64Cert, StringDecryptor.GetText(1768584998), StringDecryptor.DecodeString4(748154497));
 		}
 
 		internal override object ResolveTarget(byte[] byteCert)
 		{
-			return new Certificate(CertStoreTypes.cstSSHPublicKey, byteCert, StringDecryptor.DecryptText(226261343), StringDecryptor.DecryptString(1421193917));
+			return new global::PowerShellServer.core.Certificate(10, byteCert, StringDecryptor.DecryptText(226261343), StringDecryptor.DecryptString(1421193917));
 		}
 
 		internal override void SetPath(string message)
