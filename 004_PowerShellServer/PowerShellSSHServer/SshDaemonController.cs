@@ -239,6 +239,10 @@ namespace PowerShellServer.core
             {
                 // the channel is gone
             }
+            catch (NullReferenceException)
+            {
+                // the client closed the channel at the same time (SshChannel.SendClose drops its transport)
+            }
         }
 
         public void Cancel(string channelID)
