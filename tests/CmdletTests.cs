@@ -63,11 +63,11 @@ public class CmdletTests : IDisposable
     [Fact]
     public void InvokeReturnsObjectsWithTheirTypeAndPropertiesAndScalars()
     {
-        string output = Pwsh("$r = Invoke-PowerShellServer @login -Command 'Get-Item /etc/hostname, /etc/passwd; 1,2'\n"
-            + "$r[0..1] | % { $_.pstypenames[-1] + ' ' + $_.Name + ' ' + $_.Length }; $r[2..3] | % { $_.GetType().Name + ' ' + $_ }");
+        string output = Pwsh("$r = Invoke-PowerShellServer @login -Command 'Get-Item /etc/hostname, /etc/passwd; 1,2; \"<a&b>\"'\n"
+            + "$r[0..1] | % { $_.pstypenames[-1] + ' ' + $_.Name + ' ' + $_.Length }; $r[2..4] | % { $_.GetType().Name + ' ' + $_ }");
         Assert.Contains("System.IO.FileInfo hostname " + new FileInfo("/etc/hostname").Length + "\n", output);
         Assert.Contains("System.IO.FileInfo passwd " + new FileInfo("/etc/passwd").Length + "\n", output);
-        Assert.Contains("Int32 1\nInt32 2\n", output);
+        Assert.Contains("Int32 1\nInt32 2\nString <a&b>\n", output);
     }
 
     [Fact]

@@ -938,7 +938,7 @@ namespace PowerShellServer.core {
             this.FlushText(FlushAsText);
             this.entityValue.Truncate(0);
             string name = this.entityName.ToText();
-            if (this.buildDom) {
+            if (name.Length > 0) {
                 if (name.Equals("lt")) {
                     this.entityValue.AppendString("<");
                 }
