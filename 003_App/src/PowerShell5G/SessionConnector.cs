@@ -26,7 +26,7 @@ namespace App.Text
             client.SetElapsed(settings.GetTimeout());
             SafeRunnerBase.AddValidNames(client, settings.GetConfig());
 
-            if (client != null && ((PowerShellServer.core.ProxiedSocket2)client).IsConnected())
+            if (client != null && client.IsConnected())
             {
                 return;
             }
@@ -35,13 +35,13 @@ namespace App.Text
             if (credential != null)
             {
                 handle = new CredentialHandle(credential);
-                ((PowerShellServer.core.SshClient)client).SetUserName(handle.GetDomainUser());
-                ((PowerShellServer.core.SshClient)client).SetPassword(handle.ToPlainText());
+                client.SetUserName(handle.GetDomainUser());
+                client.SetPassword(handle.ToPlainText());
             }
             else if (settings.GetUser() != null && settings.GetPassword() != null)
             {
-                ((PowerShellServer.core.SshClient)client).SetUserName(settings.GetUser());
-                ((PowerShellServer.core.SshClient)client).SetPassword(settings.GetPassword());
+                client.SetUserName(settings.GetUser());
+                client.SetPassword(settings.GetPassword());
             }
 
             localIP = settings.GetLocalIP();
@@ -59,7 +59,7 @@ namespace App.Text
                 client.ReadConfigProperty(FramedStage.Concat(StringDecryptor.DecryptText(226261397), settings.GetSshAccept(), 220, 217));
             }
 
-            ((PowerShellServer.core.SshTransport)client).ApplyConfigString(settings.GetServer());
+            client.ApplyConfigString(settings.GetServer());
             if (settings.GetPort() != 0)
             {
                 client.SetCompressionLevel(settings.GetPort());
@@ -73,7 +73,7 @@ namespace App.Text
 
             if (!SspiHelper.IsEmpty(settings.GetCompressionAlgorithms(), 565, 561))
             {
-                ((PowerShellServer.core.SshTransport)client).SetCompressionAlgorithmsFromText(settings.GetCompressionAlgorithms());
+                client.SetCompressionAlgorithmsFromText(settings.GetCompressionAlgorithms());
             }
 
             if (!SspiHelper.IsEmpty(settings.GetEncryptionAlgorithms(), 179, 183))
