@@ -103,6 +103,19 @@ namespace PowerShellServer.core
 			return Transport.GetLocalHost();
 		}
 
+		/// <summary>The local address to bind to before connecting (LocalHost).</summary>
+		public void SetLocalHost(string value)
+		{
+			Transport.SetLocalHost(value);
+		}
+
+		/// <summary>The firewall (proxy) to connect through: this component connects directly, so one given is refused.</summary>
+		public void SetFirewall(object settings)
+		{
+			if (settings != null)
+				throw new ServerException(1117, "Connecting through a firewall is not supported.");
+		}
+
 		public bool IsConnected()
 		{
 			return Transport.IsConnected();
@@ -340,6 +353,21 @@ namespace PowerShellServer.core
 
 		public virtual void FireDisconnect(int code, string description)
 		{
+		}
+
+		public virtual void FireLog(string message, int level, string logType, string extra)
+		{
+		}
+
+		/// <summary>Hands the component's events to another listener object.</summary>
+		public virtual void AttachListener(object listener)
+		{
+		}
+
+		/// <summary>The service principal name of a Kerberos login (none set: derived from the host).</summary>
+		public string GetKerberosSpn()
+		{
+			return ConnectionBase.EmptyText;
 		}
 	}
 }

@@ -23,6 +23,11 @@ namespace PowerShellServer.core
 			return stream.InnerStream;
 		}
 
+		internal static Stream GetStream(SourceStream stream)
+		{
+			return stream.InnerStream;
+		}
+
 		internal virtual long GetLength()
 		{
 			return InnerStream.Length;
