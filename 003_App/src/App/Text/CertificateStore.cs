@@ -1,0 +1,37 @@
+using System.Text.RegularExpressions;
+
+namespace App.Text
+{
+	/// <summary>
+	/// A match of AlgorithmInfo: whether it succeeded (Succeeded, Jm) and its groups' text (GetGroup, Jp).
+	/// </summary>
+	internal class CertificateStore
+	{
+		private Match match;
+
+		internal CertificateStore(Match match)
+		{
+			this.match = match;
+		}
+
+		public bool Succeeded()
+		{
+			return match.Success;
+		}
+
+		public bool Jm()
+		{
+			return match.Success;
+		}
+
+		public string GetGroup(int index)
+		{
+			return match.Groups[index].Value;
+		}
+
+		public string Jp(int index)
+		{
+			return match.Groups[index].Value;
+		}
+	}
+}

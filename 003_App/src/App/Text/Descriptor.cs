@@ -1,0 +1,37 @@
+using PowerShellServer.core;
+
+namespace App.Text
+{
+	/// <summary>
+	/// The client library's arbitrary-precision integer: 004's BigInteger under the names 003 uses.
+	/// </summary>
+	internal class Descriptor : BigInteger
+	{
+		public Descriptor(int sign, byte[] magnitude) : base(sign, magnitude)
+		{
+		}
+
+		public Descriptor(byte[] magnitude) : base(magnitude)
+		{
+		}
+
+		public Descriptor(string text, int radix) : base(text, radix)
+		{
+		}
+
+		/// <summary>the value of a NumericBase times a factor</summary>
+		public Descriptor(NumericBase number, int factor) : base(((long)number.Value * factor).ToString(), 10)
+		{
+		}
+
+		public byte[] ToByteArray()
+		{
+			return q();
+		}
+
+		public override string ToString()
+		{
+			return k(10);
+		}
+	}
+}
