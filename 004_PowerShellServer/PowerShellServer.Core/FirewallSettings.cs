@@ -5,11 +5,11 @@ namespace PowerShellServer.core
     /// </summary>
     internal class FirewallSettings
     {
-        public readonly string Host;
-        public readonly string Password;
-        public readonly int Port;
-        public readonly int Type;
-        public readonly string User;
+        public string Host;
+        public string Password;
+        public int Port;
+        public int Type;
+        public string User;
 
         public FirewallSettings(string host, string password, int port, int type, string user)
         {
