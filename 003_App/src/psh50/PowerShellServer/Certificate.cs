@@ -68,7 +68,7 @@ namespace PeldeLix.PowerShellServer.Commands
 {
     // Summary:
     //     Provides access to an X509 certificate and its properties.
-    public class Certificate : ICloneable, IDisposable, IDataProvider
+    public partial class Certificate : ICloneable, IDisposable, IDataProvider
     {
 		private CryptoSession session = null;
 
