@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using nsoftware.Sys.Public;
 using App.Text;
 
 namespace nsoftware.Sys.Internal.Public {

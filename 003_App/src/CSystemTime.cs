@@ -7,7 +7,7 @@ namespace nsoftware.Sys.Internal.Public {
 
 	// Used to set the system time.
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	sealed class CSystemTime {
+	sealed partial class CSystemTime {
 
 		#region Static Methods
 		// Sets the system time.

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using nsoftware.Sys.Public;
 
 namespace nsoftware.Sys.Internal.Public {
 

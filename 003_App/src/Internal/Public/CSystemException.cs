@@ -1,7 +1,6 @@
 namespace nsoftware.Sys.Internal.Public {
 	using System;
 
-	using NSSystem = nsoftware.Sys.Internal.Public.NSSystem;
 
 	[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 	internal sealed class CSystemException : Exception {

@@ -1,10 +1,8 @@
 namespace nsoftware.Sys.Internal.Public {
 	using System;
-	using WinSSL = nsoftware.Sys.Internal.Public.WinSSL;
-	using RtlLib = nsoftware.Sys.Internal.Public.RtlLib;
 
 	// CryptAcquireContext API support class.
-	internal sealed class SMIMECryptProv {
+	internal sealed partial class SMIMECryptProv {
 		#region Constants 
 		private const uint NTE_BAD_KEYSET		= 0x80090016;
 

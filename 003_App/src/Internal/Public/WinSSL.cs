@@ -247,8 +247,8 @@ namespace nsoftware.Sys.Internal.Public {
 			return SecurityInterop.CertOpenStore(lpszStoreProvider, dwEncodingType, hCryptProv, dwFlags, pvPara);
 		}
 
-		public static bool CertSetCertificateContextProperty(IntPtr storeCertificate, uint provType, uint keyFlags, char[] wszContainer) {
-			return SecurityInterop.CertSetCertificateContextProperty(storeCertificate, provType, keyFlags, wszContainer);
+		public static unsafe bool CertSetCertificateContextProperty(IntPtr storeCertificate, uint provType, uint keyFlags, char[] wszContainer) {
+			fixed (char* container = wszContainer) return SecurityInterop.CertSetCertificateContextProperty((CERT_CONTEXT*) storeCertificate, (int) provType, (int) keyFlags, container);
 		}
 
 		public static unsafe bool CryptAcquireCertificatePrivateKey(IntPtr pCert,  int dwFlags, ref IntPtr hCryptProv, ref int pdwKeySpec, ref bool pfCallerFreeProv) {

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using PowerShellServer.core;
 
 namespace App.Text
 {
@@ -6,17 +7,17 @@ namespace App.Text
 	{
 		public static int MapSslProtocol(string value)
 		{
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.I, 713, 642)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.g, 765, 694)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.N, 26, 81)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.m, 293, 366)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.v, 985, 914)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.s, 246, 189))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES256_CBC, 713, 642)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES256_CBC_OPENSSH_COM, 765, 694)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES192_CBC, 26, 81)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES192_CBC_OPENSSH_COM, 293, 366)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES128_CBC, 985, 914)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES128_CBC_OPENSSH_COM, 246, 189))
 			{
 				return 16;
 			}
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.akh, 482, 425)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.z, 418, 489))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.TRIPLEDES_CBC, 482, 425)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.TRIPLEDES_CBC_OPENSSH_COM, 418, 489))
 			{
 				return 8;
 			}
@@ -26,23 +27,23 @@ namespace App.Text
 
 		public static int MapSslCipher(string value)
 		{
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.I, 493, 422)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.g, 491, 416))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES256_CBC, 493, 422)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES256_CBC_OPENSSH_COM, 491, 416))
 			{
 				return 32;
 			}
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.N, 491, 416)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.m, 233, 162))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES192_CBC, 491, 416)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES192_CBC_OPENSSH_COM, 233, 162))
 			{
 				return 24;
 			}
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.v, 369, 314)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.s, 579, 520))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES128_CBC, 369, 314)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.AES128_CBC_OPENSSH_COM, 579, 520))
 			{
 				return 16;
 			}
-			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.akh, 145, 218)
-				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, ResourceStrings.z, 1009, 954))
+			if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.TRIPLEDES_CBC, 145, 218)
+				|| nsoftware.Sys.Internal.Public.SSLSockFilter.Q(value, AlgorithmNames.TRIPLEDES_CBC_OPENSSH_COM, 1009, 954))
 			{
 				return 24;
 			}
@@ -52,11 +53,11 @@ namespace App.Text
 
 		public static int MapDialFlag(string value, bool alternate)
 		{
-			if (nsoftware.Sys.Internal.Public.RasDialFunc.Q(value, ResourceStrings.JJ, 361, 261))
+			if (nsoftware.Sys.Internal.Public.RasDialFunc.Q(value, AlgorithmNames.HMAC_SHA1, 361, 261))
 			{
 				return alternate ? 16 : 20;
 			}
-			if (nsoftware.Sys.Internal.Public.RasDialFunc.Q(value, ResourceStrings.Ja, 828, 848))
+			if (nsoftware.Sys.Internal.Public.RasDialFunc.Q(value, AlgorithmNames.HMAC_MD5, 828, 848))
 			{
 				return 16;
 			}

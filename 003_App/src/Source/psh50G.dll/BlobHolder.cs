@@ -3,7 +3,7 @@ using nsoftware.Sys.Internal.Public;
 
 namespace App.Text
 {
-	internal sealed class BlobHolder
+	internal sealed partial class BlobHolder
 	{
 		private CRYPT_BLOB blob;
 

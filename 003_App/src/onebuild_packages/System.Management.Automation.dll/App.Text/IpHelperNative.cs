@@ -192,11 +192,11 @@ namespace App.Text
 			ResultRecord record = new ResultRecord();
 			if (record.NextEntry() != null)
 			{
-				return record.NextEntry().FirstAddress().Q();
+				return record.NextEntry().FirstAddress.Text;
 			}
 			if (record.Detail() != null)
 			{
-				return record.Detail().FirstAddress().Q();
+				return record.Detail().FirstAddress.Text;
 			}
 			return null;
 		}
@@ -211,7 +211,7 @@ namespace App.Text
 			AddressInfoNode chain = record.NextEntry();
 			if (chain != null)
 			{
-				parameters.dnsServer = chain.FirstAddress().Q();
+				parameters.dnsServer = chain.FirstAddress.Text;
 				chain = record.Detail();
 			}
 			else
@@ -219,8 +219,8 @@ namespace App.Text
 				chain = record.Detail();
 				if (chain != null)
 				{
-					parameters.dnsServer = chain.FirstAddress().Q();
-					chain = chain.Next();
+					parameters.dnsServer = chain.FirstAddress.Text;
+					chain = chain.Next;
 				}
 			}
 			parameters.otherDNSServers = FormatAddressChain(chain);
@@ -238,7 +238,7 @@ namespace App.Text
 			{
 				SessionRecord first = new SessionRecord();
 				list.Clear();
-				for (SessionRecord session = first; session != null; session = session.Parent())
+				for (SessionRecord session = first; session != null; session = session.Parent)
 				{
 					list.Add(AdapterInfoMapper.CreateAdapterInfo(session));
 				}
@@ -247,7 +247,7 @@ namespace App.Text
 			{
 				NetworkInterfaceRecord first = new NetworkInterfaceRecord();
 				list.Clear();
-				for (NetworkInterfaceRecord item = first; item != null; item = item.Next())
+				for (NetworkInterfaceRecord item = first; item != null; item = item.Next)
 				{
 					list.Add(AdapterInfoMapper.CreateAdapterInfo(item));
 				}
@@ -266,14 +266,14 @@ namespace App.Text
 				return StringDecryptor.DecryptString2(2062723258);
 			}
 			StringBuilder builder = new StringBuilder();
-			if (includeFirst && node.FirstAddress() != null)
+			if (includeFirst && node.FirstAddress != null)
 			{
-				RecordSession.AppendText(builder, node.FirstAddress().Q(), 249, 148);
+				RecordSession.AppendText(builder, node.FirstAddress.Text, 249, 148);
 			}
-			while (node.Next() != null && ((StructBase)node.Next()).Handle != ((StructBase)node).Handle)
+			while (node.Next != null && ((StructBase)node.Next).Handle != ((StructBase)node).Handle)
 			{
-				node = node.Next();
-				if (node.FirstAddress() == null)
+				node = node.Next;
+				if (node.FirstAddress == null)
 				{
 					continue;
 				}
@@ -281,7 +281,7 @@ namespace App.Text
 				{
 					RecordSession.AppendText(builder, StringDecryptor.DecryptString3(1537393854), 462, 419);
 				}
-				RecordSession.AppendText(builder, node.FirstAddress().Q(), 115, 30);
+				RecordSession.AppendText(builder, node.FirstAddress.Text, 115, 30);
 			}
 			return builder.ToString();
 		}

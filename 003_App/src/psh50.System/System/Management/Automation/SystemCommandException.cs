@@ -6,7 +6,7 @@ using App.Text;
 namespace PeldeLix.PowerShellServer.Commands
 {
 	[Serializable]
-	public class PowerShellServerException : Exception
+	public partial class PowerShellServerException : Exception
 	{
 		private int code = -1;
 

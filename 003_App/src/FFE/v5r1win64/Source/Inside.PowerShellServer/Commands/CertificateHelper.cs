@@ -14,7 +14,7 @@ namespace App.Text {
             int storeType,
             string storeName)
         {
-            IntPtr c = WinSSL.CertOpenStore((IntPtr)10, 0, IntPtr.Zero, storeType, storeName);
+            IntPtr c = WinSSL.CertOpenStore(10, 0, IntPtr.Zero, storeType, storeName);
             if (!FramedStage.AreEqual(c, IntPtr.Zero, 146, 151))
             {
                 return c;
