@@ -19,6 +19,11 @@ namespace PowerShellServer.core
 			return stream.InnerStream;
 		}
 
+		internal static Stream GetStream(SourceStream stream)
+		{
+			return stream.InnerStream;
+		}
+
 		internal virtual long GetLength()
 		{
 			return InnerStream.Length;
@@ -37,6 +42,24 @@ namespace PowerShellServer.core
 		internal void ee(byte[] data)
 		{
 			InnerStream.Write(data, 0, data.Length);
+		}
+
+		internal void eh(byte[] data, int offset, int count)
+		{
+			InnerStream.Write(data, offset, count);
+		}
+
+		/// <summary>Reads up to count bytes; -1 at the end of the stream.</summary>
+		internal int eq(byte[] buffer, int offset, int count)
+		{
+			int read = InnerStream.Read(buffer, offset, count);
+			return read == 0 && count > 0 ? -1 : read;
+		}
+
+		/// <summary>Reads up to buffer.Length bytes; -1 at the end of the stream.</summary>
+		internal int cq(byte[] buffer)
+		{
+			return eq(buffer, 0, buffer.Length);
 		}
 	}
 
