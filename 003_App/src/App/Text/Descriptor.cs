@@ -24,6 +24,12 @@ namespace App.Text
 		{
 		}
 
+		/// <summary>big-endian two's complement bytes, as a DER INTEGER holds them</summary>
+		public byte[] C()
+		{
+			return q();
+		}
+
 		public byte[] ToByteArray()
 		{
 			return q();
