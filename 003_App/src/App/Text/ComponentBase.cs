@@ -1,0 +1,23 @@
+using PowerShellServer.core;
+
+namespace App.Text
+{
+	/// <summary>
+	/// Base of the client library's components: 004's ConnectionBase, with its constants under the names 003 uses.
+	/// </summary>
+	internal class ComponentBase : ConnectionBase
+	{
+		public static string NullMarker = EmptyText;
+		public static string CombinedPath = NewLine;
+
+		protected internal ComponentBase(object syncRoot) : base(syncRoot)
+		{
+		}
+
+		/// <summary>whether the platform's security (CryptoAPI stores) is used</summary>
+		public static bool EnabledFlag
+		{
+			get { return UsePlatformSecurity; }
+		}
+	}
+}

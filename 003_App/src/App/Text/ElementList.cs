@@ -1,0 +1,20 @@
+using System.Collections;
+
+namespace App.Text
+{
+	/// <summary>
+	/// The elements of a CompositeElement: their count (XX) and each by index (JK).
+	/// </summary>
+	internal class ElementList : ArrayList
+	{
+		internal int XX()
+		{
+			return Count;
+		}
+
+		internal object JK(int index)
+		{
+			return this[index];
+		}
+	}
+}
