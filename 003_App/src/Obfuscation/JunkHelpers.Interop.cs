@@ -6,11 +6,6 @@ using System.Text;
 
 namespace App.Text
 {
-	partial class CodecException
-	{
-		internal string Js() { return Message; }
-		internal int Jm() { return GetCode(); }
-	}
 	// CryptProvider throws it with a Win32 error code and a message, as a CodecException.
 	partial class CompatHelper : CodecException
 	{

@@ -9,7 +9,6 @@ namespace App.Text
 {
 	partial class ArrayCopier
 	{
-		internal static void Copy(Array source, int sourceIndex, Array destination, int destinationIndex, int length) { Array.Copy(source, sourceIndex, destination, destinationIndex, length); }
 		internal static void d(Array source, int sourceIndex, Array destination, int destinationIndex, int length) { Array.Copy(source, sourceIndex, destination, destinationIndex, length); }
 	}
 	partial class HashtableAccessor
@@ -19,7 +18,6 @@ namespace App.Text
 	partial class CodecException
 	{
 		internal static string Jp(Exception e) { return e.Message; }
-		internal static string FormatMessage(Exception e) { return e.Message; }
 	}
 	partial class CertificateStore2
 	{

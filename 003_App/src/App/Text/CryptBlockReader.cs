@@ -3,17 +3,10 @@ using System.IO;
 namespace App.Text
 {
 	/// <summary>
-	/// A file path (Java's File): whether it exists, its length and name; F opens it.
+	/// A file path (Java's File): whether it exists, its length and name.
 	/// </summary>
 	internal partial class CryptBlockReader
 	{
-		private string path;
-
-		internal CryptBlockReader(string path)
-		{
-			this.path = path;
-		}
-
 		internal bool Exists()
 		{
 			return File.Exists(path);
@@ -42,16 +35,6 @@ namespace App.Text
 		internal string XX()
 		{
 			return path;
-		}
-
-		internal string Xo()
-		{
-			return path;
-		}
-
-		internal static FileStream F(string path, FileMode mode, FileAccess access, FileShare share)
-		{
-			return new FileStream(path, mode, access, share);
 		}
 	}
 }
