@@ -499,7 +499,7 @@ namespace App.Text {
 			}
 		}
 
-		private void ReadRequiresReply(ObjectList nodes)
+		private void ReadRequiresReply(PowerShellServer.core.ObjectList nodes)
 		{
 			this.session = new SessionStore();
 			for (int i = 0; i < nodes.CountItems(); i++)
@@ -514,7 +514,7 @@ namespace App.Text {
 			}
 		}
 
-		private void ReadPassiveReply(ObjectList nodes)
+		private void ReadPassiveReply(PowerShellServer.core.ObjectList nodes)
 		{
 			this.session = new SessionStore();
 			for (int i = 0; i < nodes.CountItems(); i++)
@@ -536,7 +536,7 @@ namespace App.Text {
 			}
 		}
 
-		private void ReadExtendedReply(ObjectList nodes)
+		private void ReadExtendedReply(PowerShellServer.core.ObjectList nodes)
 		{
 			SessionEntry entry = new SessionEntry();
 			for (int i = 0; i < nodes.CountItems(); i++)
@@ -575,7 +575,7 @@ namespace App.Text {
 			this.session.Register(entry);
 		}
 
-		private void ReadErrorReply(ObjectList nodes)
+		private void ReadErrorReply(PowerShellServer.core.ObjectList nodes)
 		{
 			string text = "";
 			string text2 = "";
@@ -758,7 +758,7 @@ namespace App.Text {
 
 		public void DispatchReply(string name, string code, string text, bool isEmpty)
 		{
-			ObjectList nodes = this.parser.CurrentAttributes();
+			PowerShellServer.core.ObjectList nodes = this.parser.CurrentAttributes();
 			if (code == ExtendedReplyCode)
 			{
 				this.ReadRequiresReply(nodes);

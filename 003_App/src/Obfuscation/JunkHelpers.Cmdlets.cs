@@ -20,27 +20,6 @@ namespace App.Text
 	{
 		internal static bool MatchesName(string value, string pattern, int k1, int k2) { return (k1 ^ k2) == 49 ? value == pattern : (k1 ^ k2) == 50 && value.Contains(pattern); }
 	}
-	/// <summary>declared in App/Text/Asn1Element.cs</summary>
-	partial class HelperElement
-	{
-		internal static string Concatenate(string first, string second, string third, int k1, int k2) { return first + second + third; }
-		internal static string ExceptionMessage(Exception exception, int k1, int k2) { return exception.Message; }
-	}
-	/// <summary>declared in App/Text/Asn1Element.cs</summary>
-	partial class ValueElement
-	{
-		internal static TypeCode TypeCodeOf(Type type, int k1, int k2) { return Type.GetTypeCode(type); }
-	}
-	/// <summary>declared in CipherFactory.cs</summary>
-	partial class CipherFactory
-	{
-		internal static string NormalizePath(string path, int k1, int k2) { return (k1 ^ k2) == 43 ? path.Trim() : Path.GetFullPath(path); }
-	}
-	/// <summary>declared in CipherFactory.cs</summary>
-	partial class PathPair
-	{
-		internal static string GetDirectory(string path, int k1, int k2) { return Path.GetDirectoryName(path); }
-	}
 	/// <summary>declared in FFE/.../Commands/CryptProvider.cs</summary>
 	partial class CryptProvider
 	{
@@ -50,11 +29,6 @@ namespace App.Text
 	partial class SecurityInterop
 	{
 		internal static void WriteBytes(Stream stream, byte[] buffer, int offset, int count, int k1, int k2) { if ((k1 ^ k2) == 15) stream.Write(buffer, offset, count); }
-	}
-	/// <summary>declared in App.Text/.../ObjectList.cs</summary>
-	partial class ListEnumerator
-	{
-		internal static char ParseChar(string value, int k1, int k2) { return System.Xml.XmlConvert.ToChar(value); }
 	}
 	/// <summary>declared in PowerShellServer/Commands/Domain1_2.cs</summary>
 	partial class FrameCodec

@@ -1,8 +1,11 @@
 // More of the obfuscator's helpers (shared/MAP.md 5.2), for the engine-twin files of the cmdlet module:
-// one BCL operation each, keyed like those in JunkHelpers.cs where the call carries the two int keys.
+// one BCL operation each, keyed like those in JunkHelpers.cs where the call carries the two int keys. The classes
+// marked "declared in" are real 003 classes whose files are not compiled yet: these are the members the built files
+// call, copied from their declarations; when such a file is brought into the build, its part here goes.
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Globalization;
 using System.Text;
 
 namespace App.Text
@@ -18,6 +21,31 @@ namespace App.Text
 	partial class CodecException
 	{
 		internal static string Jp(Exception e) { return e.Message; }
+	}
+	/// <summary>declared in zntrace/x.z.t.cs</summary>
+	partial class RecordSession
+	{
+		internal static StringBuilder AppendText(StringBuilder builder, string text, int first, int second) { return builder.Append(text); }
+		internal static int ParseInteger(string text, NumberStyles styles, int first, int second) { return int.Parse(text, styles); }
+	}
+	/// <summary>declared in engine/lib/cryptosys/XSigningRequest.cs</summary>
+	partial class RecordStore
+	{
+		internal static int GetCodePage(Encoding encoding, int key, int check) { return encoding.CodePage; }
+	}
+	/// <summary>declared in PowerShellServer/Commands/Domain1_2.cs</summary>
+	partial class FrameCodec
+	{
+		internal static PlatformID GetPlatformId(OperatingSystem system, int key1, int key2) { return system.Platform; }
+	}
+	/// <summary>declared in nsoftware/Sys/PeldeLix.g.cs</summary>
+	partial class AdapterInfoMapper
+	{
+		internal static StringBuilder AppendChar(StringBuilder builder, char value, int first, int second) { return builder.Append(value); }
+	}
+	partial class AsyncInvoker
+	{
+		internal static Encoding GetEncoding(string name, int k1, int k2) { return (k1 ^ k2) == 71 ? Encoding.GetEncoding(name) : null; }
 	}
 	partial class CertificateStore2
 	{

@@ -592,7 +592,7 @@ namespace App.Text
 		}
 		public static string SuffixOf(TextBuilder builder, int start)
 		{
-			return BinaryCodec.SubstringOf(builder, start, builder.Length());
+			return BinaryCodec.SubstringOf(builder, start, builder.Length);
 		}
 		public static string SubstringFrom(string text, int start)
 		{

@@ -84,7 +84,7 @@ namespace App.Text
 		}
 	}
 
-	internal static class AsyncInvoker
+	internal static partial class AsyncInvoker
 	{
 		public static IAsyncResult QueueWork(WaitCallback callback, object state)
 		{
