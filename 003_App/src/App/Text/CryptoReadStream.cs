@@ -1,5 +1,3 @@
-using PowerShellServer.core;
-
 namespace App.Text
 {
 	internal sealed class CryptoReadStream : BufferedStreamBase
@@ -18,8 +16,8 @@ namespace App.Text
 		{
 			innerStream = stream;
 			this.transform = transform;
-			blockSize = CryptoHelper.GetInputBlockSize(transform);
-			buffer = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
+			blockSize = CryptoUtil.GetInputBlockSize(transform);
+			buffer = new byte[CryptoUtil.GetInputBlockSize(transform) * 10000];
 		}
 
 		public void FinishTransform()
@@ -128,14 +126,14 @@ namespace App.Text
 		public override int GetRemaining()
 		{
 			int remaining = available - readPosition + innerStream.GetRemaining();
-			int excess = remaining % CryptoHelper.GetInputBlockSize(transform);
+			int excess = remaining % CryptoUtil.GetInputBlockSize(transform);
 			if (excess <= 0)
 			{
-				remaining += CryptoHelper.GetInputBlockSize(transform);
+				remaining += CryptoUtil.GetInputBlockSize(transform);
 			}
 			else
 			{
-				remaining = remaining - excess + CryptoHelper.GetInputBlockSize(transform);
+				remaining = remaining - excess + CryptoUtil.GetInputBlockSize(transform);
 			}
 			return (remaining > 0) ? remaining : 0;
 		}

@@ -1,5 +1,3 @@
-using PowerShellServer.core;
-
 namespace App.Text
 {
 	internal sealed class CryptoWriteStream : BufferedStreamBase
@@ -24,7 +22,7 @@ namespace App.Text
 		{
 			innerStream = stream;
 			this.transform = transform;
-			buffer = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
+			buffer = new byte[CryptoUtil.GetInputBlockSize(transform) * 10000];
 		}
 
 		public override void Flush()
@@ -78,7 +76,7 @@ namespace App.Text
 				}
 				else
 				{
-					byte[] output = new byte[CryptoHelper.GetOutputBlockSize(transform) * 10000];
+					byte[] output = new byte[CryptoUtil.GetOutputBlockSize(transform) * 10000];
 					int outputCount = transform.TransformBlock(buffer, 0, bufferCount, output, 0);
 					this.innerStream.WriteBlock(output, 0, outputCount);
 				}
