@@ -38,11 +38,6 @@ namespace App.Text
 	{
 		internal static PlatformID GetPlatformId(OperatingSystem system, int key1, int key2) { return system.Platform; }
 	}
-	/// <summary>declared in nsoftware/Sys/PeldeLix.g.cs</summary>
-	partial class AdapterInfoMapper
-	{
-		internal static StringBuilder AppendChar(StringBuilder builder, char value, int first, int second) { return builder.Append(value); }
-	}
 	partial class AsyncInvoker
 	{
 		internal static Encoding GetEncoding(string name, int k1, int k2) { return (k1 ^ k2) == 71 ? Encoding.GetEncoding(name) : null; }
