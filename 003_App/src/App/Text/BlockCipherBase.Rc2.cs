@@ -3,8 +3,9 @@ using System.Security.Cryptography;
 namespace App.Text
 {
 	/// <summary>
-	/// Base of KeyedBlockCipher, the "RC2" cipher of the managed crypto factory: a 64-bit block cipher whose
-	/// ECB/CBC transforms run KeyedBlockCipher's RC2 block operations (004's BlockTransformBase).
+	/// Base of KeyedBlockCipher, the "RC2" cipher of the managed crypto factory: a 64-bit block cipher whose transforms
+	/// are the BCL's RC2 (KeyedBlockCipher's own RC2 tables, substitutionTable and rotationCounts, are never filled in
+	/// the decompiled source).
 	/// </summary>
 	internal partial class BlockCipherBase : SymmetricAlgorithm
 	{
@@ -19,12 +20,12 @@ namespace App.Text
 
 		public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new Rc2Transform(rgbKey, rgbIV, Mode, false);
+			return Rc2(rgbKey).CreateEncryptor(rgbKey, rgbIV);
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new Rc2Transform(rgbKey, rgbIV, Mode, true);
+			return Rc2(rgbKey).CreateDecryptor(rgbKey, rgbIV);
 		}
 
 		public override void GenerateKey()
@@ -39,30 +40,14 @@ namespace App.Text
 			RandomNumberGenerator.Create().GetBytes(IVValue);
 		}
 
-		private sealed class Rc2Transform : PowerShellServer.core.BlockTransformBase
+		private RC2 Rc2(byte[] key)
 		{
-			private int[] keys;
-			private bool decrypt;
-
-			internal Rc2Transform(byte[] key, byte[] iv, CipherMode mode, bool decrypt) : base(iv, 8, mode, decrypt)
-			{
-				keys = KeyedBlockCipher.ExpandKey(key);
-				this.decrypt = decrypt;
-				Reusable = true;
-				MultiBlock = true;
-			}
-
-			protected override void ProcessBlock()
-			{
-				if (decrypt)
-				{
-					KeyedBlockCipher.DecryptBlock(WorkBlock, keys);
-				}
-				else
-				{
-					KeyedBlockCipher.EncryptBlock(WorkBlock, keys);
-				}
-			}
+			RC2 rc2 = RC2.Create();
+			rc2.Mode = Mode;
+			rc2.Padding = Padding;
+			rc2.KeySize = key.Length * 8;
+			rc2.EffectiveKeySize = key.Length * 8;
+			return rc2;
 		}
 	}
 }
