@@ -1,21 +1,97 @@
+using PowerShellServer.core;
+
 namespace App.Text
 {
-	/// <summary>The firewall (proxy) a connection goes through: host, password, port, type and user (004's FirewallSettings).</summary>
-	internal partial class ServerConfig
+	/// <summary>
+	/// The firewall or proxy a client connection goes through: 004's FirewallSettings (host, password, port, type,
+	/// user), with the automatic detection and authorization that the Firewall* settings of 003 add.
+	/// </summary>
+	internal partial class ServerConfig : FirewallSettings, System.ICloneable
 	{
-		internal string Host;
-		internal string Password;
-		internal int Port;
-		internal int Type;
-		internal string User;
+		private bool autoDetect;
+		private string authorization = "";
 
-		internal ServerConfig(string host, string password, int port, int type, string user)
+		public ServerConfig() : base("", "", 0, 0, "")
 		{
-			Host = host;
-			Password = password;
-			Port = port;
-			Type = type;
-			User = user;
+		}
+
+		public ServerConfig(string host, string password, int port, int type, string user) : base(host, password, port, type, user)
+		{
+		}
+
+		public bool IsTlsEnabled()
+		{
+			return autoDetect;
+		}
+
+		public void SetTlsEnabled(bool value)
+		{
+			autoDetect = value;
+		}
+
+		public int GetTimeout()
+		{
+			return Type;
+		}
+
+		public void SetTimeout(int value)
+		{
+			Type = value;
+		}
+
+		public string GetHost()
+		{
+			return Host;
+		}
+
+		public void SetHost(string value)
+		{
+			Host = value;
+		}
+
+		public int GetPort()
+		{
+			return Port;
+		}
+
+		public void SetPort(int value)
+		{
+			Port = value;
+		}
+
+		public string GetProtocol()
+		{
+			return User;
+		}
+
+		public void SetProtocol(string value)
+		{
+			User = value;
+		}
+
+		public string GetEndpoint()
+		{
+			return Password;
+		}
+
+		public void SetEndpoint(string value)
+		{
+			Password = value;
+		}
+
+		public string GetName()
+		{
+			return authorization;
+		}
+
+		public void SetName(string value)
+		{
+			authorization = value;
+		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
 		}
 	}
 }
