@@ -67,6 +67,11 @@ namespace PowerShellServer.core
             return q();
         }
 
+        public byte[] ToByteArray()
+        {
+            return q();
+        }
+
         /// <summary>bitLength</summary>
         public int k()
         {

@@ -62,7 +62,7 @@ namespace PowerShellServer.core
     /// <summary>
     /// Makes the key objects of one algorithm ("RSA" or "DSA") from their parameters
     /// </summary>
-    internal class DsaAlgorithm
+    internal partial class DsaAlgorithm
     {
         private string name;
 
@@ -118,7 +118,7 @@ namespace PowerShellServer.core
         DsaParameters cc();
     }
 
-    internal class RsaPublicKeyParameters : KeyParameters, IOutputSession
+    internal partial class RsaPublicKeyParameters : KeyParameters, IOutputSession
     {
         private BigInteger modulus, exponent;
 
@@ -132,7 +132,7 @@ namespace PowerShellServer.core
         public BigInteger GetOutputSession() { return exponent; }
     }
 
-    internal class RsaCrtPrivateKey : KeyParameters, IRemoteSession
+    internal partial class RsaCrtPrivateKey : KeyParameters, IRemoteSession
     {
         private BigInteger n, e, d, p, q, dp, dq, qInv;
 
@@ -167,7 +167,7 @@ namespace PowerShellServer.core
         public DsaParameters cc() { return this; }
     }
 
-    internal class DsaPublicKeyParameters : DsaParameters, IConsoleSession
+    internal partial class DsaPublicKeyParameters : DsaParameters, IConsoleSession
     {
         private BigInteger y;
 
@@ -179,7 +179,7 @@ namespace PowerShellServer.core
         public BigInteger GetSession() { return y; }
     }
 
-    internal class DsaPrivateKey : DsaParameters
+    internal partial class DsaPrivateKey : DsaParameters
     {
         private BigInteger x;
 

@@ -308,9 +308,9 @@ namespace PowerShellServer.core
 				{
 					packet.b("");
 					IConsoleSession dsaKey = (IConsoleSession)this.certificate.ap();
-					packet.a(dsaKey.GetChannel().at().q());
-					packet.a(dsaKey.GetChannel().au().q());
-					packet.a(dsaKey.GetChannel().av().q());
+					packet.a(dsaKey.cc().at().q());
+					packet.a(dsaKey.cc().au().q());
+					packet.a(dsaKey.cc().av().q());
 					packet.a(dsaKey.GetSession().q());
 				}
 				if (text == "SSH2PublicKey")
@@ -353,7 +353,7 @@ namespace PowerShellServer.core
 			RecordWriter writer = null;
 			try
 			{
-				writer = new RecordWriter(fileName);
+				writer = new RecordWriter(fileName, false);
 				writer.ee(array);
 			}
 			catch (ServerException)
@@ -579,14 +579,14 @@ namespace PowerShellServer.core
 			byte[] array3 = new byte[array2.Length + 1];
 			Array.Copy(array2, 0, array3, 1, array2.Length);
 			CertificationRequest request = new CertificationRequest();
-			request.a.b.a = Base64Util.d(subjectName);
-			request.a.c.b.bcs.bbl = ObjectIdentifiers.RsaEncryptionOid;
-			request.a.c.c.Content = array3;
-			request.b.bcs.bbl = ObjectIdentifiers.Sha1WithRsaOid;
-			array2 = rsacryptoServiceProvider.SignData(request.a.GetBytes(), new Sha1Hash());
+			request.RequestInfo.Subject.WrappedRdnSequence = Base64Util.EncodeDistinguishedName(subjectName);
+			request.RequestInfo.SubjectPublicKeyInfo.AlgorithmIdentifier.OuterHeader.ObjectId = ObjectIdentifiers.RsaEncryptionOid;
+			request.RequestInfo.SubjectPublicKeyInfo.PublicKeyBits.Content = array3;
+			request.SignatureAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.Sha1WithRsaOid;
+			array2 = rsacryptoServiceProvider.SignData(request.RequestInfo.GetBytes(), new Sha1Hash());
 			byte[] array4 = new byte[array2.Length + 1];
 			Array.Copy(array2, 0, array4, 1, array2.Length);
-			request.c.Content = array4;
+			request.Signature.Content = array4;
 			array2 = request.GetBytes();
 			return ByteUtilities.f(ByteUtilities.c(array2, "NEW CERTIFICATE REQUEST"));
 		}

@@ -172,7 +172,7 @@ namespace PowerShellServer.core
                     rsaKey.OtherPrimeInfos.Complete = false;
                     PrivateKeyInfo privateKeyInfo = new PrivateKeyInfo();
                     privateKeyInfo.Version.Value = 0;
-                    privateKeyInfo.PrivateKeyAlgorithm.Algorithm.Oid = ObjectIdentifiers.RsaEncryptionOid;
+                    privateKeyInfo.PrivateKeyAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.RsaEncryptionOid;
                     privateKeyInfo.PrivateKey.Content = rsaKey.GetBytes();
                     privateKeyInfo.Attributes.Complete = false;
                     return ByteUtilities.ToText(ByteUtilities.ToPem(privateKeyInfo.GetBytes(), "RSA PRIVATE KEY"));
@@ -184,13 +184,13 @@ namespace PowerShellServer.core
                     dsaParameterSequence.P.Content = new BigInteger(1, dsaParameters.P).ToByteArray();
                     dsaParameterSequence.Q.Content = new BigInteger(1, dsaParameters.Q).ToByteArray();
                     dsaParameterSequence.G.Content = new BigInteger(1, dsaParameters.G).ToByteArray();
-                    Asn1IntegerElement privateValue = new Asn1IntegerElement();
+                    Asn1RawInteger privateValue = new Asn1RawInteger();
                     privateValue.Content = new BigInteger(1, dsaParameters.X).ToByteArray();
                     PrivateKeyInfo privateKeyInfo = new PrivateKeyInfo();
                     privateKeyInfo.Version.Value = 0;
-                    privateKeyInfo.PrivateKeyAlgorithm.Algorithm.Oid = ObjectIdentifiers.DsaKeyOid;
-                    privateKeyInfo.PrivateKeyAlgorithm.Parameters.SetComplete(true);
-                    privateKeyInfo.PrivateKeyAlgorithm.Parameters = dsaParameterSequence;
+                    privateKeyInfo.PrivateKeyAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.DsaKeyOid;
+                    privateKeyInfo.PrivateKeyAlgorithm.ContentNode.SetComplete(true);
+                    privateKeyInfo.PrivateKeyAlgorithm.ContentNode = dsaParameterSequence;
                     privateKeyInfo.PrivateKey.Content = privateValue.GetBytes();
                     privateKeyInfo.Attributes.Complete = false;
                     return ByteUtilities.ToText(ByteUtilities.ToPem(privateKeyInfo.GetBytes(), "DSA PRIVATE KEY"));
@@ -256,7 +256,7 @@ namespace PowerShellServer.core
                     byte[] bitString = new byte[keyBytes.Length + 1];
                     Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                     SubjectPublicKeyInfo publicKeyInfo = new SubjectPublicKeyInfo();
-                    publicKeyInfo.AlgorithmIdentifier.Algorithm.Oid = ObjectIdentifiers.RsaEncryptionOid;
+                    publicKeyInfo.AlgorithmIdentifier.OuterHeader.ObjectId = ObjectIdentifiers.RsaEncryptionOid;
                     publicKeyInfo.PublicKeyBits.Content = bitString;
                     return ByteUtilities.ToText(ByteUtilities.ToPem(publicKeyInfo.GetBytes(), "RSA PUBLIC KEY"));
                 }
@@ -269,10 +269,10 @@ namespace PowerShellServer.core
                     byte[] bitString = new byte[keyBytes.Length + 1];
                     Array.Copy(keyBytes, 0, bitString, 1, keyBytes.Length);
                     SubjectPublicKeyInfo publicKeyInfo = new SubjectPublicKeyInfo();
-                    publicKeyInfo.AlgorithmIdentifier.Algorithm.Oid = ObjectIdentifiers.DsaKeyOid;
-                    publicKeyInfo.AlgorithmIdentifier.Parameters.Complete = true;
-                    publicKeyInfo.AlgorithmIdentifier.Parameters.ExpectedTag = 48;
-                    publicKeyInfo.AlgorithmIdentifier.Parameters = parameters;
+                    publicKeyInfo.AlgorithmIdentifier.OuterHeader.ObjectId = ObjectIdentifiers.DsaKeyOid;
+                    publicKeyInfo.AlgorithmIdentifier.ContentNode.Complete = true;
+                    publicKeyInfo.AlgorithmIdentifier.ContentNode.ExpectedTag = 48;
+                    publicKeyInfo.AlgorithmIdentifier.ContentNode = parameters;
                     publicKeyInfo.PublicKeyBits.Content = bitString;
                     return ByteUtilities.ToText(ByteUtilities.ToPem(publicKeyInfo.GetBytes(), "DSA PUBLIC KEY"));
                 }
@@ -346,16 +346,16 @@ namespace PowerShellServer.core
                 if (found.PrivateKey is RSA)
                 {
                     RSAParameters rsaParameters = ((RSA)found.PrivateKey).ExportParameters(true);
-                    KeyParameters keyParameters = new RsaPrivateKeyParameters(new BigInteger(1, rsaParameters.Modulus), new BigInteger(1, rsaParameters.Exponent), new BigInteger(1, rsaParameters.D), new BigInteger(1, rsaParameters.P), new BigInteger(1, rsaParameters.Q), new BigInteger(1, rsaParameters.DP), new BigInteger(1, rsaParameters.DQ), new BigInteger(1, rsaParameters.InverseQ));
-                    DsaAlgorithm algorithm = DsaAlgorithm.Create("RSA");
-                    return algorithm.CreatePrivateKey(keyParameters);
+                    KeyParameters keyParameters = new RsaCrtPrivateKey(new BigInteger(1, rsaParameters.Modulus), new BigInteger(1, rsaParameters.Exponent), new BigInteger(1, rsaParameters.D), new BigInteger(1, rsaParameters.P), new BigInteger(1, rsaParameters.Q), new BigInteger(1, rsaParameters.DP), new BigInteger(1, rsaParameters.DQ), new BigInteger(1, rsaParameters.InverseQ));
+                    DsaAlgorithm algorithm = DsaAlgorithm.a("RSA");
+                    return (PrivateKeyBlob)algorithm.ae(keyParameters);
                 }
                 if (found.PrivateKey is DSA)
                 {
                     DSAParameters dsaParameters = ((DSA)found.PrivateKey).ExportParameters(true);
                     KeyParameters keyParameters = new DsaPrivateKeyParameters(new BigInteger(1, dsaParameters.X), new BigInteger(1, dsaParameters.P), new BigInteger(1, dsaParameters.Q), new BigInteger(1, dsaParameters.G));
-                    DsaAlgorithm algorithm = DsaAlgorithm.Create("DSA");
-                    return algorithm.CreatePrivateKey(keyParameters);
+                    DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
+                    return (PrivateKeyBlob)algorithm.ae(keyParameters);
                 }
             }
             return null;
@@ -386,8 +386,8 @@ namespace PowerShellServer.core
                     BigInteger modulus = new BigInteger(1, rsaParameters.Modulus);
                     BigInteger exponent = new BigInteger(1, rsaParameters.Exponent);
                     KeyParameters keyParameters = new RsaPublicKeyParameters(modulus, exponent);
-                    DsaAlgorithm algorithm = DsaAlgorithm.Create("RSA");
-                    return algorithm.CreatePublicKey(keyParameters);
+                    DsaAlgorithm algorithm = DsaAlgorithm.a("RSA");
+                    return (KeyBlob)algorithm.ad(keyParameters);
                 }
                 if (found.PublicKey.Key is DSACryptoServiceProvider)
                 {
@@ -397,8 +397,8 @@ namespace PowerShellServer.core
                     BigInteger q = new BigInteger(1, dsaParameters.Q);
                     BigInteger g = new BigInteger(1, dsaParameters.G);
                     KeyParameters keyParameters = new DsaPublicKeyParameters(y, p, q, g);
-                    DsaAlgorithm algorithm = DsaAlgorithm.Create("DSA");
-                    return algorithm.CreatePublicKey(keyParameters);
+                    DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
+                    return (KeyBlob)algorithm.ad(keyParameters);
                 }
             }
             return null;
@@ -527,16 +527,16 @@ namespace PowerShellServer.core
             Asn1Integer version = new Asn1Integer();
             version.Value = 2;
             SignedCertificateSequence signedCertificate = new SignedCertificateSequence();
-            signedCertificate.TbsCertificate.Version.Inner = version;
-            signedCertificate.TbsCertificate.SerialNumber.Content = new BigInteger(1, ByteUtilities.LongToBytes(serialNumber)).ToByteArray();
-            signedCertificate.TbsCertificate.Signature.Algorithm.Oid = ObjectIdentifiers.Sha1WithRsaOid;
-            signedCertificate.TbsCertificate.Issuer.Name = Base64Util.EncodeDistinguishedName(subject);
-            signedCertificate.TbsCertificate.Validity.NotBefore.Time = Base64Util.EncodeUtcTime(DateTime.UtcNow);
-            signedCertificate.TbsCertificate.Validity.NotAfter.Time = Base64Util.EncodeUtcTime(DateTime.UtcNow.AddDays(validityDays));
-            signedCertificate.TbsCertificate.Subject = request.RequestInfo.Subject;
-            signedCertificate.TbsCertificate.SubjectPublicKeyInfo.AlgorithmIdentifier.Algorithm.Oid = ObjectIdentifiers.RsaEncryptionOid;
-            signedCertificate.TbsCertificate.SubjectPublicKeyInfo.PublicKeyBits = request.RequestInfo.SubjectPublicKeyInfo.PublicKeyBits;
-            signedCertificate.SignatureAlgorithmField.Algorithm.Oid = ObjectIdentifiers.Sha1WithRsaOid;
+            signedCertificate.TbsCertificate.ExplicitVersion.WrappedValue = version;
+            signedCertificate.TbsCertificate.SerialNumberNode.Content = new BigInteger(1, ByteUtilities.LongToBytes(serialNumber)).ToByteArray();
+            signedCertificate.TbsCertificate.SignatureAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.Sha1WithRsaOid;
+            signedCertificate.TbsCertificate.IssuerName.WrappedRdnSequence = Base64Util.EncodeDistinguishedName(subject);
+            signedCertificate.TbsCertificate.SignatureValue.RValue.TimeStamp = Base64Util.EncodeUtcTime(DateTime.UtcNow);
+            signedCertificate.TbsCertificate.SignatureValue.SValue.TimeStamp = Base64Util.EncodeUtcTime(DateTime.UtcNow.AddDays(validityDays));
+            signedCertificate.TbsCertificate.SubjectName = request.RequestInfo.Subject;
+            signedCertificate.TbsCertificate.SubjectPublicKeyInfoField.AlgorithmIdentifier.OuterHeader.ObjectId = ObjectIdentifiers.RsaEncryptionOid;
+            signedCertificate.TbsCertificate.SubjectPublicKeyInfoField.PublicKeyBits = request.RequestInfo.SubjectPublicKeyInfo.PublicKeyBits;
+            signedCertificate.SignatureAlgorithmField.OuterHeader.ObjectId = ObjectIdentifiers.Sha1WithRsaOid;
             IRemoteSession privateKey = (IRemoteSession)GetPrivateKeyObject(certificateInfo.GetSubject(), password);
             IOutputSession publicKey = (IOutputSession)GetPublicKeyObject(subject, encodedCertificate);
             if (privateKey == null && publicKey == null)
@@ -546,22 +546,22 @@ namespace PowerShellServer.core
             RSAParameters rsaParameters = default(RSAParameters);
             if (ExportPublicKeyPem(subject, encodedCertificate).Length > 0)
             {
-                rsaParameters.Modulus = ToBytes(publicKey.GetModulus());
+                rsaParameters.Modulus = ToBytes(publicKey.b0());
                 rsaParameters.Exponent = ToBytes(publicKey.GetOutputSession());
             }
             if (HasPrivateKeyFor(certificateInfo.GetSubject()))
             {
-                rsaParameters.Modulus = ToBytes(privateKey.GetModulus());
+                rsaParameters.Modulus = ToBytes(privateKey.b0());
                 rsaParameters.D = ToBytes(privateKey.GetRemoteSession());
                 if (privateKey is RsaCrtPrivateKey)
                 {
                     RsaCrtPrivateKey crtKey = (RsaCrtPrivateKey)privateKey;
-                    rsaParameters.Exponent = ToBytes(crtKey.GetPublicExponent());
-                    rsaParameters.P = ToBytes(crtKey.GetPrimeP());
-                    rsaParameters.Q = ToBytes(crtKey.GetPrimeQ());
-                    rsaParameters.DP = ToBytes(crtKey.GetExponentP());
-                    rsaParameters.DQ = ToBytes(crtKey.GetExponentQ());
-                    rsaParameters.InverseQ = ToBytes(crtKey.GetCoefficient());
+                    rsaParameters.Exponent = ToBytes(crtKey.bs());
+                    rsaParameters.P = ToBytes(crtKey.bt());
+                    rsaParameters.Q = ToBytes(crtKey.bu());
+                    rsaParameters.DP = ToBytes(crtKey.bv());
+                    rsaParameters.DQ = ToBytes(crtKey.bw());
+                    rsaParameters.InverseQ = ToBytes(crtKey.bx());
                 }
             }
             RsaSigner signer = new RsaSigner();
