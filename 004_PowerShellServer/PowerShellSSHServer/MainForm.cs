@@ -17,6 +17,8 @@ namespace PowerShellServer.core
         private TextBox txtTrace;
         private Label lblStatus;
         private Button btnStartStop;
+        private Label lblHostKey;
+        private Label lblService;
         private SshDaemonController controller = new SshDaemonController();
 
         public MainForm()
@@ -41,6 +43,7 @@ namespace PowerShellServer.core
             lblStatus.AutoSize = true;
             pnlServer.Controls.Add(btnStartStop);
             pnlServer.Controls.Add(lblStatus);
+            Controls.Add(CreateSettingsPanel());
             Controls.Add(pnlServer);
 
             Text = ProductInfo.ProductTitleWithBuild;
@@ -73,6 +76,128 @@ namespace PowerShellServer.core
             bool running = controller.IsRunning();
             btnStartStop.Text = running ? "Stop" : "Start";
             lblStatus.Text = running ? "PowerShell Server is running on port " + controller.GetPort() : "PowerShell Server is stopped";
+        }
+
+        /// <summary>
+        /// The administrator's settings: host key, SCP, SSH tunnels, GSSAPI, the security group, the
+        /// connection limit, the Windows service and About (the free edition keeps GSSAPI and the group off)
+        /// </summary>
+        private Panel CreateSettingsPanel()
+        {
+            Panel pnlSettings = new Panel();
+            pnlSettings.Dock = DockStyle.Top;
+            pnlSettings.Height = 120;
+
+            Button btnHostKey = new Button();
+            btnHostKey.Name = "btnHostKey";
+            btnHostKey.Text = "Host Key...";
+            btnHostKey.Location = new Point(4, 4);
+            btnHostKey.Click += delegate { ChooseHostKey(); };
+            lblHostKey = new Label();
+            lblHostKey.Location = new Point(88, 9);
+            lblHostKey.AutoSize = true;
+            ShowHostKey();
+
+            CheckBox chkScp = CreateSettingCheckBox("EnableSCP", AppSettings.IsScpEnabled(), 4);
+            CheckBox chkTunnel = CreateSettingCheckBox("EnableSSHTunnel", AppSettings.IsSshTunnelEnabled(), 150);
+            CheckBox chkGssapi = CreateSettingCheckBox("GSSAPIAuthEnabled", AppSettings.IsGssapiAuthEnabled(), 296);
+            Label lblMaxConnections = new Label();
+            lblMaxConnections.Text = AppSettings.GetMaxConnectionsText();
+            lblMaxConnections.Location = new Point(460, 40);
+            lblMaxConnections.AutoSize = true;
+
+            Label lblGroup = new Label();
+            lblGroup.Text = "Security group:";
+            lblGroup.Location = new Point(4, 69);
+            lblGroup.AutoSize = true;
+            TextBox txtGroup = new TextBox();
+            txtGroup.Name = "txtSecurityGroup";
+            txtGroup.Text = AppSettings.GetSecurityGroup();
+            txtGroup.Location = new Point(100, 66);
+            txtGroup.Width = 250;
+            Button btnGroup = new Button();
+            btnGroup.Name = "btnSecurityGroup";
+            btnGroup.Text = "Set";
+            btnGroup.Location = new Point(356, 64);
+            btnGroup.Click += delegate { AppSettings.SetSecurityGroup(txtGroup.Text); };
+            chkGssapi.Enabled = txtGroup.Enabled = btnGroup.Enabled = !AppSettings.IsFreeVersion();
+
+            Button btnServiceStart = new Button();
+            btnServiceStart.Name = "btnServiceStart";
+            btnServiceStart.Text = "Start Service";
+            btnServiceStart.Location = new Point(4, 92);
+            btnServiceStart.Width = 100;
+            btnServiceStart.Click += delegate { ChangeService(true); };
+            Button btnServiceStop = new Button();
+            btnServiceStop.Name = "btnServiceStop";
+            btnServiceStop.Text = "Stop Service";
+            btnServiceStop.Location = new Point(108, 92);
+            btnServiceStop.Width = 100;
+            btnServiceStop.Click += delegate { ChangeService(false); };
+            lblService = new Label();
+            lblService.Name = "lblService";
+            lblService.Location = new Point(212, 97);
+            lblService.AutoSize = true;
+            lblService.Text = "Service: " + ServiceManager.GetServiceStatus();
+            Button btnAbout = new Button();
+            btnAbout.Name = "btnAbout";
+            btnAbout.Text = "About...";
+            btnAbout.Location = new Point(556, 92);
+            btnAbout.Click += delegate { AboutDialog.ShowAboutDialog(); };
+
+            pnlSettings.Controls.AddRange(new Control[] { btnHostKey, lblHostKey, chkScp, chkTunnel, chkGssapi, lblMaxConnections,
+                lblGroup, txtGroup, btnGroup, btnServiceStart, btnServiceStop, lblService, btnAbout });
+            return pnlSettings;
+        }
+
+        private static CheckBox CreateSettingCheckBox(string setting, bool value, int x)
+        {
+            CheckBox chkSetting = new CheckBox();
+            chkSetting.Name = "chk" + setting;
+            chkSetting.Text = setting;
+            chkSetting.Checked = value;
+            chkSetting.Location = new Point(x, 38);
+            chkSetting.AutoSize = true;
+            chkSetting.CheckedChanged += delegate { AppSettings.WriteBoolSetting(setting, chkSetting.Checked); };
+            return chkSetting;
+        }
+
+        /// <summary>
+        /// Opens the key-selection window on the stored host key; OK stores the chosen one,
+        /// which the server uses from its next start
+        /// </summary>
+        private void ChooseHostKey()
+        {
+            using (StoreSettingsHolder holder = new StoreSettingsHolder(AppSettings.LoadSshStore()))
+            {
+                if (holder.ShowDialog(this) == DialogResult.OK)
+                {
+                    AppSettings.SaveSshStore(holder.GetStore());
+                    ShowHostKey();
+                }
+            }
+        }
+
+        private void ShowHostKey()
+        {
+            lblHostKey.Text = "Host key: " + AppSettings.ReadSetting("SSHStore", "") + " " + AppSettings.ReadSetting("SSHCertSubject", "");
+        }
+
+        private void ChangeService(bool start)
+        {
+            try
+            {
+                if (start)
+                    ServiceManager.StartService();
+                else
+                    ServiceManager.StopService();
+                lblService.Text = "Service: " + ServiceManager.GetServiceStatus();
+            }
+            catch (Exception ex)
+            {
+                lblService.Text = "The service status could not be changed: " + ex.Message;
+                Logger.a("The service could not be {0}: {1}", start ? "started" : "stopped", ex.Message);
+            }
         }
 
         /// <summary>

@@ -33,6 +33,12 @@ namespace PowerShellServer.core
             }
         }
 
+        /// <summary>the bytes of a file that text names, else of the text itself</summary>
+        public static byte[] a(string text)
+        {
+            return System.IO.File.Exists(text) ? System.IO.File.ReadAllBytes(text) : Encoding.ASCII.GetBytes(text);
+        }
+
         /// <summary>whether a certificate subject is the one a name selects: "*", the whole subject or its CN</summary>
         public static bool MatchesName(string name, string subject)
         {

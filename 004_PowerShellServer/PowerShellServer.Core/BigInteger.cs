@@ -72,6 +72,12 @@ namespace PowerShellServer.core
             return q();
         }
 
+        /// <summary>intValue</summary>
+        public int s()
+        {
+            return (int)(uint)(value & uint.MaxValue);
+        }
+
         /// <summary>bitLength</summary>
         public int k()
         {

@@ -29,6 +29,10 @@ namespace PowerShellServer.core
                 keyStore.OpenStore(storeType, store, storePassword);
                 this.key = keyStore.ReadKey();
             }
+            else if (store != null && store.Length > 0)
+            {
+                LoadFromStore();
+            }
         }
 
         /// <summary>key type: 1 RSA, 2 DSA, 0 none</summary>
@@ -60,9 +64,9 @@ namespace PowerShellServer.core
         }
 
         /// <summary>the public key object (IOutputSession / IConsoleSession), or null</summary>
-        public object ap()
+        internal KeyBlob ap()
         {
-            return key == null ? null : key.akc;
+            return key == null ? null : (KeyBlob)key.akc;
         }
 
         public int GetStoreType()

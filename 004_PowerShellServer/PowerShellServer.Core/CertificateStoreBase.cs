@@ -11,7 +11,7 @@ namespace PowerShellServer.core
     /// type 6 = PEM key file (path or PEM text, optionally encrypted with the store password),
     /// type 10 = SSH public key blob
     /// </summary>
-    internal class CertificateStoreBase
+    internal class CertificateStoreBase : IServerApi
     {
         protected internal int bbt = 0;
 
@@ -19,11 +19,191 @@ namespace PowerShellServer.core
 
         protected internal string bbq = null;
 
+        /// <summary>the key the store holds, once read</summary>
+        protected internal CryptoKeyBase bbo = null;
+
+        /// <summary>the certificates the store holds (fb: PEM label and block)</summary>
+        protected internal ObjectList bbr = new ObjectList();
+
+        /// <summary>the subject and the encoded form of the certificate asked for</summary>
+        protected internal string fensarex = "";
+
+        protected internal byte[] bbu = null;
+
+        private ServerException pendingError = null;
+
         public virtual void OpenStore(int type, byte[] data, string password)
         {
             bbt = type;
             bbv = data;
             bbq = password;
+            bbr = new ObjectList();
+            if (data != null && data.Length > 0 && type != 10)
+            {
+                foreach (Match block in Regex.Matches(StoreText(), "-----BEGIN CERTIFICATE-----.*?-----END CERTIFICATE-----", RegexOptions.Singleline))
+                {
+                    bbr.Add(new fb("CERTIFICATE", Encoding.ASCII.GetBytes(block.Value)));
+                }
+            }
+        }
+
+        /// <summary>the PEM text of the store: the store itself or the file it names</summary>
+        private string StoreText()
+        {
+            string text = Encoding.UTF8.GetString(bbv);
+            if (text.IndexOf("-----BEGIN ") < 0)
+            {
+                text = File.ReadAllText(text);
+            }
+            return text;
+        }
+
+        /// <summary>the subject of a PEM certificate block</summary>
+        protected internal string g(byte[] block)
+        {
+            return new System.Security.Cryptography.X509Certificates.X509Certificate2(d(block)).Subject;
+        }
+
+        /// <summary>the DER form of a PEM certificate block</summary>
+        protected internal byte[] d(byte[] block)
+        {
+            return ByteUtilities.FromPem(block, "CERTIFICATE");
+        }
+
+        protected internal void SetError(ServerException error)
+        {
+            pendingError = error;
+        }
+
+        protected internal void ThrowPendingErrors()
+        {
+            ServerException error = pendingError;
+            pendingError = null;
+            if (error != null)
+            {
+                throw error;
+            }
+        }
+
+        public virtual void CloseStore()
+        {
+        }
+
+        /// <summary>a key file holds one key and no certificate: one record with the subject "*"</summary>
+        public virtual void ForEachCertificate(CertificateTool tool)
+        {
+            tool.WriteFlagRecord(ConnectionBase.EmptyBytes, "*", "", "", HasPrivateKeyFor("*"));
+        }
+
+        public virtual CertificateInfo GetCertificateInfo(string subject, byte[] encoded)
+        {
+            return new CertificateInfo();
+        }
+
+        public virtual PrivateKeyBlob GetPrivateKeyObject(string subject, string password)
+        {
+            return (PrivateKeyBlob)ReadKey().akb;
+        }
+
+        public virtual KeyBlob GetPublicKeyObject(string subject, byte[] encoded)
+        {
+            return (KeyBlob)ReadKey().akc;
+        }
+
+        public virtual bool HasPrivateKeyFor(string subject)
+        {
+            return ReadKey().akb != null;
+        }
+
+        public virtual string ExportPublicKeyPem(string subject, byte[] encoded)
+        {
+            KeyBlob key = GetPublicKeyObject(subject, encoded);
+            return ByteUtilities.ToText(ByteUtilities.ToPem(key.cd(), key is IOutputSession ? "RSA PUBLIC KEY" : "DSA PUBLIC KEY"));
+        }
+
+        public virtual string ExportPrivateKeyPem(string subject, string password)
+        {
+            PrivateKeyBlob key = GetPrivateKeyObject(subject, password);
+            return key == null ? ConnectionBase.EmptyText : ByteUtilities.ToText(ByteUtilities.ToPem(key.cd(), key is IRemoteSession ? "RSA PRIVATE KEY" : "DSA PRIVATE KEY"));
+        }
+
+        public virtual Certificate[] FindCertificateChain(string subject)
+        {
+            return new Certificate[0];
+        }
+
+        public virtual void RemoveCertificates(string subject)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual IntPtr GetHandle()
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void ExportPfx(string fileName, string password)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void ImportPfxFile(string fileName, string password, string subject, int flags)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void InstallPrivateKey(byte[] certificate, string containerName, string providerName, int keyType)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual string CreateCertificateRequest(byte[] request, long serialNumber, int validityDays)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void ImportGeneratedCertificate(string subject, int keyType, int keySize, Certificate issuer, CertificateInfo issuerInfo, ObjectList extensions, string providerName, int validityDays)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void AddGeneratedCertificate(string subject, int keyType, int keySize, Certificate issuer, CertificateInfo issuerInfo, ObjectList extensions, string providerName, int validityDays)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual CertificateInfo GetCertificateInfoByIssuer(string issuer, string serialNumber)
+        {
+            return new CertificateInfo();
+        }
+
+        protected internal virtual CertificateInfo CreateEntryCore(string issuer, string serialNumber, string subject, byte[] encoded)
+        {
+            return new CertificateInfo();
+        }
+
+        public virtual int GetKeySpec()
+        {
+            return -1;
+        }
+
+        public virtual string GetKeyContainerName(string subject)
+        {
+            return ConnectionBase.EmptyText;
+        }
+
+        public virtual void ReplaceCertificateHandle(IntPtr handle)
+        {
+            throw NotAvailable();
+        }
+
+        public virtual void Dispose(bool disposing)
+        {
+        }
+
+        private static ServerException NotAvailable()
+        {
+            return new ServerException(ConnectionBase.ErrorCode702, "Functionality not available for key file stores.");
         }
 
         /// <summary>decodes the key the store holds</summary>
@@ -34,15 +214,11 @@ namespace PowerShellServer.core
                 ByteWriter blob = new ByteWriter(bbv);
                 if (blob.a() == "ssh-dss")
                 {
-                    return new SshDsaPublicKey(blob, "");
+                    return bbo = new SshDsaPublicKey(blob, "");
                 }
-                return new SshRsaPublicKey(blob, "");
+                return bbo = new SshRsaPublicKey(blob, "");
             }
-            string text = Encoding.UTF8.GetString(bbv);
-            if (text.IndexOf("-----BEGIN ") < 0)
-            {
-                text = File.ReadAllText(text);
-            }
+            string text = StoreText();
             Match pem = Regex.Match(text, "-----BEGIN ([A-Z ]+)-----(.*?)-----END ", RegexOptions.Singleline);
             if (!pem.Success)
             {
@@ -69,13 +245,13 @@ namespace PowerShellServer.core
             }
             if (label == "DSA PRIVATE KEY")
             {
-                return new EncryptedDsaKey(der, "");
+                return bbo = new EncryptedDsaKey(der, "");
             }
             if (label == "PUBLIC KEY")
             {
-                return new EncryptedPkcs8RsaKey(der, "");
+                return bbo = new EncryptedPkcs8RsaKey(der, "");
             }
-            return new EncryptedRsaPrivateKey(der, "");
+            return bbo = new EncryptedRsaPrivateKey(der, "");
         }
 
         /// <summary>OpenSSL PEM encryption: key = MD5 chain over password and the first 8 IV bytes; CBC, block padding</summary>

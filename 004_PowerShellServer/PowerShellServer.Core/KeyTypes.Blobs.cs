@@ -35,6 +35,12 @@ namespace PowerShellServer.core
 
     internal partial class RsaCrtPrivateKey : PrivateKeyBlob
     {
+        /// <summary>the private exponent</summary>
+        public BigInteger by()
+        {
+            return GetRemoteSession();
+        }
+
         /// <summary>PKCS#1 RSAPrivateKey</summary>
         public byte[] cd()
         {

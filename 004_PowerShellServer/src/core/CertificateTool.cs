@@ -443,7 +443,7 @@ namespace PowerShellServer.core
 					{
 						if (!CertContextFactory.b1(ref zero, containerName, this.providerName, 1U, 8U))
 						{
-							string text = string.Format("Could not create new keyset: {0}", NativeError.b());
+							string text = string.Format("Could not create new keyset: {0}", NativeMethods.GetLastErrorMessage());
 							throw new ServerException(221, text);
 						}
 					}
@@ -454,7 +454,7 @@ namespace PowerShellServer.core
 					}
 					if (!CertContextFactory.b3(zero, this.keyType, (uint)(this.keyBits << 16 | 1), ref zero2))
 					{
-						string str = NativeError.b();
+						string str = NativeMethods.GetLastErrorMessage();
 						throw new ServerException(222, "Could not generate key: " + str);
 					}
 				}
@@ -700,7 +700,7 @@ namespace PowerShellServer.core
 				if (!CertContextFactory.a(ConnectionBase.MaxBufferSize, IntPtr.Zero, IntPtr.Zero, this.storeEnumCallback))
 				{
 					this.ThrowPendingErrors();
-					string message = string.Format("Error enumerating certificate stores: {0}", NativeError.b());
+					string message = string.Format("Error enumerating certificate stores: {0}", NativeMethods.GetLastErrorMessage());
 					throw new ServerException(279, message);
 				}
 			}
@@ -719,7 +719,7 @@ namespace PowerShellServer.core
 				if (!CertContextFactory.a(131072, IntPtr.Zero, IntPtr.Zero, this.storeEnumCallback))
 				{
 					this.ThrowPendingErrors();
-					string message = string.Format("Error enumerating certificate stores: {0}", NativeError.b());
+					string message = string.Format("Error enumerating certificate stores: {0}", NativeMethods.GetLastErrorMessage());
 					throw new ServerException(279, message);
 				}
 			}

@@ -270,7 +270,7 @@ namespace PowerShellServer.core
                             }
                             try
                             {
-                                storeHandle = NameText.a(array, password);
+                                storeHandle = CertificateUtilities.ImportPfxBytes(array, password);
                             }
                             catch (CertificateException e)
                             {
@@ -321,13 +321,13 @@ namespace PowerShellServer.core
             {
                 if (pFilename.Length > 0 && pFilePwd.Length > 0)
                 {
-                    return NameText.a(storeHandle, pFilename, pFilePwd);
+                    return CertificateUtilities.FindCertificateByNameAndThumbprint(storeHandle, pFilename, pFilePwd);
                 }
                 if (pWinPwd != null && pWinPwd.Length > 0)
                 {
-                    pWinPwd = Base64Util.c(pWinPwd);
+                    pWinPwd = Base64Util.Decode(pWinPwd);
                 }
-                return NameText.a(storeHandle, pDN, pWinPwd);
+                return CertificateUtilities.FindCertificate(storeHandle, pDN, pWinPwd);
             }
             catch (CertificateException e)
             {
@@ -345,20 +345,20 @@ namespace PowerShellServer.core
             {
                 return result;
             }
-            byte[] array = NameText.o(pNativeCert);
+            byte[] array = CredentialFactory.GetEncodedCertificate(pNativeCert);
             result.a(array);
-            result.f(NameText.n(pNativeCert));
-            result.e(NameText.m(pNativeCert));
+            result.f(CertificateUtilities.GetValidFrom(pNativeCert));
+            result.e(CertificateUtilities.GetValidTo(pNativeCert));
             result.a(GetExtensions(pNativeCert));
-            result.h(NameText.i(pNativeCert));
-            result.b(NameText.f(pNativeCert));
+            result.h(CertificateUtilities.GetIssuerName(pNativeCert));
+            result.b(CertificateUtilities.GetPublicKeyAlgorithm(pNativeCert));
             result.a(NameText.g(pNativeCert));
             result.c(NameText.d(pNativeCert));
-            result.a(NameText.e(pNativeCert));
-            result.j(NameText.c(pNativeCert));
-            result.d(Base64Util.a("MD5", array));
-            result.i(Base64Util.a("SHA1", array));
-            result.k(NameText.a(pNativeCert));
+            result.a(CertificateUtilities.GetSignatureAlgorithm(pNativeCert));
+            result.j(CertificateUtilities.GetSubjectName(pNativeCert));
+            result.d(Base64Util.ComputeHash("MD5", array));
+            result.i(Base64Util.ComputeHash("SHA1", array));
+            result.k(CertificateUtilities.GetVersionName(pNativeCert));
             return result;
         }
 
@@ -374,7 +374,7 @@ namespace PowerShellServer.core
             int num = GetKeySpec();
             if (num == -1)
             {
-                string text = NameText.f(pCert);
+                string text = CertificateUtilities.GetPublicKeyAlgorithm(pCert);
                 if (text == null)
                 {
                     num = 0;
@@ -421,24 +421,24 @@ namespace PowerShellServer.core
             {
                 CertBlobPair blobs = NameText.b(pCert);
                 int num = GetKeyType(pCert);
-                byte[] pKeyData = NameText.a(blobs);
+                byte[] pKeyData = CertificateUtilities.ReadDataB(blobs);
                 if (num == 1)
                 {
-                    result = new EncryptedPkcs8RsaKey(pKeyData, "").a();
+                    result = (KeyBlob)new EncryptedPkcs8RsaKey(pKeyData, "").akc;
                 }
                 else if (num == 2)
                 {
                     BerStream stream = new BerStream(pKeyData);
                     BigInteger publicValue = new BigInteger(1, stream.ReadContentBytes());
-                    byte[] pKeyBlob = NameText.b(blobs);
+                    byte[] pKeyBlob = CertificateUtilities.ReadDataA(blobs);
                     stream = new BerStream(pKeyBlob);
                     stream.SliceToElement();
                     BigInteger prime = new BigInteger(1, stream.ReadContentBytes());
                     BigInteger subprime = new BigInteger(1, stream.ReadContentBytes());
                     BigInteger generator = new BigInteger(1, stream.ReadContentBytes());
-                    a2 keyParams = new DsaPublicKeyParameters(publicValue, prime, subprime, generator);
+                    KeyParameters keyParams = new DsaPublicKeyParameters(publicValue, prime, subprime, generator);
                     DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
-                    result = algorithm.ad(keyParams);
+                    result = (KeyBlob)algorithm.ad(keyParams);
                 }
             }
             return result;
@@ -471,11 +471,11 @@ namespace PowerShellServer.core
         {
             ObjectList list = new ObjectList();
             IntPtr extension = IntPtr.Zero;
-            int num = NameText.l(pCert);
+            int num = CertificateUtilities.GetKeySize(pCert);
             for (int i = 0; i < num; i++)
             {
                 extension = NameText.a(pCert, extension);
-                string text = NameText.k(extension);
+                string text = CertificateUtilities.GetAlgorithmOid(extension);
                 byte[] array = NameText.j(extension);
                 list.Add(new NamedBuffer(text, array));
             }
@@ -529,22 +529,22 @@ namespace PowerShellServer.core
                 {
                     if (!CertContextFactory.a(nativeCurrentCert, 1, ref pcPrivKey, ref pcbPrivKeyBlob, ref pIsPrivateKeyExportable))
                     {
-                        throw new CryptoApiException(CryptErrorInfo.a(), CryptErrorInfo.b());
+                        throw new CryptoApiException(Win32Native.GetLastErrorCode(), Win32Native.GetLastErrorText());
                     }
                     if (!CertContextFactory.b7(pcPrivKey, pcbPrivKeyBlob, ref keyHandle))
                     {
-                        throw new CryptoApiException(CryptErrorInfo.a(), CryptErrorInfo.b());
+                        throw new CryptoApiException(Win32Native.GetLastErrorCode(), Win32Native.GetLastErrorText());
                     }
                     if (!CertContextFactory.b8(keyHandle, IntPtr.Zero, 7, 0, null, ref pcbKPNB) && pcbKPNB == 0)
                     {
-                        throw new CryptoApiException(CryptErrorInfo.a(), CryptErrorInfo.b());
+                        throw new CryptoApiException(Win32Native.GetLastErrorCode(), Win32Native.GetLastErrorText());
                     }
                     byte[] array = new byte[pcbKPNB];
                     if (!CertContextFactory.b8(keyHandle, IntPtr.Zero, 7, 0, array, ref pcbKPNB))
                     {
-                        throw new CryptoApiException(CryptErrorInfo.a(), CryptErrorInfo.b());
+                        throw new CryptoApiException(Win32Native.GetLastErrorCode(), Win32Native.GetLastErrorText());
                     }
-                    a2 keyParams = null;
+                    KeyParameters keyParams = null;
                     DsaAlgorithm algorithm = null;
                     string text = ByteUtilities.e(array, 8, 4);
                     int num2 = BitConverter.ToInt32(array, 12);
@@ -565,7 +565,7 @@ namespace PowerShellServer.core
                         BigInteger exponent2 = new BigInteger(1, ReadReversed(array, 20 + length * 5, length));
                         BigInteger coefficient = new BigInteger(1, ReadReversed(array, 20 + length * 6, length));
                         BigInteger privateExponent = new BigInteger(1, ReadReversed(array, 20 + length * 7, length * 2));
-                        keyParams = new jj(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
+                        keyParams = new RsaCrtPrivateKey(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
                         algorithm = DsaAlgorithm.a("RSA");
                     }
                     else if (num == 2)
@@ -584,7 +584,7 @@ namespace PowerShellServer.core
                     }
                     if (algorithm != null)
                     {
-                        result = algorithm.ae(keyParams);
+                        result = (PrivateKeyBlob)algorithm.ae(keyParams);
                     }
                 }
                 finally
@@ -631,7 +631,7 @@ namespace PowerShellServer.core
             {
                 return base.GetKeyContainerName(pArg);
             }
-            return NameText.h(nativeCurrentCert);
+            return CertificateUtilities.GetFriendlyName(nativeCurrentCert);
         }
 
 
@@ -640,7 +640,7 @@ namespace PowerShellServer.core
         {
             try
             {
-                NameText.a(storeHandle, pCert, pDisposition);
+                CertificateUtilities.AddCertificateToStore(storeHandle, pCert, pDisposition);
             }
             catch (CertificateException e)
             {
@@ -654,7 +654,7 @@ namespace PowerShellServer.core
         {
             try
             {
-                NameText.a(storeHandle, pCert, pDisposition, ref pHandle);
+                CertificateUtilities.AddEncodedCertificateToStore(storeHandle, pCert, pDisposition, ref pHandle);
             }
             catch (CertificateException e)
             {
@@ -724,12 +724,12 @@ namespace PowerShellServer.core
                         break;
                     }
                     ThrowPendingErrors();
-                    string cn = NameText.c(pStub);
-                    string pDN = NameText.i(pStub);
+                    string cn = CertificateUtilities.GetSubjectName(pStub);
+                    string pDN = CertificateUtilities.GetIssuerName(pStub);
                     string iD = NameText.d(pStub);
                     int pcbProv = 0;
                     CertContextFactory.a(pStub, 6, IntPtr.Zero, ref pcbProv);
-                    byte[] array = NameText.o(pStub);
+                    byte[] array = CredentialFactory.GetEncodedCertificate(pStub);
                     array = ByteUtilities.c(array, "CERTIFICATE");
                     pVisitor.WriteFlagRecord(array, cn, pDN, iD, pcbProv > 0);
                 }
@@ -762,7 +762,7 @@ namespace PowerShellServer.core
                 }
                 try
                 {
-                    writer = new RecordWriter(pFilename);
+                    writer = new RecordWriter(pFilename, false);
                 }
                 catch (ServerException ex)
                 {
@@ -772,7 +772,7 @@ namespace PowerShellServer.core
                 {
                     if (array != null)
                     {
-                        writer.eh(array, 0, array.Length);
+                        writer.ee(array);
                     }
                 }
                 catch (ServerException ex2)
@@ -935,14 +935,14 @@ namespace PowerShellServer.core
             CertChainApi.a(pszObjId, ref result);
             UintPair fileTime = default(UintPair);
             SystemTimeStruct systemTime = default(SystemTimeStruct);
-            CryptErrorInfo.a(ref systemTime);
-            CryptErrorInfo.a(ref systemTime, ref fileTime);
+            Win32Native.GetSystemTimeChecked(ref systemTime);
+            Win32Native.ConvertSystemTimeToFileTime(ref systemTime, ref fileTime);
             result.e = fileTime;
             DateTime dateTime = DateTime.Now.AddDays(pDaysValid);
             systemTime.a = (short)dateTime.Year;
             systemTime.b = (short)dateTime.Month;
             systemTime.d = (short)dateTime.Day;
-            CryptErrorInfo.a(ref systemTime, ref fileTime);
+            Win32Native.ConvertSystemTimeToFileTime(ref systemTime, ref fileTime);
             result.f = fileTime;
             return result;
         }
@@ -1059,11 +1059,11 @@ namespace PowerShellServer.core
                 string text = "The certificate could not be decoded: certificate data is empty.";
                 throw new ServerException(280, text);
             }
-            pCertData = Base64Util.c(pCertData);
+            pCertData = Base64Util.Decode(pCertData);
             IntPtr intPtr = CertContextFactory.a(65537, pCertData, pCertData.Length);
             if (intPtr == IntPtr.Zero)
             {
-                string text = "The certificate could not be decoded: " + NativeError.b();
+                string text = "The certificate could not be decoded: " + NativeMethods.GetLastErrorMessage();
                 throw new ServerException(280, text);
             }
             return intPtr;
@@ -1170,16 +1170,16 @@ namespace PowerShellServer.core
                 encoder.a(12000);
                 if (!CertContextFactory.a(handle, nativeCurrentCert, 3))
                 {
-                    throw new CryptoApiException(NativeError.a(), "Can't add certificate to store.");
+                    throw new CryptoApiException(NativeMethods.GetLastErrorCode(), "Can't add certificate to store.");
                 }
                 DataBlob pfxBlob = encoder.a();
                 if (!CertContextFactory.a(handle, pfxBlob, "-", 4u))
                 {
-                    throw new CryptoApiException(NativeError.a(), "Can't export certificate.");
+                    throw new CryptoApiException(NativeMethods.GetLastErrorCode(), "Can't export certificate.");
                 }
                 try
                 {
-                    storeHandle = NameText.a(pfxBlob, "-");
+                    storeHandle = CertificateUtilities.ImportPfxBlob(pfxBlob, "-");
                 }
                 catch (CertificateException e)
                 {
@@ -1213,7 +1213,7 @@ namespace PowerShellServer.core
             }
             try
             {
-                return NameText.a(storeHandle, pAlias, (byte[])null);
+                return CertificateUtilities.FindCertificate(storeHandle, pAlias, (byte[])null);
             }
             catch (CertificateException e)
             {
@@ -1237,7 +1237,7 @@ namespace PowerShellServer.core
             }
             if (ownsStoreHandle)
             {
-                NameText.q(storeHandle);
+                CertificateUtilities.DeleteCertificatesWithKeys(storeHandle);
             }
             if (storeHandle != IntPtr.Zero)
             {
