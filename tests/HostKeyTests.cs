@@ -84,6 +84,44 @@ public class HostKeyTests : IDisposable
         }
     }
 
+    // The admin window's settings: EnableSCP through its check box, the service's "not implemented" error
+    // under Mono shown in the window, and the About box with the edition of a server without a licence
+    [Fact]
+    public void WindowWritesSettingsShowsServiceErrorAndAbout()
+    {
+        AppSettings.WriteSetting("LocalHost", "127.0.0.1");
+        AppSettings.WriteSetting("Port", 0);
+        using (var form = new MainForm())
+        {
+            form.Show();
+            var scp = (CheckBox)Find(form, "chkEnableSCP");
+            scp.Checked = !scp.Checked;
+            Assert.Equal(scp.Checked, AppSettings.IsScpEnabled());
+
+            ((Button)Find(form, "btnServiceStart")).PerformClick();
+            Assert.Contains("could not be changed", Find(form, "lblService").Text);
+
+            string about = null;
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms)
+                    if (box != form)
+                    {
+                        foreach (var field in box.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                            if (field.FieldType == typeof(string)) about += field.GetValue(box);
+                        timer.Stop();
+                        box.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            ((Button)Find(form, "btnAbout")).PerformClick();
+            Assert.Contains("PERSONAL EDITION", about);
+            form.Close();
+        }
+    }
+
     [Fact]
     public void EachStoreTypeGivesTheSameKey()
     {

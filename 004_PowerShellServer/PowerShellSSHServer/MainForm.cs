@@ -142,8 +142,18 @@ namespace PowerShellServer.core
             Button btnAbout = new Button();
             btnAbout.Name = "btnAbout";
             btnAbout.Text = "About...";
-            btnAbout.Location = new Point(556, 92);
-            btnAbout.Click += delegate { AboutDialog.ShowAboutDialog(); };
+            btnAbout.Location = new Point(556, 4);
+            btnAbout.Click += delegate
+            {
+                try
+                {
+                    AboutDialog.ShowAboutDialog();
+                }
+                catch (Exception ex)
+                {
+                    Logger.a("The product website could not be opened: {0}", ex.Message);
+                }
+            };
 
             pnlSettings.Controls.AddRange(new Control[] { btnHostKey, lblHostKey, chkScp, chkTunnel, chkGssapi, lblMaxConnections,
                 lblGroup, txtGroup, btnGroup, btnServiceStart, btnServiceStop, lblService, btnAbout });
