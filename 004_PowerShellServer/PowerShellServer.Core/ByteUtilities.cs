@@ -181,10 +181,10 @@ namespace PowerShellServer.core
             return string.Compare(first, second, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
-        /// <summary>Upper-case name, as the system store list gives it</summary>
+        /// <summary>A store name as the registry lists it: as it is, since Mono's store folders tell case</summary>
         public static string h(string value)
         {
-            return value.ToUpperInvariant();
+            return value;
         }
 
         /// <summary>The text from start to the end</summary>

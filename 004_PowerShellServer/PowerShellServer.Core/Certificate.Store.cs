@@ -25,12 +25,14 @@ namespace PowerShellServer.core
         public Certificate(string fileName)
             : this(8, fileName, "", "*")
         {
+            subject = info.GetSubject();
         }
 
         /// <summary>an encoded certificate (store type 9)</summary>
         public Certificate(byte[] encoded)
             : this(9, encoded, "", "*")
         {
+            subject = info.GetSubject();
         }
 
         /// <summary>a certificate as a store describes it (store type 9, its encoded form)</summary>

@@ -328,7 +328,7 @@ namespace PowerShellServer.core
             {
                 byte[] pem = ByteUtilities.ToPem(store.Certificates[i].RawData, "CERTIFICATE");
                 Certificate certificate = new Certificate(pem);
-                tool.WriteFlagRecord(pem, certificate.GetSubject(), certificate.GetIssuer(), certificate.GetSerialNumber(), certificate.HasPrivateKey());
+                tool.WriteFlagRecord(pem, certificate.GetSubject(), certificate.GetIssuer(), certificate.GetSerialNumber(), store.Certificates[i].HasPrivateKey);
             }
         }
         public PrivateKeyBlob GetPrivateKeyObject(string name, string keyPassword)
