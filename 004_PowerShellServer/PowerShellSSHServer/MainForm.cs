@@ -134,9 +134,15 @@ namespace PowerShellServer.core
             btnServiceStop.Location = new Point(108, 92);
             btnServiceStop.Width = 100;
             btnServiceStop.Click += delegate { ChangeService(false); };
+            Button btnServiceRestart = new Button();
+            btnServiceRestart.Name = "btnServiceRestart";
+            btnServiceRestart.Text = "Restart Service";
+            btnServiceRestart.Location = new Point(212, 92);
+            btnServiceRestart.Width = 100;
+            btnServiceRestart.Click += delegate { ChangeService(null); };
             lblService = new Label();
             lblService.Name = "lblService";
-            lblService.Location = new Point(212, 97);
+            lblService.Location = new Point(316, 97);
             lblService.AutoSize = true;
             lblService.Text = "Service: " + ServiceManager.GetServiceStatus();
             Button btnAbout = new Button();
@@ -156,7 +162,7 @@ namespace PowerShellServer.core
             };
 
             pnlSettings.Controls.AddRange(new Control[] { btnHostKey, lblHostKey, chkScp, chkTunnel, chkGssapi, lblMaxConnections,
-                lblGroup, txtGroup, btnGroup, btnServiceStart, btnServiceStop, lblService, btnAbout });
+                lblGroup, txtGroup, btnGroup, btnServiceStart, btnServiceStop, btnServiceRestart, lblService, btnAbout });
             return pnlSettings;
         }
 
@@ -193,11 +199,16 @@ namespace PowerShellServer.core
             lblHostKey.Text = "Host key: " + AppSettings.ReadSetting("SSHStore", "") + " " + AppSettings.ReadSetting("SSHCertSubject", "");
         }
 
-        private void ChangeService(bool start)
+        /// <summary>
+        /// Starts (true), stops (false) or restarts (null) the Windows service
+        /// </summary>
+        private void ChangeService(bool? start)
         {
             try
             {
-                if (start)
+                if (start == null)
+                    ServiceManager.RestartService();
+                else if (start.Value)
                     ServiceManager.StartService();
                 else
                     ServiceManager.StopService();
@@ -206,7 +217,7 @@ namespace PowerShellServer.core
             catch (Exception ex)
             {
                 lblService.Text = "The service status could not be changed: " + ex.Message;
-                Logger.a("The service could not be {0}: {1}", start ? "started" : "stopped", ex.Message);
+                Logger.a("The service could not be {0}: {1}", start == null ? "restarted" : start.Value ? "started" : "stopped", ex.Message);
             }
         }
 
