@@ -9,7 +9,8 @@ namespace PowerShellServer.core
     /// <summary>
     /// The managed key store for store types 6 and up (the role of 003 RecordStore), as far as the SSH keys need it:
     /// type 6 = PEM key file (path or PEM text, optionally encrypted with the store password),
-    /// type 10 = SSH public key blob
+    /// type 10 = SSH public key blob. As an IServerApi it holds one key and no certificate of its own;
+    /// the certificate blocks of a PEM file (bbr) are what WindowsCertStore imports for such a key
     /// </summary>
     internal class CertificateStoreBase : IServerApi
     {
@@ -38,7 +39,7 @@ namespace PowerShellServer.core
             bbv = data;
             bbq = password;
             bbr = new ObjectList();
-            if (data != null && data.Length > 0 && type != 10)
+            if (data != null && data.Length > 0 && (type == 6 || type == 7))
             {
                 foreach (Match block in Regex.Matches(StoreText(), "-----BEGIN CERTIFICATE-----.*?-----END CERTIFICATE-----", RegexOptions.Singleline))
                 {
