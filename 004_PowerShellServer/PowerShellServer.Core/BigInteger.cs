@@ -67,6 +67,17 @@ namespace PowerShellServer.core
             return q();
         }
 
+        public byte[] ToByteArray()
+        {
+            return q();
+        }
+
+        /// <summary>intValue</summary>
+        public int s()
+        {
+            return (int)(uint)(value & uint.MaxValue);
+        }
+
         /// <summary>bitLength</summary>
         public int k()
         {

@@ -62,7 +62,7 @@ namespace PowerShellServer.core
     /// <summary>
     /// Makes the key objects of one algorithm ("RSA" or "DSA") from their parameters
     /// </summary>
-    internal class DsaAlgorithm
+    internal partial class DsaAlgorithm
     {
         private string name;
 
@@ -93,8 +93,23 @@ namespace PowerShellServer.core
         }
     }
 
-    internal abstract class KeyParameters : KeyBlob
+    internal abstract class KeyParameters
     {
+        /// <summary>Two public keys are equal when their encodings are (SshClient's host-key comparison)</summary>
+        public override bool Equals(object other)
+        {
+            KeyBlob mine = this as KeyBlob;
+            KeyBlob theirs = other as KeyBlob;
+            if (mine == null || theirs == null || other.GetType() != GetType())
+                return object.ReferenceEquals(this, other);
+            return ByteUtilities.BytesEqual(mine.cd(), theirs.cd());
+        }
+
+        public override int GetHashCode()
+        {
+            KeyBlob mine = this as KeyBlob;
+            return mine == null ? base.GetHashCode() : ByteUtilities.BytesToString(mine.cd()).GetHashCode();
+        }
     }
 
     /// <summary>RSA public key</summary>
@@ -118,7 +133,7 @@ namespace PowerShellServer.core
         DsaParameters cc();
     }
 
-    internal class RsaPublicKeyParameters : KeyParameters, IOutputSession
+    internal partial class RsaPublicKeyParameters : KeyParameters, IOutputSession
     {
         private BigInteger modulus, exponent;
 
@@ -132,7 +147,7 @@ namespace PowerShellServer.core
         public BigInteger GetOutputSession() { return exponent; }
     }
 
-    internal class RsaCrtPrivateKey : KeyParameters, IRemoteSession
+    internal partial class RsaCrtPrivateKey : KeyParameters, IRemoteSession
     {
         private BigInteger n, e, d, p, q, dp, dq, qInv;
 
@@ -167,7 +182,7 @@ namespace PowerShellServer.core
         public DsaParameters cc() { return this; }
     }
 
-    internal class DsaPublicKeyParameters : DsaParameters, IConsoleSession
+    internal partial class DsaPublicKeyParameters : DsaParameters, IConsoleSession
     {
         private BigInteger y;
 
@@ -179,7 +194,7 @@ namespace PowerShellServer.core
         public BigInteger GetSession() { return y; }
     }
 
-    internal class DsaPrivateKey : DsaParameters
+    internal partial class DsaPrivateKey : DsaParameters
     {
         private BigInteger x;
 
