@@ -6,7 +6,7 @@ using App.Text;
 namespace nsoftware.Sys.Internal.Public {
 
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	sealed class CICMPDLL {
+	sealed partial class CICMPDLL {
 		const string ICMPDLL_NT = "icmp";
 		const string IPHLPAPI_CE = "iphlpapi";
 

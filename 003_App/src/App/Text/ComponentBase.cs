@@ -9,6 +9,7 @@ namespace App.Text
 	{
 		public static string NullMarker = EmptyText;
 		public static string CombinedPath = NewLine;
+		public static byte[] LfByte = LfBytes;
 
 		protected internal ComponentBase(object syncRoot) : base(syncRoot)
 		{

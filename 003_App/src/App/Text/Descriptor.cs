@@ -30,6 +30,12 @@ namespace App.Text
 			return q();
 		}
 
+		/// <summary>the size in bits</summary>
+		public int L()
+		{
+			return k();
+		}
+
 		public byte[] ToByteArray()
 		{
 			return q();

@@ -138,7 +138,7 @@ namespace App.Text
 
 		public void InitializeCipher()
 		{
-			this.PrfAlgorithm = this.ReadCipher.Engine.aX((int)this.ProtocolVersion);
+			this.PrfAlgorithm = this.ReadCipher.Engine.GetValueForVersion((int)this.ProtocolVersion);
 		}
 
 		public byte[] ComputeVerifyData(byte[] data)
@@ -194,7 +194,7 @@ namespace App.Text
 
 		public bool HasLargeRsaKey()
 		{
-			if (!this.ReadCipher.Engine.ad())
+			if (!this.ReadCipher.Engine.IsExport())
 			{
 				return false;
 			}

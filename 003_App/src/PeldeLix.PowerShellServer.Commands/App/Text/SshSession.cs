@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Net;
 using System.Security.Cryptography;
+using CipherSuite = PowerShellServer.core.CipherSuite;
 
 namespace App.Text
 {
@@ -248,9 +249,9 @@ namespace App.Text
 
             if (listener != null)
             {
-                ComponentBase component = listener as ComponentBase;
+                PowerShellServer.core.ConnectionBase component = listener as PowerShellServer.core.ConnectionBase;
                 if (component != null)
-                    component.OnReport(code, message);
+                    component.Report(code, message);
             }
         }
 
@@ -263,9 +264,9 @@ namespace App.Text
 
             if (listener != null)
             {
-                ComponentBase component = listener as ComponentBase;
+                PowerShellServer.core.ConnectionBase component = listener as PowerShellServer.core.ConnectionBase;
                 if (component != null)
-                    component.OnReport(error.GetCode(), ex.Message);
+                    component.Report(error.GetCode(), ex.Message);
             }
 
             if (state != 10)
@@ -383,7 +384,7 @@ namespace App.Text
             short version = record.ReadInt16();
             int length = record.ReadInt16();
             PacketBuffer plain = new PacketBuffer();
-            int blockSize = currentParameters.WriteCipher.Engine.GetKeyBytes();
+            int blockSize = currentParameters.WriteCipher.Engine.GetIvLength();
 
             if (currentParameters.IsTls11OrLater())
             {
@@ -535,7 +536,7 @@ namespace App.Text
 
             int start = 0;
             if (currentParameters.IsTls11OrLater())
-                start += currentParameters.ReadCipher.Engine.GetKeyBytes();
+                start += currentParameters.ReadCipher.Engine.GetIvLength();
 
             int macSize = currentParameters.ReadCipher.Engine.GetHashSize();
             int end = total - 1 - padding - macSize;
@@ -836,7 +837,7 @@ namespace App.Text
             for (int i = 0; i < count; i++)
                 suites[i] = packet.ReadInt16();
 
-            SymmetricCipher cipher = SymmetricCipher.Select(suites, hostKeyStore, cipherSuites, strictMode);
+            CipherSuite cipher = CipherSuite.SelectSuites(suites, KeyStoreCertificate.From(hostKeyStore), cipherSuites, strictMode);
             if (cipher == null)
             {
                 SendAlert(2, 40);
@@ -890,7 +891,7 @@ namespace App.Text
             for (int i = 0; i < count; i++)
                 suites[i] = packet.ReadInt24();
 
-            SymmetricCipher cipher = SymmetricCipher.Select(suites, hostKeyStore, cipherSuites, strictMode);
+            CipherSuite cipher = CipherSuite.SelectSuites(suites, KeyStoreCertificate.From(hostKeyStore), cipherSuites, strictMode);
             if (cipher == null)
             {
                 SendAlert(2, 40);
@@ -949,12 +950,12 @@ namespace App.Text
             BeginBatch();
             try
             {
-                if (hostKeyStore != null && !pendingParameters.ReadCipher.Engine.IsStreamCipher())
+                if (hostKeyStore != null && !pendingParameters.ReadCipher.Engine.IsAnonymous())
                     SendCertificate();
 
                 SendServerKeyExchange();
 
-                if (strictMode && !pendingParameters.ReadCipher.Engine.IsStreamCipher())
+                if (strictMode && !pendingParameters.ReadCipher.Engine.IsAnonymous())
                     SendCertificateRequest();
 
                 SendServerHelloDone();
@@ -1078,7 +1079,7 @@ namespace App.Text
             if (state != 1)
                 RejectUnexpected(StringDecryptor.DecodeString(1698793287));
 
-            switch (pendingParameters.ReadCipher.Engine.GetKind())
+            switch (pendingParameters.ReadCipher.Engine.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -1116,7 +1117,7 @@ namespace App.Text
             int end = packet.GetPosition();
             byte[] parameters = packet.SubArray(start, end - start);
 
-            if (!pendingParameters.ReadCipher.Engine.IsStreamCipher())
+            if (!pendingParameters.ReadCipher.Engine.IsAnonymous())
                 VerifyServerKeySignature(parameters, packet);
 
             pendingParameters.Transport = exchange;
@@ -1182,7 +1183,7 @@ namespace App.Text
             if (state != 8 && state != 4)
                 RejectUnexpected(StringDecryptor.DecryptString2(2062723080));
 
-            switch (pendingParameters.ReadCipher.Engine.GetKind())
+            switch (pendingParameters.ReadCipher.Engine.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -1254,18 +1255,18 @@ namespace App.Text
                     break;
             }
 
-            SymmetricCipher cipher = currentParameters.ReadCipher.Engine;
+            CipherSuite cipher = currentParameters.ReadCipher.Engine;
             message = string.Concat(new object[]
             {
                 message,
                 StringDecryptor.DecodeString2(838501759),
-                cipher.GetAlgorithmName(),
+                cipher.GetCipherName(),
                 StringDecryptor.GetText(1768585194),
-                cipher.GetBlockBytes() * 8
+                cipher.GetKeySize() * 8
             });
-            message = string.Concat(message, StringDecryptor.DecryptText(226261474), cipher.GetFamilyName());
+            message = string.Concat(message, StringDecryptor.DecryptText(226261474), cipher.GetHashName());
             message = string.Concat(message, StringDecryptor.GetText(1768585195), BinaryCodec.LongToText(cipher.GetHashSize(), 4));
-            message = string.Concat(message, StringDecryptor.DecodeString4(748154416), cipher.GetModeName());
+            message = string.Concat(message, StringDecryptor.DecodeString4(748154416), cipher.GetKeyExchangeAlgorithm());
             message = string.Concat(message, StringDecryptor.DecryptString3(1537393668), currentParameters.GetRsaKeySize());
             Log(message);
 
@@ -1302,7 +1303,7 @@ namespace App.Text
             pendingParameters.CompressionMethod = SelectHighestVersion();
             hello.WriteInt16(pendingParameters.CompressionMethod);
 
-            int[] suites = SymmetricCipher.FindCodes(cipherSuites, pendingParameters.CompressionMethod);
+            int[] suites = CipherSuite.GetSuiteCodes(cipherSuites, pendingParameters.CompressionMethod);
             byte[] sessionId = pendingParameters.ClientRandom;
             if (sessionId == null)
                 sessionId = ComponentBase.EmptyBytes;
@@ -1349,7 +1350,7 @@ namespace App.Text
                 hello.WriteByteValue(0);
             }
 
-            int[] suites = SymmetricCipher.FindCodes(cipherSuites, pendingParameters.CompressionMethod);
+            int[] suites = CipherSuite.GetSuiteCodes(cipherSuites, pendingParameters.CompressionMethod);
             hello.WriteUInt16(suites.Length * 2);
             for (int i = 0; i < suites.Length; i++)
                 hello.WriteUInt16(suites[i]);
@@ -1391,7 +1392,7 @@ namespace App.Text
             hello.WriteAll(parameters.SessionId);
             hello.WriteByteValue(parameters.ClientRandom.Length);
             hello.WriteAll(parameters.ClientRandom);
-            hello.WriteUInt16(parameters.ReadCipher.Engine.GetCipherCode());
+            hello.WriteUInt16(parameters.ReadCipher.Engine.GetSuiteCode());
             hello.WriteByteValue(parameters.ReadCipher.GetMode());
             SendHandshake(hello);
             Log(StringDecryptor.DecodeString(1698793289));
@@ -1522,7 +1523,7 @@ namespace App.Text
 
         private void SendServerKeyExchange()
         {
-            switch (pendingParameters.ReadCipher.Engine.GetKind())
+            switch (pendingParameters.ReadCipher.Engine.GetKeyExchange())
             {
                 case 2:
                     if (pendingParameters.HasLargeRsaKey())
@@ -1566,7 +1567,7 @@ namespace App.Text
         private void SendDhServerKeyExchange()
         {
             HashBase exchange = HashBase.CreateReverse();
-            exchange.ConfigureVariant(pendingParameters.ReadCipher.Engine.IsAuthenticated());
+            exchange.ConfigureVariant(pendingParameters.ReadCipher.Engine.IsExport());
             byte[] prime = TlsSecurityParameters.StripLeadingZero(exchange.GetRightKey());
             byte[] generator = exchange.GetLeftKey();
             byte[] publicValue = TlsSecurityParameters.StripLeadingZero(exchange.GetDigest());
@@ -1582,7 +1583,7 @@ namespace App.Text
 
             PacketBuffer message = CreateHandshakeMessage(12);
             message.WriteAll(encoded);
-            if (!pendingParameters.ReadCipher.Engine.IsStreamCipher())
+            if (!pendingParameters.ReadCipher.Engine.IsAnonymous())
             {
                 byte[] signature = SignServerParameters(encoded);
                 message.WriteUInt16(signature.Length);
@@ -1596,7 +1597,7 @@ namespace App.Text
 
         private void SendClientKeyExchange()
         {
-            switch (pendingParameters.WriteCipher.Engine.GetKind())
+            switch (pendingParameters.WriteCipher.Engine.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -1676,11 +1677,11 @@ namespace App.Text
                 return ComputeSsl3Hash(label, secret, hash);
 
             byte[] verifyData = parameters.ComputeVerifyData(hash);
-            SymmetricCipher cipher = parameters.WriteCipher.Engine;
+            CipherSuite cipher = parameters.WriteCipher.Engine;
             if (cipher == null)
                 cipher = parameters.ReadCipher.Engine;
 
-            return currentParameters.ComputeKeyBlock(secret, label, verifyData, cipher.GetIvLength());
+            return currentParameters.ComputeKeyBlock(secret, label, verifyData, cipher.GetFixedLength());
         }
 
         private byte[] ComputeSsl3Hash(byte[] sender, byte[] secret, byte[] handshake)
@@ -1693,8 +1694,8 @@ namespace App.Text
                 data.WriteAll(sender);
             data.WriteAll(secret);
 
-            byte[] firstHash = OuterHash(first, secret, SymmetricCipher.FirstSalt, InnerHash(first, data.ToArray(), SymmetricCipher.FirstVector));
-            byte[] secondHash = OuterHash(second, secret, SymmetricCipher.SecondSalt, InnerHash(second, data.ToArray(), SymmetricCipher.SecondVector));
+            byte[] firstHash = OuterHash(first, secret, CipherSuite.Ssl3OuterPadMd5, InnerHash(first, data.ToArray(), CipherSuite.Ssl3InnerPadMd5));
+            byte[] secondHash = OuterHash(second, secret, CipherSuite.Ssl3OuterPadSha, InnerHash(second, data.ToArray(), CipherSuite.Ssl3InnerPadSha));
             return RecordParser.ConcatTwo(firstHash, secondHash);
         }
 
@@ -1779,7 +1780,7 @@ namespace App.Text
         private void DeriveKeys(TlsSecurityParameters parameters)
         {
             byte[] masterSecret = parameters.ServerRandom;
-            SymmetricCipher cipher = parameters.ReadCipher.Engine;
+            CipherSuite cipher = parameters.ReadCipher.Engine;
             byte[] label = parameters.IsSsl3() ? ComponentBase.EmptyBytes : RecordParser.FourthBlock;
             byte[] seed = RecordParser.ConcatTwo(parameters.SessionId, parameters.MasterSecret);
             byte[] keyBlock = parameters.ComputeKeyBlock(masterSecret, label, seed, 256);
@@ -1790,19 +1791,19 @@ namespace App.Text
             LogBytes(StringDecryptor.DecryptText(226261472), clientMac);
             byte[] serverMac = reader.ReadExactBytes(cipher.GetHashSize());
             LogBytes(StringDecryptor.DecodeString2(838501730), serverMac);
-            byte[] clientKey = reader.ReadExactBytes(cipher.GetBlockBytes());
-            byte[] serverKey = reader.ReadExactBytes(cipher.GetBlockBytes());
+            byte[] clientKey = reader.ReadExactBytes(cipher.GetKeySize());
+            byte[] serverKey = reader.ReadExactBytes(cipher.GetKeySize());
 
-            if (cipher.IsAuthenticated())
+            if (cipher.IsExport())
             {
                 seed = RecordParser.ConcatTwo(parameters.MasterSecret, parameters.SessionId);
-                clientKey = parameters.ComputeKeyBlock(clientKey, RecordParser.FifthBlock, seed, cipher.GetPaddingBytes());
-                serverKey = parameters.ComputeKeyBlock(serverKey, RecordParser.SixthBlock, seed, cipher.GetPaddingBytes());
-                reader = new PacketBuffer(parameters.ComputeKeyBlock(ComponentBase.EmptyBytes, RecordParser.SeventhBlock, seed, 2 * cipher.GetKeyBytes()));
+                clientKey = parameters.ComputeKeyBlock(clientKey, RecordParser.FifthBlock, seed, cipher.GetEffectiveKeySize());
+                serverKey = parameters.ComputeKeyBlock(serverKey, RecordParser.SixthBlock, seed, cipher.GetEffectiveKeySize());
+                reader = new PacketBuffer(parameters.ComputeKeyBlock(ComponentBase.EmptyBytes, RecordParser.SeventhBlock, seed, 2 * cipher.GetIvLength()));
             }
 
-            byte[] clientIv = reader.ReadExactBytes(cipher.GetKeyBytes());
-            byte[] serverIv = reader.ReadExactBytes(cipher.GetKeyBytes());
+            byte[] clientIv = reader.ReadExactBytes(cipher.GetIvLength());
+            byte[] serverIv = reader.ReadExactBytes(cipher.GetIvLength());
             LogBytes(StringDecryptor.Decode(1153487780), clientKey);
             LogBytes(StringDecryptor.GetText(1768585205), serverKey);
             LogBytes(StringDecryptor.DecryptString2(2062723074), clientIv);
@@ -1905,9 +1906,9 @@ namespace App.Text
 
         private byte[] ComputeSsl3Mac(HashSession session, byte[] data, int offset, int count, long sequence, byte contentType)
         {
-            SymmetricCipher cipher = session.Engine;
+            CipherSuite cipher = session.Engine;
             byte[] macKey = cipher.GetMacKey();
-            byte[] pad = cipher.GetIv();
+            byte[] pad = cipher.GetInnerPad();
             PacketBuffer buffer = new PacketBuffer(macKey.Length + 8 + 1 + 2 + count + pad.Length);
             buffer.WriteAll(macKey);
             buffer.WriteAll(pad);
@@ -1916,9 +1917,9 @@ namespace App.Text
             buffer.WriteUInt16(count);
             buffer.WriteData(data, offset, count);
 
-            string algorithm = cipher.GetFamilyName();
+            string algorithm = cipher.GetHashName();
             byte[] inner = HashWith(algorithm, buffer.ToArray());
-            byte[] outer = RecordParser.ConcatThree(macKey, cipher.GetKey(), inner);
+            byte[] outer = RecordParser.ConcatThree(macKey, cipher.GetOuterPad(), inner);
             return HashWith(algorithm, outer);
         }
 
@@ -1931,7 +1932,7 @@ namespace App.Text
         {
             byte[] data = RecordParser.ConcatThree(pendingParameters.MasterSecret, pendingParameters.SessionId, parameters);
             HashAlgorithm hash = null;
-            if (pendingParameters.ReadCipher.Engine.IsAlternate())
+            if (pendingParameters.ReadCipher.Engine.UsesRsaKey())
                 hash = CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecodeString4(748154418));
             else
                 hash = CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecodeString(1698793444));
@@ -1948,7 +1949,7 @@ namespace App.Text
         private byte[] SignServerParameters(byte[] parameters)
         {
             byte[] data = RecordParser.ConcatThree(pendingParameters.MasterSecret, pendingParameters.SessionId, parameters);
-            if (!pendingParameters.ReadCipher.Engine.IsAlternate())
+            if (!pendingParameters.ReadCipher.Engine.UsesRsaKey())
                 data = CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecryptString3(1537393876)).ComputeHash(data);
             else
                 data = CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecryptString2(2062723072)).ComputeHash(data);

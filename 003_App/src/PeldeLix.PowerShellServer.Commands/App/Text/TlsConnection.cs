@@ -4,7 +4,7 @@ using nsoftware.Sys.Internal.Public;
 
 namespace App.Text
 {
-    internal class TlsConnection : LogWriter, IRecordLayer, IConnectionListener
+    internal class TlsConnection : PowerShellServer.core.ServerSession, IRecordLayer, IConnectionListener
     {
         private static string userAgent;
 
@@ -153,7 +153,7 @@ namespace App.Text
             IsServer = sink is IConnectionListener;
         }
 
-        public override void DisposeResources(bool disposing)
+        public override void ReleaseResources(bool disposing)
         {
             if (disposing && !Disposed)
             {
@@ -165,10 +165,10 @@ namespace App.Text
                 {
                 }
             }
-            base.DisposeResources(disposing);
+            base.ReleaseResources(disposing);
         }
 
-        protected internal override string FormatTemplate(CommandLineParser setting)
+        protected internal override string GetConfigProperty(CommandLineParser setting)
         {
             string result = null;
             if (setting.MatchesPath(StringDecryptor.DecryptString3(1537393823)))
@@ -319,11 +319,11 @@ namespace App.Text
             {
                 if (setting.HasNoArguments())
                 {
-                    result = EnvironmentProbe.JoinValues(ComponentBase.NullMarker, (Object)base.GetEncodingKind(), 779, 790);
+                    result = EnvironmentProbe.JoinValues(ComponentBase.NullMarker, (Object)base.GetUseMasterThread(), 779, 790);
                 }
                 else
                 {
-                    base.SetRunning(setting.CheckExecutable());
+                    base.SetUseMasterThread(setting.CheckExecutable());
                     result = ComponentBase.NullMarker;
                 }
             }
@@ -729,7 +729,7 @@ namespace App.Text
             }
             else
             {
-                result = base.FormatTemplate(setting);
+                result = base.GetConfigProperty(setting);
             }
             return result;
         }
@@ -756,25 +756,25 @@ namespace App.Text
 
         internal void EnsureWorker()
         {
-            base.PopWorker();
-            if (Worker == null)
+            base.PopMasterThread();
+            if (MasterThread == null)
             {
                 dispatcher.Dispatch();
             }
         }
 
-        internal override void Pause(int milliseconds)
+        internal override void WaitMilliseconds(int milliseconds)
         {
             try
             {
-                base.Pause(milliseconds);
+                base.WaitMilliseconds(milliseconds);
             }
             finally
             {
-                if ((object)HashtableAccessor.Jm() == (object)Worker)
+                if ((object)HashtableAccessor.Jm() == (object)MasterThread)
                 {
                     object syncLock;
-                    nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 777, 846);
+                    nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 777, 846);
                     try
                     {
                         Transport.Disconnect();
@@ -784,7 +784,7 @@ namespace App.Text
                         BufferFinalizer.Q(syncLock, 460, 506);
                     }
                     dispatcher.Dispatch();
-                    ((ComponentBase)this).ThrowPending();
+                    this.ThrowPendingErrors();
                 }
             }
         }
@@ -797,7 +797,7 @@ namespace App.Text
         public void SetActive(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 420, 483);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 420, 483);
             try
             {
                 active = value;
@@ -819,7 +819,7 @@ namespace App.Text
         public void SetVerbose(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 499, 436);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 499, 436);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -913,7 +913,7 @@ namespace App.Text
         public void SetBanner(string value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 54, 113);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 54, 113);
             try
             {
                 Banner = BinaryCodec.OrEmptyText(value);
@@ -1000,7 +1000,7 @@ namespace App.Text
         public virtual void Attach(Socket socket)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 655, 712);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 655, 712);
             try
             {
                 if (connectionState != 0)
@@ -1034,16 +1034,16 @@ namespace App.Text
             {
                 if (!this.IsHandshaking())
                 {
-                    if (LastError != null)
+                    if (PendingError != null)
                     {
-                        throw LastError;
+                        throw PendingError;
                     }
                     else
                     {
                         throw new CodecException(32000, StringDecryptor.Decode(1153487674));
                     }
                 }
-                base.ScheduleDelay();
+                base.WaitForTimeout();
             }
             return LastResponse;
         }
@@ -1061,7 +1061,7 @@ namespace App.Text
         public virtual void SetCertificate(ServerConfig config)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 265, 334);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 265, 334);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1099,7 +1099,7 @@ namespace App.Text
         public void StoreOutput(byte[] data, int offset, int count)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 790, 849);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 790, 849);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1130,7 +1130,7 @@ namespace App.Text
         public virtual void SendCommand(string value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 267, 332);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 267, 332);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1150,7 +1150,7 @@ namespace App.Text
         {
             string result;
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 244, 179);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 244, 179);
             try
             {
                 if (connectionState == 2 && StringLengthHelper.Q(HostName, 313, 316) > 0)
@@ -1172,7 +1172,7 @@ namespace App.Text
         public virtual void SetStatus(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 203, 140);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 203, 140);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1191,7 +1191,7 @@ namespace App.Text
         {
             int result;
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 541, 602);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 541, 602);
             try
             {
                 if (connectionState == 2 && ErrorCode != 0)
@@ -1213,7 +1213,7 @@ namespace App.Text
         public void SetHost(string value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 381, 314);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 381, 314);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1236,7 +1236,7 @@ namespace App.Text
         public void SetPort(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 730, 669);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 730, 669);
             try
             {
                 if (connectionState != 0 && connectionState != 3)
@@ -1258,7 +1258,7 @@ namespace App.Text
 
         internal void ResetRetry()
         {
-            base.Drain();
+            base.ResetTimeout();
             RetryCount = 0;
         }
 
@@ -1266,10 +1266,10 @@ namespace App.Text
         {
             bool started;
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 316, 379);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 316, 379);
             try
             {
-                started = Retries > 0 && DeadlineTicks == 0L;
+                started = Counter > 0 && StartTicks == 0L;
                 if (connect)
                 {
                     if (connectionState == 1)
@@ -1291,14 +1291,14 @@ namespace App.Text
                 }
                 try
                 {
-                    this.RunStateMachine(connect, !(Retries == 0));
+                    this.RunStateMachine(connect, !(Counter == 0));
                 }
                 finally
                 {
                     if (started)
                     {
-                        DeadlineTicks = 0L;
-                        if (base.Suspended)
+                        StartTicks = 0L;
+                        if (base.SyncEventsFlag)
                         {
                             this.EnsureWorker();
                         }
@@ -1334,7 +1334,7 @@ namespace App.Text
                 connectionState = 1;
                 proxyStep = 0;
                 responseBuffer.Allocate();
-                this.SetException(null);
+                this.SetError(null);
                 Transport.XJ(true);
             }
             else
@@ -1365,7 +1365,7 @@ namespace App.Text
             {
                 try
                 {
-                    base.ScheduleDelay();
+                    base.WaitForTimeout();
                 }
                 catch (CodecException error)
                 {
@@ -1418,7 +1418,7 @@ namespace App.Text
         public void SetAwaiting(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 112, 55);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 112, 55);
             try
             {
                 receiving = value;
@@ -1436,7 +1436,7 @@ namespace App.Text
         public void SetInput(byte[] value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 690, 757);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 690, 757);
             try
             {
                 lineTerminator = BinaryCodec.CopyBytes(value);
@@ -1479,14 +1479,14 @@ namespace App.Text
             {
                 return;
             }
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 904, 975);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 904, 975);
             try
             {
                 if (connectionState != 2)
                 {
                     throw new CodecException(1117, StringDecryptor.DecodeString3(1452862004));
                 }
-                started = Retries > 0 && DeadlineTicks == 0L;
+                started = Counter > 0 && StartTicks == 0L;
                 if (started)
                 {
                     this.ResetRetry();
@@ -1499,8 +1499,8 @@ namespace App.Text
                 {
                     if (started)
                     {
-                        DeadlineTicks = 0L;
-                        if (base.Suspended)
+                        StartTicks = 0L;
+                        if (base.SyncEventsFlag)
                         {
                             this.EnsureWorker();
                         }
@@ -1517,7 +1517,7 @@ namespace App.Text
         {
             int chunk;
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 533, 594);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 533, 594);
             try
             {
                 while (count > 0)
@@ -1553,7 +1553,7 @@ namespace App.Text
         public void SetBufferSize(int size)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 857, 798);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 857, 798);
             try
             {
                 this.bufferSize = size;
@@ -1578,7 +1578,7 @@ namespace App.Text
         public void SetCompression(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 427, 492);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 427, 492);
             try
             {
                 Transport.JH(value);
@@ -1592,7 +1592,7 @@ namespace App.Text
         public void SetStrict(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 336, 279);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 336, 279);
             try
             {
                 Transport.XQ(value);
@@ -1611,7 +1611,7 @@ namespace App.Text
         public void SetAutoFlush2(bool value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 475, 412);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 475, 412);
             try
             {
                 Transport.Jm(value);
@@ -1630,7 +1630,7 @@ namespace App.Text
         public void SetTimeoutMs(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 573, 634);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 573, 634);
             try
             {
                 Transport.Js(value);
@@ -1649,7 +1649,7 @@ namespace App.Text
         public void SetWindowSize(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 903, 960);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 903, 960);
             try
             {
                 Transport.Jz(value);
@@ -1668,7 +1668,7 @@ namespace App.Text
         public virtual void SetSequence(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 117, 50);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 117, 50);
             try
             {
                 Transport.JN(value);
@@ -1687,7 +1687,7 @@ namespace App.Text
         public virtual void SetOptions(int value)
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 126, 57);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 126, 57);
             try
             {
                 Transport.Jv(value);
@@ -1703,9 +1703,9 @@ namespace App.Text
             return Transport.GetSendBufferSize();
         }
 
-        public override void SetRetries(int value)
+        public override void SetElapsed(int value)
         {
-            base.SetRetries(value);
+            base.SetElapsed(value);
         }
 
         private void SendConnectRequest()
@@ -1879,7 +1879,7 @@ namespace App.Text
                     if (status != 401 && status != 407)
                     {
                         this.RunStateMachine(false, false);
-                        this.OnReport(118, line);
+                        this.Report(118, line);
                         parts = new object[4];
                         parts[0] = StringDecryptor.DecodeString(1698793436);
                         parts[1] = status;
@@ -1892,8 +1892,8 @@ namespace App.Text
                     break;
                 case 2:
                     line = responseBuffer.ToEncodedText();
-                    string name = HeaderParser.ParseName(line);
-                    string value = HeaderParser.ParseValue(line);
+                    string name = PowerShellServer.core.MessageHeaders.ExtractName(line);
+                    string value = PowerShellServer.core.MessageHeaders.ExtractValue(line);
                     if (BinaryCodec.TextEquals(name, StringDecryptor.DecryptString3(1537393895)))
                     {
                         contentLength = StringPredicate.J(value, 558, 522);
@@ -1956,7 +1956,7 @@ namespace App.Text
                     else
                     {
                         this.RunStateMachine(false, false);
-                        this.OnReport(118, authBuffer.ToEncodedText());
+                        this.Report(118, authBuffer.ToEncodedText());
                         throw new CodecException(118, nsoftware.Sys.Internal.Public.CICMPDLL.JoinFour(StringDecryptor.GetText(1768585074), code, StringDecryptor.Decode(1153487738), reason, 907, 948));
                     }
                     break;
@@ -2326,11 +2326,11 @@ namespace App.Text
             if (error != null)
             {
                 this.ReportError(StringDecryptor.DecryptString2(2062723305), error);
-                this.SetException(error);
+                this.SetError(error);
                 this.SendAlert(error);
                 return;
             }
-            base.OpenWriter();
+            base.OpenRecordFile();
             try
             {
                 if (certificateList == null || certificateList.GetTimeout() == 0)
@@ -2378,7 +2378,7 @@ namespace App.Text
             }
             catch (CodecException failure)
             {
-                this.SetException(failure);
+                this.SetError(failure);
                 if (closeMode == 1)
                 {
                     connectionState = 0;
@@ -2396,7 +2396,7 @@ namespace App.Text
         internal void ProcessRecord(byte[] data, bool complete)
         {
             object flags;
-            if (LastError != null)
+            if (PendingError != null)
             {
                 return;
             }
@@ -2423,7 +2423,7 @@ namespace App.Text
                     }
                     catch (System.Exception error)
                     {
-                        this.SetException(error);
+                        this.SetError(error);
                     }
                 }
                 this.Deliver(data, complete);
@@ -2436,7 +2436,7 @@ namespace App.Text
                     flags = Transport.GetFlags();
                     while (flags == (object)Transport.GetFlags() && connectionState != 3)
                     {
-                        HashtableAccessor.w(Source, 100);
+                        HashtableAccessor.w(SyncRoot, 100);
                         if (connectionState == 2)
                         {
                             this.ProcessRecord(data, complete);
@@ -2469,7 +2469,7 @@ namespace App.Text
             }
             catch (CodecException error)
             {
-                this.SetException(error);
+                this.SetError(error);
                 if (closeMode == 1)
                 {
                     connectionState = 0;
@@ -2488,17 +2488,17 @@ namespace App.Text
         {
             if (error != null)
             {
-                this.SetException(error);
+                this.SetError(error);
             }
-            base.CloseWriter();
+            base.CloseRecordFile();
             RetryCount = 0;
             if (connectionState == 1)
             {
-                this.SendAlert(LastError == null ? new CodecException(32000, StringDecryptor.DecryptString(1421193961)) : LastError);
+                this.SendAlert(PendingError == null ? new CodecException(32000, StringDecryptor.DecryptString(1421193961)) : CodecException.Of(PendingError));
             }
             else if (connectionState != 0)
             {
-                this.HandleAlert(LastError);
+                this.HandleAlert(CodecException.Of(PendingError));
             }
             if (certificateList != null)
             {
@@ -2510,7 +2510,7 @@ namespace App.Text
         {
             if (connectionState == 2)
             {
-                base.Report(error);
+                base.RaiseError(error);
             }
         }
 
@@ -2534,7 +2534,7 @@ namespace App.Text
             int state;
             bool result = default;
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 448, 391);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 448, 391);
             try
             {
                 handler = null;
@@ -2546,16 +2546,16 @@ namespace App.Text
                 {
                     handler = new TlsStream(clientMode, requireCertificate, this.GetTimeout(), this.GetBanner(), this.GetMode(), clientAuth, WindowSize, verifyChain);
                 }
-                handler.XK(this);
-                handler.XC(LocalEndpoint);
-                handler.XH(this.IsSupported());
-                handler.XT(sessionContext);
-                handler.XI(sessionCache);
-                handler.XE(MaxLength);
-                handler.XL(clientMode ? this.GetHost() : this.GetHostName());
-                handler.XN(clientAuth);
-                handler.Xv(verifyChain);
-                handler.Xu(DefaultCharset);
+                handler.SetCallback(this);
+                handler.SetHostKeyStore(LocalEndpoint);
+                handler.SetStrictMode(this.IsSupported());
+                handler.SetAuthContext(sessionContext);
+                handler.SetEventSink(sessionCache);
+                handler.SetOptionFlags(MaxLength);
+                handler.SetUserName(clientMode ? this.GetHost() : this.GetHostName());
+                handler.SetAllowRekey(clientAuth);
+                handler.SetClosed(verifyChain);
+                handler.SetSessionId(DefaultCharset);
                 Transport.AttachHandler(handler);
                 try
                 {
@@ -2574,7 +2574,7 @@ namespace App.Text
                     state = connectionState;
                     while (RetryCount != 3 && connectionState == state)
                     {
-                        this.Pause((int)(deadline - ArrayCopier.XX()));
+                        this.WaitMilliseconds((int)(deadline - ArrayCopier.XX()));
                     }
                     if (connectionState == 0)
                     {
@@ -2610,7 +2610,7 @@ namespace App.Text
                 switch (MaxRetries)
                 {
                     case 1:
-                        ready = this.NegotiateTls(DeadlineTicks != 0L ? Retries : 20);
+                        ready = this.NegotiateTls(StartTicks != 0L ? Counter : 20);
                         break;
                     case 2:
                         switch (RetryCount)
@@ -2621,7 +2621,7 @@ namespace App.Text
                                 Transport.XJ(true);
                                 return;
                             case 2:
-                                ready = this.NegotiateTls(DeadlineTicks != 0L ? Retries : 20);
+                                ready = this.NegotiateTls(StartTicks != 0L ? Counter : 20);
                                 break;
                             default:
                                 break;
@@ -2635,12 +2635,12 @@ namespace App.Text
                     this.RestoreTransportSettings();
                     this.SendAlert(null);
                     Transport.XJ(receiving);
-                    HashtableAccessor.Jp(Source);
+                    HashtableAccessor.Jp(SyncRoot);
                 }
             }
             catch (CodecException error)
             {
-                this.SetException(error);
+                this.SetError(error);
                 this.SendAlert(error);
                 try
                 {
@@ -2654,17 +2654,17 @@ namespace App.Text
 
         internal void Cleanup()
         {
-            HashtableAccessor.Jp(Source);
-            while (LastError == null && !dispatcher.IsIdle())
+            HashtableAccessor.Jp(SyncRoot);
+            while (PendingError == null && !dispatcher.IsIdle())
             {
-                this.Pause(20);
+                this.WaitMilliseconds(20);
             }
         }
 
-        public override void Restart()
+        public override void Interrupt()
         {
             object syncLock;
-            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = Source, 940, 1003);
+            nsoftware.Sys.Internal.Public.CAPIBlob.PulseMonitor(syncLock = SyncRoot, 940, 1003);
             try
             {
                 try
@@ -2674,7 +2674,7 @@ namespace App.Text
                 catch (CodecException)
                 {
                 }
-                this.RestartCore();
+                this.InterruptCore();
             }
             finally
             {
@@ -2689,7 +2689,7 @@ namespace App.Text
 
         public virtual void LogMessage(string message)
         {
-            if (Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareText(message);
                 this.Cleanup();
@@ -2711,7 +2711,7 @@ namespace App.Text
             CryptoSession trusted;
             CryptoSession received;
             byte[] expected;
-            if (Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareData(certificate, subject, issuer, status, accept);
                 this.Cleanup();
@@ -2747,7 +2747,7 @@ namespace App.Text
 
         internal void OnError(CodecException error)
         {
-            if (Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareReset(error);
                 this.Cleanup();
@@ -2755,13 +2755,13 @@ namespace App.Text
             }
             if (error == null)
             {
-                this.ReportError(StringDecryptor.DecodeString4(748154589), LastError);
-                sessionContext = Transport.GetText().Xu();
+                this.ReportError(StringDecryptor.DecodeString4(748154589), CodecException.Of(PendingError));
+                sessionContext = Transport.GetText().GetAuthContext();
             }
             else
             {
-                this.SetException(error);
-                this.ReportError(StringDecryptor.DecryptString(1421193960), LastError);
+                this.SetError(error);
+                this.ReportError(StringDecryptor.DecryptString(1421193960), CodecException.Of(PendingError));
                 try
                 {
                     this.RunStateMachine(false, false);
@@ -2781,19 +2781,19 @@ namespace App.Text
         {
             if (error != null)
             {
-                this.SetException(error);
-                this.ReportError(StringDecryptor.DecryptString(1421193960), LastError);
+                this.SetError(error);
+                this.ReportError(StringDecryptor.DecryptString(1421193960), CodecException.Of(PendingError));
             }
             else
             {
-                this.ReportError(StringDecryptor.DecodeString3(1452862007), LastError);
+                this.ReportError(StringDecryptor.DecodeString3(1452862007), CodecException.Of(PendingError));
             }
             this.AbortInternal(error, sender, state, true);
         }
 
         internal void AbortInternal(CodecException error, object sender, object state, bool notify)
         {
-            if (LastError == null)
+            if (PendingError == null)
             {
                 Transport.ux = true;
                 Transport.XC();
@@ -2808,7 +2808,7 @@ namespace App.Text
                 {
                 }
             }
-            if (LastError == null)
+            if (PendingError == null)
             {
                 Transport.ux = true;
                 Transport.XC();
@@ -2832,7 +2832,7 @@ namespace App.Text
 
         public void ReportError(string message, CodecException error)
         {
-            if (queueEvents && Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (queueEvents && MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareNamed(message, error);
                 this.Cleanup();
@@ -2850,7 +2850,7 @@ namespace App.Text
 
         public void SendAlert(CodecException error)
         {
-            if (Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareRequest(error);
                 this.Cleanup();
@@ -2875,7 +2875,7 @@ namespace App.Text
 
         public void HandleAlert(CodecException error)
         {
-            if (Worker != null && (object)HashtableAccessor.Jm() != (object)Worker)
+            if (MasterThread != null && (object)HashtableAccessor.Jm() != (object)MasterThread)
             {
                 dispatcher.PrepareResponse(error);
                 this.Cleanup();
@@ -2926,7 +2926,7 @@ namespace App.Text
         {
         }
 
-        public override void OnReport(int code, string text)
+        public override void Report(int code, string text)
         {
             if (notifier != null)
             {

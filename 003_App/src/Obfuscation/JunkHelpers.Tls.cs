@@ -1,0 +1,56 @@
+// The helpers (shared/MAP.md 5.2) that the 003 TLS engine (TlsConnection, SshSession, TlsSecurityParameters) calls,
+// keyed like those in JunkHelpers.cs where the call carries the two int keys; the key-less ones are plain helpers of
+// the same holder classes. The class marked "declared in" is a real 003 class whose file is not compiled yet: when
+// that file is brought into the build, its part here goes.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Threading;
+
+namespace App.Text
+{
+	partial class HashtableAccessor
+	{
+		internal static string JC(Socket socket) { return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString(); }
+		internal static int JT(Socket socket) { return ((IPEndPoint)socket.RemoteEndPoint).Port; }
+		internal static Thread Jm() { return Thread.CurrentThread; }
+		internal static void Jp(object target) { Monitor.PulseAll(target); }
+		internal static bool w(object target, int milliseconds) { return Monitor.Wait(target, milliseconds); }
+		/// <summary>The host's first address (IPv6 if preferred, else IPv4), as text.</summary>
+		internal static string L(string host, bool preferIPv6)
+		{
+			IPAddress[] addresses = Dns.GetHostAddresses(host);
+			AddressFamily family = preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
+			foreach (IPAddress address in addresses)
+			{
+				if (address.AddressFamily == family)
+					return address.ToString();
+			}
+			return addresses[0].ToString();
+		}
+	}
+	partial class ArrayCopier
+	{
+		internal static long XX() { return DateTime.Now.Ticks / 10000; }
+		internal static long GetTimeMillis() { return (DateTime.UtcNow.Ticks - 621355968000000000L) / 10000; }
+	}
+	/// <summary>declared in zntrace/x.z.t.cs</summary>
+	partial class RecordSession
+	{
+		internal static void FinalizeHash(HashAlgorithm hash, byte[] data, int offset, int count, int k1, int k2) { if ((k1 ^ k2) == 57) hash.TransformFinalBlock(data, offset, count); }
+	}
+}
+
+namespace nsoftware.Sys.Internal.Public
+{
+	partial class CICMPDLL
+	{
+		internal static string JoinFour(object a, object b, object c, object d, int k1, int k2) { return (k1 ^ k2) == 63 ? string.Concat(a, b, c, d) : null; }
+	}
+	/// <summary>declared in Internal/Public/CAPIBlob.cs</summary>
+	partial class CAPIBlob
+	{
+		internal static void PulseMonitor(object target, int k1, int k2) { if ((k1 ^ k2) == 71) Monitor.Enter(target); }
+	}
+}
