@@ -12,11 +12,11 @@ namespace App.Text
 {
 	partial class HashtableAccessor
 	{
-		internal static string JC(Socket socket) { return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString(); }
-		internal static int JT(Socket socket) { return ((IPEndPoint)socket.RemoteEndPoint).Port; }
+		internal static string JC(Socket socket) { return PowerShellServer.core.PlatformUtil.GetRemoteAddress(socket); }
+		internal static int JT(Socket socket) { return PowerShellServer.core.PlatformUtil.GetRemotePort(socket); }
 		internal static Thread Jm() { return Thread.CurrentThread; }
-		internal static void Jp(object target) { Monitor.PulseAll(target); }
-		internal static bool w(object target, int milliseconds) { return Monitor.Wait(target, milliseconds); }
+		internal static void Jp(object target) { lock (target) Monitor.PulseAll(target); }
+		internal static bool w(object target, int milliseconds) { lock (target) return Monitor.Wait(target, milliseconds); }
 		/// <summary>The host's first address (IPv6 if preferred, else IPv4), as text.</summary>
 		internal static string L(string host, bool preferIPv6)
 		{

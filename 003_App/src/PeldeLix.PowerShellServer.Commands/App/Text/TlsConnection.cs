@@ -1007,7 +1007,7 @@ namespace App.Text
                 {
                     throw new CodecException(211, StringDecryptor.DecryptString3(1537393893));
                 }
-                Transport.SetSocket(socket);
+                Transport.Attach(socket);
             }
             finally
             {
