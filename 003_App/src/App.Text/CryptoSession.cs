@@ -1,6 +1,6 @@
 namespace App.Text
 {
-    internal sealed class CryptoSession : CloneableBase, IDataProvider
+    internal sealed partial class CryptoSession : CloneableBase, IDataProvider
     {
         protected internal static int[] FlagValues;
         protected internal static string[] FlagNames;
@@ -388,7 +388,7 @@ namespace App.Text
                 int index = 0;
                 while (index < entries.CountItems())
                 {
-                    NamedPayload entry = (NamedPayload) entries.GetAt(index);
+                    PowerShellServer.core.NamedBuffer entry = (PowerShellServer.core.NamedBuffer) entries.GetAt(index);
                     if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(name, entry.GetName(), 326, 269))
                     {
                         value = entry.GetPayload();
@@ -420,7 +420,7 @@ namespace App.Text
                 int index = 0;
                 while (index < entries.CountItems())
                 {
-                    NamedPayload entry = (NamedPayload) entries.GetAt(index);
+                    PowerShellServer.core.NamedBuffer entry = (PowerShellServer.core.NamedBuffer) entries.GetAt(index);
                     if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(name, entry.GetName(), 673, 746))
                     {
                         entry.SetPayload(value);
@@ -430,7 +430,7 @@ namespace App.Text
                     index++;
                 }
 
-                ListHelper.X(entries, new NamedPayload(name, BinaryCodec.CopyBytes(value)), 753, 729);
+                ListHelper.X(entries, new PowerShellServer.core.NamedBuffer(name, BinaryCodec.CopyBytes(value)), 753, 729);
             }
         }
 
@@ -853,7 +853,7 @@ namespace App.Text
                     int index = 0;
                     while (index < entries.CountItems())
                     {
-                        NamedPayload entry = (NamedPayload) entries.GetAt(index);
+                        PowerShellServer.core.NamedBuffer entry = (PowerShellServer.core.NamedBuffer) entries.GetAt(index);
                         if (nsoftware.Sys.Internal.Public.SSLSockFilter.Q(FieldNames.Xr, entry.GetName(), 431, 484))
                         {
                             entries.RemoveAtIndex(index);

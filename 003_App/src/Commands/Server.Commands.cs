@@ -47,10 +47,10 @@ namespace App.Text
             if ((stage.buffer.inner is ObjectList))
             {
                 ObjectList list = ((ObjectList)stage.buffer.inner);
-                for (int index = 0; index < list.items.GetLength(); index++)
+                for (int index = 0; index < list.CountItems(); index++)
                 {
                     PartInfo part = new PartInfo();
-                    part.Descriptor = (Reader)list.items.GetElement(index);
+                    part.Descriptor = (Reader)list.GetElement(index);
                     ListHelper.Add(entries, part, 855, 895);
                 }
             }
@@ -63,9 +63,9 @@ namespace App.Text
         public override SessionSettings CreateMessageBytes(string name, byte[] keyBytes)
         {
             PartInfo match = null;
-            for (int index = 0; index < entries.GetSize(); index++)
+            for (int index = 0; index < entries.CountItems(); index++)
             {
-                PartInfo entry = (PartInfo)entries.GetEntry(index);
+                PartInfo entry = (PartInfo)entries.GetElement(index);
                 string signature = this.GetSignature(entry.Descriptor);
                 if (SSLSockFilter.TextMatches(name, StringDecryptor.DecryptString2(2062723308), 22, 93))
                 {

@@ -30,11 +30,6 @@ namespace App.Text
 	{
 		internal static void WriteBytes(Stream stream, byte[] buffer, int offset, int count, int k1, int k2) { if ((k1 ^ k2) == 15) stream.Write(buffer, offset, count); }
 	}
-	/// <summary>declared in PowerShellServer/Commands/Domain1_2.cs</summary>
-	partial class FrameCodec
-	{
-		internal static bool SwitchToBool(SwitchParameter value, int k1, int k2) { return (bool)value; }
-	}
 	partial class ArrayCopier
 	{
 		internal static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int length) { Array.Copy(source, sourceIndex, target, targetIndex, length); }

@@ -6,12 +6,6 @@ using System.Text;
 
 namespace App.Text
 {
-	/// <summary>declared in zntrace/x.z.t.cs: when that file is brought into the build, this part goes</summary>
-	partial class RecordSession
-	{
-		internal static void CopyFromUnmanaged(IntPtr source, byte[] destination, int startIndex, int length, int first, int second) { System.Runtime.InteropServices.Marshal.Copy(source, destination, startIndex, length); }
-		internal static int GetVersionPart(Version version, int first, int second) { return (second ^ first) == 110 ? version.Minor : version.Major; }
-	}
 	// CryptProvider throws it with a Win32 error code and a message, as a CodecException.
 	partial class CompatHelper : CodecException
 	{

@@ -22,22 +22,6 @@ namespace App.Text
 	{
 		internal static string Jp(Exception e) { return e.Message; }
 	}
-	/// <summary>declared in zntrace/x.z.t.cs</summary>
-	partial class RecordSession
-	{
-		internal static StringBuilder AppendText(StringBuilder builder, string text, int first, int second) { return builder.Append(text); }
-		internal static int ParseInteger(string text, NumberStyles styles, int first, int second) { return int.Parse(text, styles); }
-	}
-	/// <summary>declared in engine/lib/cryptosys/XSigningRequest.cs</summary>
-	partial class RecordStore
-	{
-		internal static int GetCodePage(Encoding encoding, int key, int check) { return encoding.CodePage; }
-	}
-	/// <summary>declared in PowerShellServer/Commands/Domain1_2.cs</summary>
-	partial class FrameCodec
-	{
-		internal static PlatformID GetPlatformId(OperatingSystem system, int key1, int key2) { return system.Platform; }
-	}
 	partial class AsyncInvoker
 	{
 		internal static Encoding GetEncoding(string name, int k1, int k2) { return (k1 ^ k2) == 71 ? Encoding.GetEncoding(name) : null; }

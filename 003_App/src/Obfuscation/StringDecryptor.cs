@@ -51,10 +51,10 @@ namespace App.Text
             211, "The certificate is already loaded: its subject cannot be changed.", 214, "Broadcast", 215, "RecordLength",
             216, "UseBackgroundThread", 217, "FirewallHost", 218, "NTLM",
             219, "You cannot change the RemotePort at this time. A connection is in progress.", 220, "Proxy authentication failed: ",
-            221, "Proxy-Authorization: ", 222, ": unknown reply code", 223, "Proxy-Authenticate", 224, "md5RSA", 225, "\"", 226, "DSA PUBLIC KEY",
+            221, "Proxy-Authorization: ", 222, ": unknown reply code", 223, "Proxy-Authenticate", 224, "sha1RSA", 225, "\"", 226, "DSA PUBLIC KEY",
             227, ", ", 228, "SHA1", 229, "File not found: ", 231, "Could not read the private key.", 238, "Functionality not available",
             245, "Could not flush \"", 246, "\r\n", 248, "-----", 249, "END ", 250, "Bad magic number in the ",
-            252, "Unsupported SSH2 public key type.", 253, "if-modn", 254, ",", 255, "RSA PUBLIC KEY");
+            252, "Unsupported SSH2 public key type.", 253, "if-modn", 254, ",", 255, "RSA PRIVATE KEY");
         public static string DecodeString(int id) { return t1[id & 0xFF]; }
         static readonly string[] t2 = T(
             16, "Beginning ", 17, "PowerShellServerAcceptCertificate", 18, "Asking whether to accept the server certificate.", 19, "{1}\r\n{2}\r\n{0}",
@@ -72,7 +72,7 @@ namespace App.Text
             148, "SOCKS4 needs an IPv4 address: the remote host name could not be resolved.", 149, ".",
             150, "The SOCKS5 proxy asked for an unsupported authentication method.", 151, "SOCKS5 authentication failed for user '",
             152, "Connected to the firewall.", 153, "Request rejected: the SOCKS server cannot connect to identd on the client", 157, "Z", 158, "3DES",
-            160, ", ", 161, "sha1RSA", 162, "RSA", 163, "RSA PUBLIC KEY", 164, "This operation is not supported by this certificate store type.",
+            160, ", ", 161, "md5RSA", 162, "RSA", 163, "RSA PUBLIC KEY", 164, "This operation is not supported by this certificate store type.",
             165, "This operation is not supported by this certificate store type.", 169, "RSA PRIVATE KEY", 170, "Could not import the key.",
             173, "Key renegotiation threshold passed. Beginning key renegotiation.", 174, "Reading remote enabled algorithm list.",
             175, "server compression", 179, "Invalid byte value.", 180, "CERTIFICATE", 181, "-----", 182, "UTF-8", 183, "UTF-8", 184, "iso-8859-1",
@@ -218,7 +218,7 @@ namespace App.Text
             36, "Cannot send channel data: remote end disconnected before adjusting window.", 37, "client compression", 39, "SSHMacAlgorithms",
             42, "NEW CERTIFICATE REQUEST", 43, "CERTIFICATE", 44, "DSA PRIVATE KEY", 45, "DSA PUBLIC KEY", 46, "MD5",
             47, "Could not decrypt the PKCS#12 data.", 48, "V2", 49, "This operation is not supported by this certificate store type.",
-            50, "sha256RSA", 51, "\"", 52, "dl-modp", 53, "DSA PUBLIC KEY", 55, "SSH2", 56, "\0", 61, ".", 63, "?", 64, "FDDI", 65, "-",
+            50, "sha256RSA", 51, "\"", 52, "dl-modp", 53, "DSA PRIVATE KEY", 55, "SSH2", 56, "\0", 61, ".", 63, "?", 64, "FDDI", 65, "-",
             66, "IEEE 1394 Firewire", 67, "0", 95, "", 100, "ASN.1 length field too long.", 101, " arcs.", 102, "DSA",
             103, "Multi-byte ASN.1 tags are not supported.", 110, "SHA1", 111, "SHA256", 114, "GetCspNames", 115, "hash algorithm", 116, "SHA256",
             117, "Keyed hash algorithm \"", 118, "Hash algorithm \"", 119, "\" not supported.", 120, "RC2", 121, "MD5", 122, "RSA", 123, "MD4",

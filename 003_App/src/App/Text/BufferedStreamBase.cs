@@ -96,6 +96,21 @@ namespace App.Text
 			Q.Write(data, offset, count);
 		}
 
+		public int JY(byte[] buffer)
+		{
+			return Read(buffer);
+		}
+
+		public int X(byte[] buffer, int offset, int count)
+		{
+			return Read(buffer, offset, count);
+		}
+
+		public void JK()
+		{
+			Close();
+		}
+
 		public void Jb(byte[] data)
 		{
 			Write(data);

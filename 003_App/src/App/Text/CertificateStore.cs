@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 namespace App.Text
 {
 	/// <summary>
-	/// A match of AlgorithmInfo: whether it succeeded (Succeeded, Jm) and its groups' text (GetGroup, Jp).
+	/// A match of AlgorithmInfo: whether it succeeded (Succeeded, Jm), the next match (Js) and its groups' text (GetGroup, Jp).
 	/// </summary>
 	internal class CertificateStore
 	{
@@ -27,6 +27,13 @@ namespace App.Text
 		public string GetGroup(int index)
 		{
 			return match.Groups[index].Value;
+		}
+
+		/// <summary>Moves to the next match; whether there is one.</summary>
+		public bool Js()
+		{
+			match = match.NextMatch();
+			return match.Success;
 		}
 
 		public string Jp(int index)

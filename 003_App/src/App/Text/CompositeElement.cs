@@ -16,6 +16,53 @@ namespace App.Text
 			elements.Add(element);
 		}
 
+		public void u(Asn1Element element)
+		{
+			elements.Add(element);
+		}
+
+		/// <summary>The number of elements (it hides Asn1Element's IsLengthKnown, which callers reach by a cast).</summary>
+		public new int IsLengthKnown()
+		{
+			return elements.Count;
+		}
+
+		public int JQ()
+		{
+			return elements.Count;
+		}
+
+		public Asn1Element ElementAt(int index)
+		{
+			return (Asn1Element)elements[index];
+		}
+
+		public Asn1Element L(int index)
+		{
+			return (Asn1Element)elements[index];
+		}
+
+		public void C(byte[] data)
+		{
+			Decode(data);
+		}
+
+		public byte[] JJ()
+		{
+			return GetEncoded();
+		}
+
+		public override void Write(BerCodec output)
+		{
+			BerCodec buffer = new BerCodec();
+			for (int index = 0; index < elements.Count; index++)
+			{
+				((Asn1Element)elements[index]).Write(buffer);
+			}
+			buffer.SetMode(Tag);
+			output.WriteBlock(buffer.ReadBlock());
+		}
+
 		protected internal override int ReadContent(byte[] data, int offset)
 		{
 			if (contentEnd < 0)

@@ -30,6 +30,18 @@ namespace App.Text
 			return q();
 		}
 
+		/// <summary>the bit length</summary>
+		public int L()
+		{
+			return k();
+		}
+
+		/// <summary>the text in radix 10 or 16</summary>
+		public string Jr(int radix)
+		{
+			return k(radix);
+		}
+
 		public byte[] ToByteArray()
 		{
 			return q();

@@ -46,6 +46,11 @@ namespace App.Text
 			return dsa.VerifySignature(hash, signature);
 		}
 
+		public void Y(DSAParameters parameters)
+		{
+			ImportParameters(parameters);
+		}
+
 		public DSAParameters d(bool includePrivateParameters)
 		{
 			return dsa.ExportParameters(includePrivateParameters);

@@ -16,5 +16,11 @@ namespace App.Text
 		{
 			return this[index];
 		}
+
+		/// <summary>Callers take the elements as an ObjectList.</summary>
+		public static implicit operator ObjectList(ElementList list)
+		{
+			return new ObjectList(list);
+		}
 	}
 }

@@ -82,5 +82,8 @@ namespace App.Text
 		internal static Descriptor C(this IPathSet key) { return key.GetSixth(); }
 		internal static Descriptor T(this IPathSet key) { return key.GetSeventh(); }
 		internal static Descriptor E(this IPathSet key) { return key.GetEighth(); }
+		/// <summary>The key's DER encoding.</summary>
+		internal static byte[] Y(this Certificate2 key) { return ((IKeyInfo)key).ToBytes(); }
+		internal static byte[] Y(this Handle key) { return ((IKeyInfo)key).ToBytes(); }
 	}
 }

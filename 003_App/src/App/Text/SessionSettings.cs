@@ -2,12 +2,13 @@ namespace App.Text
 {
 	/// <summary>
 	/// What a certificate source tells about one certificate: its encoding (Payload), subject (Secret), issuer (Label),
-	/// dates, serial, key size and algorithm, fingerprints (Note, Owner) and the other texts the certificate shows.
+	/// dates, extensions (Options, NamedBuffer entries), serial, key size and algorithm, fingerprints (Note, Owner) and the other texts the certificate shows.
 	/// </summary>
 	internal class SessionSettings
 	{
 		private byte[] payload;
-		private string secret, note, owner, sessionName, host, options, token, key, salt, region, label, cookie;
+		private ObjectList options;
+		private string secret, note, owner, sessionName, host, token, key, salt, region, label, cookie;
 		private int flags;
 
 		public byte[] GetPayload() { return payload; }
@@ -22,8 +23,8 @@ namespace App.Text
 		public void SetSessionName(string value) { sessionName = value; }
 		public string GetHost() { return host; }
 		public void SetHost(string value) { host = value; }
-		public string GetOptions() { return options; }
-		public void SetOptions(string value) { options = value; }
+		public ObjectList GetOptions() { return options; }
+		public void SetOptions(ObjectList value) { options = value; }
 		public string GetToken() { return token; }
 		public void SetToken(string value) { token = value; }
 		public string GetKey() { return key; }

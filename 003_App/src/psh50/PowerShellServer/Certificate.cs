@@ -876,7 +876,7 @@ namespace PeldeLix.PowerShellServer.Commands
 		public void Dispose()
 		{
 			if(session != null && session is IDisposable == true)
-			((IDisposable)session).Dispose();
+			((IDisposable)(object)session).Dispose();
 			session = null;
 		}
 

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using nsoftware.Sys.Internal.Public;
 
 namespace App.Text {
-	internal sealed class CertificateBuilder {
+	internal sealed partial class CertificateBuilder {
 		
 		public static int[] IndexTable;
 		
@@ -506,7 +506,7 @@ namespace App.Text {
 				Collection2 extensionList = new Collection2();
 				for (int i = 0; i < extensions.CountItems(); i++)
 				{
-					NamedPayload extension = (NamedPayload) extensions.GetElement(i);
+					PowerShellServer.core.NamedBuffer extension = (PowerShellServer.core.NamedBuffer) extensions.GetElement(i);
 					String oid = extension.GetName();
 					Node node = new Node();
 					node.Q.Oid = oid;

@@ -370,7 +370,7 @@ namespace App.Text
                         for (int i = 0; i < extensions.JQ(); i++)
                         {
                               Node extension = (Node)extensions.L(i);
-                              ListHelper.X(list, new NamedPayload(extension.Q.Q, extension.adm.Content), 0, 40);
+                              ListHelper.X(list, new PowerShellServer.core.NamedBuffer(extension.Q.Q, extension.adm.Content), 0, 40);
                         }
                   }
                   return list;
