@@ -5,7 +5,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Threading;
 
 namespace App.Text
@@ -34,11 +33,6 @@ namespace App.Text
 	{
 		internal static long XX() { return DateTime.Now.Ticks / 10000; }
 		internal static long GetTimeMillis() { return (DateTime.UtcNow.Ticks - 621355968000000000L) / 10000; }
-	}
-	/// <summary>declared in zntrace/x.z.t.cs</summary>
-	partial class RecordSession
-	{
-		internal static void FinalizeHash(HashAlgorithm hash, byte[] data, int offset, int count, int k1, int k2) { if ((k1 ^ k2) == 57) hash.TransformFinalBlock(data, offset, count); }
 	}
 }
 

@@ -30,10 +30,16 @@ namespace App.Text
 			return q();
 		}
 
-		/// <summary>the size in bits</summary>
+		/// <summary>the bit length</summary>
 		public int L()
 		{
 			return k();
+		}
+
+		/// <summary>the text in radix 10 or 16</summary>
+		public string Jr(int radix)
+		{
+			return k(radix);
 		}
 
 		public byte[] ToByteArray()
