@@ -213,7 +213,7 @@ namespace App.Text
         static readonly string[] t8 = T(
             8, ",", 10, ".", 11, "Could not decrypt the key (", 13, "Could not read the file (", 16, ":", 17, "Host unreachable",
             18, "Proxy-Authorization: Basic ", 19, "Proxy error: ", 20, "FirewallPassword", 21, "*", 22, "SSLCheckChain", 23, "FirewallAutoDetect",
-            24, "AcceptData", 25, "MaxTransferRate", 26, ",", 28, "Subject", 29, "MY", 31, "INFO",
+            24, "SingleLineMode", 25, "MaxTransferRate", 26, ",", 28, "Subject", 29, "MY", 31, "INFO",
             32, "Received unexpected message SSH_MSG_KEXINIT during kex exchange.", 33, "SSH channel [", 34, "-96", 35, "].",
             36, "Cannot send channel data: remote end disconnected before adjusting window.", 37, "client compression", 39, "SSHMacAlgorithms",
             42, "NEW CERTIFICATE REQUEST", 43, "CERTIFICATE", 44, "DSA PRIVATE KEY", 45, "DSA PUBLIC KEY", 46, "MD5",

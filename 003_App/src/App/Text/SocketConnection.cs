@@ -172,15 +172,16 @@ namespace App.Text
 			SetReceiveFilterPattern(terminator);
 		}
 
+		/// <summary>Whether received data is delivered line by line (SingleLineMode).</summary>
 		internal void JK(bool value)
 		{
-			SetAutoReceive(value);
+			BoolToText(value);
 		}
 
-		/// <summary>Whether received data is delivered line by line.</summary>
+		/// <summary>Whether received data is delivered at all.</summary>
 		internal void XJ(bool value)
 		{
-			BoolToText(value);
+			SetAutoReceive(value);
 		}
 
 		internal void JY(long value)

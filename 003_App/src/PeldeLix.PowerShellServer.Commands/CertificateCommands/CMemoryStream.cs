@@ -22,7 +22,7 @@ namespace App.Text
 
 		internal static byte[] EncryptWithRsa(RSA rsa, byte[] data, int seed, int check)
 		{
-			return rsa.EncryptValue(data);
+			return rsa.Encrypt(data, RSAEncryptionPadding.Pkcs1);
 		}
 	}
 }
