@@ -189,7 +189,7 @@ namespace App.Text
         public static string DecryptString2(int id) { return t6[id & 0xFF]; }
         static readonly string[] t7 = T(
             0, "Server random", 1, "Client random", 2, " certificate was rejected.", 3, "The certificate chain could not be verified.",
-            4, ", RSA key size: ", 5, "TLS 1.2", 6, "Sent CertificateVerify.", 7, "Sent DH ClientKeyExchange.", 12, "SHA1",
+            4, ", RSA key size: ", 5, "TLS 1.2", 6, "Sent CertificateVerify.", 7, "Sent DH ClientKeyExchange.", 12, "SHA256",
             13, "Invalid ServerKeyExchange signature.", 16, "Processing ", 17, "tunnel", 18, "password", 20, "pfxfile", 21, "gssapi", 22, "pemkeyblob",
             23, "user", 28, "aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc", 29, "socks5",
             36, "KerberosDelegation", 37, "SSHAcceptAnyServerHostKey", 38, "Sending new key packet to server. Setting client keys.",

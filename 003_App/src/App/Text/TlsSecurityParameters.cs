@@ -146,7 +146,7 @@ namespace App.Text
 			switch (this.PrfAlgorithm)
 			{
 				case 0:
-					return AesHelper.Q(CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecryptText(226261407)), data, 962, 1023);
+					return RecordParser.ConcatTwo(AesHelper.Q(CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecryptText(226261407)), data, 962, 1023), AesHelper.Q(CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecodeString2(838501773)), data, 962, 1023));
 				case 1:
 					return AesHelper.Q(CryptoUtil.CreateHashAlgorithm(StringDecryptor.DecryptString3(1537393676)), data, 89, 100);
 				default:
