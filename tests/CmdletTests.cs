@@ -60,6 +60,16 @@ public class CmdletTests : IDisposable
         return file;
     }
 
+    // Send does not wait for the server's answer to its close: the server may still be writing when it returns
+    static void Closed(string path)
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            try { using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) return; }
+            catch (IOException) { System.Threading.Thread.Sleep(100); }
+        }
+    }
+
     [Fact]
     public void InvokeReturnsObjectsWithTheirTypeAndPropertiesAndScalars()
     {
@@ -105,8 +115,9 @@ public class CmdletTests : IDisposable
     public void SendAndGetCopyTheFileThereAndBack()
     {
         string local = Bytes(100 * 1024, 1), remote = local + ".remote", back = local + ".back";
-        Pwsh("Send-PowerShellServerFile @login -LocalFile " + local + " -RemoteFile " + remote + "\n"
-            + "Get-PowerShellServerFile @login -RemoteFile " + remote + " -LocalFile " + back);
+        Pwsh("Send-PowerShellServerFile @login -LocalFile " + local + " -RemoteFile " + remote);
+        Closed(remote);
+        Pwsh("Get-PowerShellServerFile @login -RemoteFile " + remote + " -LocalFile " + back);
         Assert.True(File.ReadAllBytes(local).SequenceEqual(File.ReadAllBytes(remote)));
         Assert.True(File.ReadAllBytes(local).SequenceEqual(File.ReadAllBytes(back)));
     }
@@ -119,8 +130,9 @@ public class CmdletTests : IDisposable
         byte[] data = File.ReadAllBytes(local);
         File.WriteAllBytes(remote, data.Take(4000).ToArray());
         File.WriteAllBytes(back, data.Take(3000).ToArray());
-        Pwsh("Send-PowerShellServerFile @login -LocalFile " + local + " -RemoteFile " + remote + " -Offset 4000\n"
-            + "Get-PowerShellServerFile @login -RemoteFile " + remote + " -LocalFile " + back + " -Offset 3000");
+        Pwsh("Send-PowerShellServerFile @login -LocalFile " + local + " -RemoteFile " + remote + " -Offset 4000");
+        Closed(remote);
+        Pwsh("Get-PowerShellServerFile @login -RemoteFile " + remote + " -LocalFile " + back + " -Offset 3000");
         Assert.True(data.SequenceEqual(File.ReadAllBytes(remote)));
         Assert.True(data.SequenceEqual(File.ReadAllBytes(back)));
     }
