@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 
 namespace App.Text {
-	sealed class Sha1Hash : HashAlgorithm {
+	sealed partial class Sha1Hash : HashAlgorithm {
 
         private static uint[] RoundConstants;
         private uint[] state;
