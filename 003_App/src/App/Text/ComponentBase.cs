@@ -14,10 +14,10 @@ namespace App.Text
 		{
 		}
 
-		/// <summary>whether the platform's security (CryptoAPI stores) is used</summary>
+		/// <summary>whether the platform's security (CryptoAPI stores) is used: only on Windows (PowerShell 7 on Linux is no Mono, yet has no CryptoAPI)</summary>
 		public static bool EnabledFlag
 		{
-			get { return UsePlatformSecurity; }
+			get { return UsePlatformSecurity && System.Environment.OSVersion.Platform == System.PlatformID.Win32NT; }
 		}
 	}
 }
