@@ -2,9 +2,9 @@ using System;
 using System.Security.Cryptography;
 
 namespace App.Text {
-	sealed class Sha1Hash : HashAlgorithm {
+	sealed partial class Sha1Hash : HashAlgorithm {
 
-        private static uint[] RoundConstants = { 1518500249U, 1859775393U, 2400959708U, 3395469782U };
+        private static uint[] RoundConstants;
         private uint[] state;
         private int bufferLength;
         private byte[] buffer;
