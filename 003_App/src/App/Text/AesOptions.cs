@@ -7,12 +7,16 @@ namespace App.Text
 	{
 		private ICryptoTransform transform;
 
-		internal AesOptions(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
+		internal AesOptions(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : this(key, iv, mode, padding, false)
+		{
+		}
+
+		protected AesOptions(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, bool encrypt)
 		{
 			Aes aes = Aes.Create();
 			aes.Mode = mode;
 			aes.Padding = padding;
-			transform = aes.CreateDecryptor(key, iv);
+			transform = encrypt ? aes.CreateEncryptor(key, iv) : aes.CreateDecryptor(key, iv);
 		}
 
 		public int InputBlockSize { get { return transform.InputBlockSize; } }
