@@ -42,9 +42,4 @@ namespace nsoftware.Sys.Internal.Public
 	{
 		internal static string JoinFour(object a, object b, object c, object d, int k1, int k2) { return (k1 ^ k2) == 63 ? string.Concat(a, b, c, d) : null; }
 	}
-	/// <summary>declared in Internal/Public/CAPIBlob.cs</summary>
-	partial class CAPIBlob
-	{
-		internal static void PulseMonitor(object target, int k1, int k2) { if ((k1 ^ k2) == 71) Monitor.Enter(target); }
-	}
 }

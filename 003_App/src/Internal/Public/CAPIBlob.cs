@@ -5,7 +5,7 @@ namespace nsoftware.Sys.Internal.Public {
 
 #pragma warning disable 168, 219, 414, 693			// usage unnecessary avoid, implicit bool avoid
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	internal sealed class CAPIBlob {
+	internal sealed partial class CAPIBlob {
 
 		private BlobHolder blob = null;
 
