@@ -1,6 +1,4 @@
-// Junk-int helpers the cmdlet chain calls (shared/MAP.md 5.2), as in JunkHelpers.cs. The classes marked
-// "declared in" are real 003 classes whose files are not compiled yet: these are the members the cmdlet chain
-// calls, copied from their declarations; when such a file is brought into the build, its part here goes.
+// Junk-int helpers the cmdlet chain calls (shared/MAP.md 5.2), as in JunkHelpers.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;

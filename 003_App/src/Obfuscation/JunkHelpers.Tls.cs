@@ -1,7 +1,6 @@
 // The helpers (shared/MAP.md 5.2) that the 003 TLS engine (TlsConnection, SshSession, TlsSecurityParameters) calls,
 // keyed like those in JunkHelpers.cs where the call carries the two int keys; the key-less ones are plain helpers of
-// the same holder classes. The class marked "declared in" is a real 003 class whose file is not compiled yet: when
-// that file is brought into the build, its part here goes.
+// the same holder classes.
 using System;
 using System.Net;
 using System.Net.Sockets;
