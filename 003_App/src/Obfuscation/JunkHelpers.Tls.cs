@@ -1,7 +1,6 @@
 // The helpers (shared/MAP.md 5.2) that the 003 TLS engine (TlsConnection, SshSession, TlsSecurityParameters) calls,
 // keyed like those in JunkHelpers.cs where the call carries the two int keys; the key-less ones are plain helpers of
-// the same holder classes. The class marked "declared in" is a real 003 class whose file is not compiled yet: when
-// that file is brought into the build, its part here goes.
+// the same holder classes.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -41,10 +40,5 @@ namespace nsoftware.Sys.Internal.Public
 	partial class CICMPDLL
 	{
 		internal static string JoinFour(object a, object b, object c, object d, int k1, int k2) { return (k1 ^ k2) == 63 ? string.Concat(a, b, c, d) : null; }
-	}
-	/// <summary>declared in Internal/Public/CAPIBlob.cs</summary>
-	partial class CAPIBlob
-	{
-		internal static void PulseMonitor(object target, int k1, int k2) { if ((k1 ^ k2) == 71) Monitor.Enter(target); }
 	}
 }
