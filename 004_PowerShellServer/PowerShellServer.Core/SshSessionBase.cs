@@ -111,7 +111,15 @@ namespace PowerShellServer.core
 					return;
 				}
 				bool[] accept = new bool[] { true };
-				NotifyAuthAttempt(PlatformUtil.GetRemoteAddress(client), PlatformUtil.GetRemotePort(client), accept);
+				try
+				{
+					NotifyAuthAttempt(PlatformUtil.GetRemoteAddress(client), PlatformUtil.GetRemotePort(client), accept);
+				}
+				catch (SocketException)
+				{
+					// the client went away before it was accepted
+					accept[0] = false;
+				}
 				if (!accept[0])
 				{
 					client.Close();
