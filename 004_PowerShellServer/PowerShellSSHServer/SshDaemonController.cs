@@ -86,7 +86,7 @@ namespace PowerShellServer.core
         /// </summary>
         public void PtyRequest(string connectionID, string userName, string service, string method, string data, bool[] accept, string[] reply)
         {
-            if (method == "none" && AppSettings.IsGssapiAuthEnabled() && Array.IndexOf(reply[0].Split(','), "gssapi-with-mic") < 0)
+            if (method == "none" && AppSettings.IsGssapiAuthEnabled())
             {
                 reply[0] += ",gssapi-with-mic";
             }
