@@ -108,16 +108,8 @@ namespace PowerShellServer.core
 
         private static bool Logon(string userName, string password)
         {
-            string domain = ".";
-            string user = userName;
-            int separator = userName.IndexOf('\\');
-            if (separator >= 0)
-            {
-                domain = userName.Substring(0, separator);
-                user = userName.Substring(separator + 1);
-            }
             IntPtr token;
-            if (!LogonUser(user, domain, password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, out token))
+            if (!Logon(userName, password, LOGON32_LOGON_NETWORK, out token))
                 return false;
             try
             {
@@ -127,6 +119,22 @@ namespace PowerShellServer.core
             {
                 CloseHandle(token);
             }
+        }
+
+        /// <summary>
+        /// A Windows account logon of "user" or "domain\user" (the key-selection window's UserContext too)
+        /// </summary>
+        internal static bool Logon(string userName, string password, int logonType, out IntPtr token)
+        {
+            string domain = ".";
+            string user = userName;
+            int separator = userName.IndexOf('\\');
+            if (separator >= 0)
+            {
+                domain = userName.Substring(0, separator);
+                user = userName.Substring(separator + 1);
+            }
+            return LogonUser(user, domain, password, logonType, LOGON32_PROVIDER_DEFAULT, out token);
         }
 
         private static bool InSecurityGroup(IntPtr token)

@@ -15,27 +15,15 @@ namespace PowerShellServer.core
     /// </summary>
     internal class UserContext
     {
-        [DllImport("advapi32.dll", SetLastError = true)]
-        private static extern bool LogonUser(string user, string domain, string password, int logonType, int logonProvider, out IntPtr token);
-
         private const int LOGON32_LOGON_INTERACTIVE = 2;
-        private const int LOGON32_PROVIDER_DEFAULT = 0;
 
         private WindowsImpersonationContext impersonation = null;
 
         public void a(string userName, string password)
         {
             a();
-            string domain = ".";
-            string user = userName;
-            int separator = userName.IndexOf('\\');
-            if (separator >= 0)
-            {
-                domain = userName.Substring(0, separator);
-                user = userName.Substring(separator + 1);
-            }
             IntPtr token;
-            if (!LogonUser(user, domain, password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out token))
+            if (!SshDaemonController.Logon(userName, password, LOGON32_LOGON_INTERACTIVE, out token))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             impersonation = WindowsIdentity.Impersonate(token);
         }
