@@ -7,7 +7,7 @@ using Xunit;
 
 public class ServerStartTests
 {
-    // Closes the first box the program opens and returns its text the program opens and returns its text
+    // Closes the first box the program opens and returns its text
     static string CloseNextBox(Action show)
     {
         string text = null;
