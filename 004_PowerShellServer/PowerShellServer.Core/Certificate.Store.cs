@@ -161,11 +161,6 @@ namespace PowerShellServer.core
             return info.GetExtensions();
         }
 
-        internal bool HasPrivateKey()
-        {
-            return j() != null;
-        }
-
         /// <summary>the certificate in PEM form, empty for a bare key</summary>
         internal byte[] c()
         {

@@ -564,8 +564,8 @@ namespace PowerShellServer.core
 
                 if (trustedHostKey != null)
                 {
-                    KeyBlob trustedKey = (KeyBlob)trustedHostKey.ap();
-                    KeyBlob receivedKey = (KeyBlob)serverHostKey.ap();
+                    KeyBlob trustedKey = trustedHostKey.ap();
+                    KeyBlob receivedKey = serverHostKey.ap();
                     if ((trustedKey != null) && (receivedKey != null))
                     {
                         accepted[0] = trustedKey.Equals(receivedKey);
@@ -608,8 +608,8 @@ namespace PowerShellServer.core
 
                 Certificate renewedHostKey = new Certificate(10, hostKey, "", "");
 
-                KeyBlob returnedKey = (KeyBlob)renewedHostKey.ap();
-                KeyBlob serverKey = (KeyBlob)serverHostKey.ap();
+                KeyBlob returnedKey = renewedHostKey.ap();
+                KeyBlob serverKey = serverHostKey.ap();
                 bool matches = false;
 
                 if ((returnedKey != null) && (serverKey != null))
