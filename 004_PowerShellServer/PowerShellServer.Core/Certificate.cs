@@ -66,7 +66,7 @@ namespace PowerShellServer.core
         /// <summary>the public key object (IOutputSession / IConsoleSession), or null</summary>
         internal KeyBlob ap()
         {
-            return key == null ? null : (KeyBlob)key.akc;
+            return key == null ? null : key.a();
         }
 
         public int GetStoreType()

@@ -108,7 +108,7 @@ namespace PowerShellServer.core
 
         public virtual KeyBlob GetPublicKeyObject(string subject, byte[] encoded)
         {
-            return (KeyBlob)ReadKey().akc;
+            return ReadKey().a();
         }
 
         public virtual bool HasPrivateKeyFor(string subject)

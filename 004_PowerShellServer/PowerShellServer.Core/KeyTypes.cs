@@ -14,6 +14,12 @@ namespace PowerShellServer.core
 
         protected internal int akd = 0;
 
+        /// <summary>the public key object</summary>
+        internal KeyBlob a()
+        {
+            return (KeyBlob)akc;
+        }
+
         protected internal static DsaAlgorithm a(string algorithm, string providerName)
         {
             return new DsaAlgorithm(algorithm);
@@ -72,15 +78,15 @@ namespace PowerShellServer.core
         }
 
         /// <summary>public key</summary>
-        internal object ad(KeyParameters parameters)
+        internal KeyBlob ad(KeyParameters parameters)
         {
-            return Check(parameters, parameters is RsaPublicKeyParameters, parameters is DsaPublicKeyParameters);
+            return (KeyBlob)Check(parameters, parameters is RsaPublicKeyParameters, parameters is DsaPublicKeyParameters);
         }
 
         /// <summary>private key</summary>
-        internal object ae(KeyParameters parameters)
+        internal PrivateKeyBlob ae(KeyParameters parameters)
         {
-            return Check(parameters, parameters is RsaCrtPrivateKey, parameters is DsaPrivateKey);
+            return (PrivateKeyBlob)Check(parameters, parameters is RsaCrtPrivateKey, parameters is DsaPrivateKey);
         }
 
         private object Check(KeyParameters parameters, bool isRsa, bool isDsa)

@@ -424,7 +424,7 @@ namespace PowerShellServer.core
                 byte[] pKeyData = CertificateUtilities.ReadDataB(blobs);
                 if (num == 1)
                 {
-                    result = (KeyBlob)new EncryptedPkcs8RsaKey(pKeyData, "").akc;
+                    result = new EncryptedPkcs8RsaKey(pKeyData, "").a();
                 }
                 else if (num == 2)
                 {
@@ -438,7 +438,7 @@ namespace PowerShellServer.core
                     BigInteger generator = new BigInteger(1, stream.ReadContentBytes());
                     KeyParameters keyParams = new DsaPublicKeyParameters(publicValue, prime, subprime, generator);
                     DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
-                    result = (KeyBlob)algorithm.ad(keyParams);
+                    result = algorithm.ad(keyParams);
                 }
             }
             return result;
@@ -584,7 +584,7 @@ namespace PowerShellServer.core
                     }
                     if (algorithm != null)
                     {
-                        result = (PrivateKeyBlob)algorithm.ae(keyParams);
+                        result = algorithm.ae(keyParams);
                     }
                 }
                 finally

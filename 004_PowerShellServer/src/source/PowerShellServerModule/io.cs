@@ -348,14 +348,14 @@ namespace PowerShellServer.core
                     RSAParameters rsaParameters = ((RSA)found.PrivateKey).ExportParameters(true);
                     KeyParameters keyParameters = new RsaCrtPrivateKey(new BigInteger(1, rsaParameters.Modulus), new BigInteger(1, rsaParameters.Exponent), new BigInteger(1, rsaParameters.D), new BigInteger(1, rsaParameters.P), new BigInteger(1, rsaParameters.Q), new BigInteger(1, rsaParameters.DP), new BigInteger(1, rsaParameters.DQ), new BigInteger(1, rsaParameters.InverseQ));
                     DsaAlgorithm algorithm = DsaAlgorithm.a("RSA");
-                    return (PrivateKeyBlob)algorithm.ae(keyParameters);
+                    return algorithm.ae(keyParameters);
                 }
                 if (found.PrivateKey is DSA)
                 {
                     DSAParameters dsaParameters = ((DSA)found.PrivateKey).ExportParameters(true);
                     KeyParameters keyParameters = new DsaPrivateKeyParameters(new BigInteger(1, dsaParameters.X), new BigInteger(1, dsaParameters.P), new BigInteger(1, dsaParameters.Q), new BigInteger(1, dsaParameters.G));
                     DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
-                    return (PrivateKeyBlob)algorithm.ae(keyParameters);
+                    return algorithm.ae(keyParameters);
                 }
             }
             return null;
@@ -387,7 +387,7 @@ namespace PowerShellServer.core
                     BigInteger exponent = new BigInteger(1, rsaParameters.Exponent);
                     KeyParameters keyParameters = new RsaPublicKeyParameters(modulus, exponent);
                     DsaAlgorithm algorithm = DsaAlgorithm.a("RSA");
-                    return (KeyBlob)algorithm.ad(keyParameters);
+                    return algorithm.ad(keyParameters);
                 }
                 if (found.PublicKey.Key is DSACryptoServiceProvider)
                 {
@@ -398,7 +398,7 @@ namespace PowerShellServer.core
                     BigInteger g = new BigInteger(1, dsaParameters.G);
                     KeyParameters keyParameters = new DsaPublicKeyParameters(y, p, q, g);
                     DsaAlgorithm algorithm = DsaAlgorithm.a("DSA");
-                    return (KeyBlob)algorithm.ad(keyParameters);
+                    return algorithm.ad(keyParameters);
                 }
             }
             return null;
