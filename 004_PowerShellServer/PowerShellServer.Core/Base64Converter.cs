@@ -71,8 +71,7 @@ namespace PowerShellServer.core
 				encodedData = output.ToArray();
 				return;
 			}
-			encodedData = System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(decodedData,
-				lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+			encodedData = a(decodedData, lineBreaks);
 		}
 
 		/// <summary>The base64 text of data, in lines (true) or in one line.</summary>
@@ -102,7 +101,7 @@ namespace PowerShellServer.core
 				{
 					if (encodedData[i] == '=' && i + 2 < encodedData.Length)
 					{
-						output.WriteByte(Convert.ToByte(System.Text.Encoding.ASCII.GetString(encodedData, i + 1, 2), 16));
+						output.WriteByte(HexToByte(encodedData, i + 1));
 						i += 2;
 					}
 					else
