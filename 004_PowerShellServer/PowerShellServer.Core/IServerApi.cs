@@ -22,7 +22,6 @@ namespace PowerShellServer.core
 
         bool HasPrivateKeyFor(string subject);
 
-        string ExportPublicKeyPem(string subject, byte[] encoded);
 
         string ExportPrivateKeyPem(string subject, string password);
 

@@ -160,12 +160,6 @@ namespace PowerShellServer.core
             return entry != null && entry.Key != null;
         }
 
-        public string ExportPublicKeyPem(string subject, byte[] encoded)
-        {
-            KeyBlob key = GetPublicKeyObject(subject, encoded);
-            return key == null ? ConnectionBase.EmptyText : ByteUtilities.ToText(ByteUtilities.ToPem(key.cd(), key is IOutputSession ? "RSA PUBLIC KEY" : "DSA PUBLIC KEY"));
-        }
-
         public string ExportPrivateKeyPem(string subject, string password)
         {
             PrivateKeyBlob key = GetPrivateKeyObject(subject, password);
