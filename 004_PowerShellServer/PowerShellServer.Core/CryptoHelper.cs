@@ -11,18 +11,6 @@ namespace PowerShellServer.core
     {
         private static RandomNumberGenerator random = RandomNumberGenerator.Create();
 
-        /// <summary>The transform's input block size (003 CryptoUtil.GetInputBlockSize)</summary>
-        public static int GetInputBlockSize(ICryptoTransform transform)
-        {
-            return transform.InputBlockSize;
-        }
-
-        /// <summary>The transform's output block size (003 CryptoUtil.GetOutputBlockSize)</summary>
-        public static int GetOutputBlockSize(ICryptoTransform transform)
-        {
-            return transform.OutputBlockSize;
-        }
-
         /// <summary>fills buffer[offset..offset+count) with random bytes</summary>
         public static void a(byte[] buffer, int offset, int count)
         {
