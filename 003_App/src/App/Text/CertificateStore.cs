@@ -1,44 +1,44 @@
-using System.Text.RegularExpressions;
+using PowerShellServer.core;
 
 namespace App.Text
 {
 	/// <summary>
-	/// A match of AlgorithmInfo: whether it succeeded (Succeeded, Jm), the next match (Js) and its groups' text (GetGroup, Jp).
+	/// The matches of an AlgorithmInfo: 004's RegexMatchCursor under the names 003 uses: whether there is a match
+	/// (Succeeded, Jm), the next match (Js) and the current match's groups' text (GetGroup, Jp).
 	/// </summary>
 	internal class CertificateStore
 	{
-		private Match match;
+		private RegexMatchCursor cursor;
 
-		internal CertificateStore(Match match)
+		internal CertificateStore(RegexMatchCursor cursor)
 		{
-			this.match = match;
+			this.cursor = cursor;
 		}
 
 		public bool Succeeded()
 		{
-			return match.Success;
+			return cursor.HasMatch();
 		}
 
 		public bool Jm()
 		{
-			return match.Success;
+			return cursor.HasMatch();
 		}
 
 		public string GetGroup(int index)
 		{
-			return match.Groups[index].Value;
+			return cursor.GetGroupValue(index);
 		}
 
 		/// <summary>Moves to the next match; whether there is one.</summary>
 		public bool Js()
 		{
-			match = match.NextMatch();
-			return match.Success;
+			return cursor.MoveNext();
 		}
 
 		public string Jp(int index)
 		{
-			return match.Groups[index].Value;
+			return cursor.GetGroupValue(index);
 		}
 	}
 }
