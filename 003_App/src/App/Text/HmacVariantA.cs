@@ -1,18 +1,17 @@
-using System.Security.Cryptography;
-
 namespace App.Text
 {
 	/// <summary>
-	/// HMAC-MD5 of the managed crypto factory and the TLS engine.
+	/// HMAC-MD5 of the managed crypto factory and the TLS engine: the engine's HmacMd5, also made with its key.
 	/// </summary>
-	internal partial class HmacVariantA : KeyedHmacBase
+	internal partial class HmacVariantA : PowerShellServer.core.HmacMd5
 	{
-		public HmacVariantA() : base(new HMACMD5())
+		public HmacVariantA()
 		{
 		}
 
-		public HmacVariantA(byte[] key) : base(new HMACMD5(key))
+		public HmacVariantA(byte[] key)
 		{
+			Key = key;
 		}
 	}
 }

@@ -1,18 +1,17 @@
-using System.Security.Cryptography;
-
 namespace App.Text
 {
 	/// <summary>
-	/// HMAC-SHA256 of the managed crypto factory and the TLS engine.
+	/// HMAC-SHA256 of the managed crypto factory and the TLS engine: the engine's HmacWithKey, also made with its key.
 	/// </summary>
-	internal class HmacVariantC : KeyedHmacBase
+	internal class HmacVariantC : PowerShellServer.core.HmacWithKey
 	{
-		public HmacVariantC() : base(new HMACSHA256())
+		public HmacVariantC()
 		{
 		}
 
-		public HmacVariantC(byte[] key) : base(new HMACSHA256(key))
+		public HmacVariantC(byte[] key)
 		{
+			Key = key;
 		}
 	}
 }
