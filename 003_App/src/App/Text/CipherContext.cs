@@ -9,12 +9,11 @@ namespace App.Text
 	internal class CipherContext : AuthenticationClient
 	{
 		private bool initial;
-		private bool ntlmV2;
 
+		/// <summary>ntlmV2: SSPI chooses the NTLM version itself.</summary>
 		internal CipherContext(bool initial, bool ntlmV2)
 		{
 			this.initial = initial;
-			this.ntlmV2 = ntlmV2;
 		}
 
 		/// <summary>The token that answers the proxy's challenge (none on the first step), for the scheme and credentials

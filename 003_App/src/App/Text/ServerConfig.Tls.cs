@@ -2,12 +2,9 @@ namespace App.Text
 {
 	internal partial class ServerConfig
 	{
-		private bool initialized;
-
-		/// <summary>Whether a connection goes through this firewall now.</summary>
+		/// <summary>Whether a connection goes through this firewall now (nothing reads it).</summary>
 		public void SetInitialized(bool value)
 		{
-			initialized = value;
 		}
 	}
 }
