@@ -10,18 +10,11 @@ namespace App.Text
 	/// </summary>
 	internal class SocketRequest : Base64Converter
 	{
-		private int format = 1;
 		private int lineLength;
 		private bool lineBreaks = true;
 
 		internal SocketRequest(object sink, object syncRoot) : base(sink, syncRoot)
 		{
-		}
-
-		internal new void SetFormat(int value)
-		{
-			format = value;
-			base.SetFormat(value);
 		}
 
 		internal void SetEncodeOption(bool value)
@@ -41,12 +34,12 @@ namespace App.Text
 
 		internal void SetDecodedInput(byte[] data, int offset, int count)
 		{
-			SetDecodedData(Slice(data, offset, count));
+			SetDecodedData(BinaryCodec.Slice(data, offset, count));
 		}
 
 		internal void SetEncodedInput(byte[] data, int offset, int count)
 		{
-			SetEncodedData(Slice(data, offset, count));
+			SetEncodedData(BinaryCodec.Slice(data, offset, count));
 		}
 
 		internal byte[] GetEncodedOutput()
@@ -61,11 +54,11 @@ namespace App.Text
 
 		internal new void Encode()
 		{
-			if (format == 8)
+			if (Format == 8)
 			{
 				SetEncodedData(EncodeBytes(GetDecodedData(), false));
 			}
-			else if (format == 1 && lineLength > 0)
+			else if (Format == 1 && lineLength > 0)
 			{
 				string text = Convert.ToBase64String(GetDecodedData());
 				StringBuilder lines = new StringBuilder();
@@ -89,7 +82,7 @@ namespace App.Text
 		{
 			try
 			{
-				if (format == 8)
+				if (Format == 8)
 				{
 					string text = Encoding.ASCII.GetString(GetEncodedData());
 					byte[] data = new byte[text.Length / 2];
@@ -119,13 +112,6 @@ namespace App.Text
 				text.Append(b.ToString(upperCase ? "X2" : "x2"));
 			}
 			return Encoding.ASCII.GetBytes(text.ToString());
-		}
-
-		private static byte[] Slice(byte[] data, int offset, int count)
-		{
-			byte[] slice = new byte[count];
-			Array.Copy(data, offset, slice, 0, count);
-			return slice;
 		}
 	}
 }
