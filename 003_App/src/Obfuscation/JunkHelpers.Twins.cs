@@ -1,7 +1,6 @@
 // More of the obfuscator's helpers (shared/MAP.md 5.2), for the engine-twin files of the cmdlet module:
-// one BCL operation each, keyed like those in JunkHelpers.cs where the call carries the two int keys. The classes
-// marked "declared in" are real 003 classes whose files are not compiled yet: these are the members the built files
-// call, copied from their declarations; when such a file is brought into the build, its part here goes.
+// one BCL operation each, keyed like those in JunkHelpers.cs where the call carries the two int keys.
+// CertificateStore2's helper is declared in OpenSshFxp/CertificateStore2.cs, a repeat that stays out of the build.
 using System;
 using System.IO;
 using System.Security.Cryptography;
