@@ -261,9 +261,8 @@ namespace App.Text
             190, "Key exchange complete.", 191, "Unsupported LZ77 window size.", 192, "p7bfile", 193, "tunnel", 195, "user", 196, "gssapi",
             197, "machine", 198, "p7bfile", 199, "machine", 204, "pemkeyblob", 205, "pfxfile", 232, "Received DH ClientKeyExchange.",
             233, "Handshake complete", 234, " ", 235, ", hash size: ", 239, "Received Certificate.", 244, "Master secret computed.",
-            245, "Server write key", 246, "The certificate has expired or is not yet valid.", 247, " certificate rejected.", 248, "exec",
-            249, "Error {0}: {1}", 250, "publickey", 251, "Code", 255, "Could not read the data: ",
-            248, "AllowAutoAborting=true");
+            245, "Server write key", 246, "The certificate has expired or is not yet valid.", 247, " certificate rejected.", 248, "AllowAutoAborting=true",
+            249, "Error {0}: {1}", 250, "publickey", 251, "Code", 255, "Could not read the data: ");
         public static string GetText(int id) { return t9[id & 0xFF]; }
     }
 }
