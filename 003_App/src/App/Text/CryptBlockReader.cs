@@ -7,6 +7,24 @@ namespace App.Text
 	/// </summary>
 	internal partial class CryptBlockReader
 	{
+		private string path;
+
+		internal CryptBlockReader(string path)
+		{
+			this.path = path;
+		}
+
+		internal static FileStream F(string path, FileMode mode, FileAccess access, FileShare share)
+		{
+			return new FileStream(path, mode, access, share);
+		}
+
+		/// <summary>The file's path.</summary>
+		internal string Xo()
+		{
+			return path;
+		}
+
 		internal bool Exists()
 		{
 			return File.Exists(path);
