@@ -2,7 +2,6 @@
 // keyed like those in JunkHelpers.cs where the call carries the two int keys; the key-less ones are plain helpers of
 // the same holder classes.
 using System;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -15,18 +14,8 @@ namespace App.Text
 		internal static Thread Jm() { return Thread.CurrentThread; }
 		internal static void Jp(object target) { lock (target) Monitor.PulseAll(target); }
 		internal static bool w(object target, int milliseconds) { lock (target) return Monitor.Wait(target, milliseconds); }
-		/// <summary>The host's first address (IPv6 if preferred, else IPv4), as text.</summary>
-		internal static string L(string host, bool preferIPv6)
-		{
-			IPAddress[] addresses = Dns.GetHostAddresses(host);
-			AddressFamily family = preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
-			foreach (IPAddress address in addresses)
-			{
-				if (address.AddressFamily == family)
-					return address.ToString();
-			}
-			return addresses[0].ToString();
-		}
+		/// <summary>The host's first IPv6 (or IPv4) address, as text.</summary>
+		internal static string L(string host, bool ipv6) { return PowerShellServer.core.PlatformUtil.ResolveHostAddressString(host, ipv6); }
 	}
 	partial class ArrayCopier
 	{
