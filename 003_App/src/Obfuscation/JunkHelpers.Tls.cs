@@ -11,7 +11,7 @@ namespace App.Text
 	{
 		internal static string JC(Socket socket) { return PowerShellServer.core.PlatformUtil.GetRemoteAddress(socket); }
 		internal static int JT(Socket socket) { return PowerShellServer.core.PlatformUtil.GetRemotePort(socket); }
-		internal static Thread Jm() { return Thread.CurrentThread; }
+		internal static Thread Jm() { return PowerShellServer.core.PlatformUtil.GetCurrentThread(); }
 		internal static void Jp(object target) { lock (target) Monitor.PulseAll(target); }
 		internal static bool w(object target, int milliseconds) { lock (target) return Monitor.Wait(target, milliseconds); }
 		/// <summary>The host's first IPv6 (or IPv4) address, as text.</summary>
@@ -19,8 +19,8 @@ namespace App.Text
 	}
 	partial class ArrayCopier
 	{
-		internal static long XX() { return DateTime.Now.Ticks / 10000; }
-		internal static long GetTimeMillis() { return (DateTime.UtcNow.Ticks - 621355968000000000L) / 10000; }
+		internal static long XX() { return PowerShellServer.core.PlatformUtil.CurrentTimeMillis(); }
+		internal static long GetTimeMillis() { return PowerShellServer.core.PlatformUtil.CurrentTimeMillis(); }
 	}
 }
 
