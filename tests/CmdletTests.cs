@@ -137,6 +137,19 @@ public class CmdletTests : IDisposable
         Assert.True(data.SequenceEqual(File.ReadAllBytes(back)));
     }
 
+    // -FirewallType tunnel: the connection goes through an HTTP CONNECT proxy; one that refuses gives its answer
+    [Theory]
+    [InlineData("HTTP/1.0 200 Connection established", "out 12")]
+    [InlineData("HTTP/1.0 403 Forbidden", "Proxy error: HTTP/1.0 403 Forbidden.")]
+    public void InvokeGoesThroughTheHttpFirewall(string answer, string expected)
+    {
+        var seen = new System.Text.StringBuilder();
+        int port = TunnelTests.Firewall("http", answer, seen);
+        string output = Pwsh("'out ' + (Invoke-PowerShellServer @login -FirewallType tunnel -FirewallHost 127.0.0.1 -FirewallPort " + port + " -Command '3*4')");
+        Assert.Contains(expected, output);
+        Assert.StartsWith("CONNECT 127.0.0.1:" + server.GetPort() + " HTTP/1.1\r\n", seen.ToString());
+    }
+
     [Fact]
     public void GetOfAMissingFileIsAnError()
     {

@@ -57,13 +57,9 @@ public class TunnelTests
         }
     }
 
-    // ssh -W opens a direct-tcpip channel to a listener on 127.0.0.1 that answers what it reads
-    [Theory]
-    [InlineData(true, "pong ping\n")]
-    [InlineData(false, "")]
-    public void ForwardingFollowsEnableSshTunnel(bool enabled, string expected)
+    // A listener on 127.0.0.1 that answers "pong " and the line it reads
+    static TcpListener Pong()
     {
-        AppSettings.WriteBoolSetting("EnableSSHTunnel", enabled);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         new Thread(() =>
@@ -79,6 +75,17 @@ public class TunnelTests
             }
             catch (SocketException) { }
         }) { IsBackground = true }.Start();
+        return listener;
+    }
+
+    // ssh -W opens a direct-tcpip channel to a listener on 127.0.0.1 that answers what it reads
+    [Theory]
+    [InlineData(true, "pong ping\n")]
+    [InlineData(false, "")]
+    public void ForwardingFollowsEnableSshTunnel(bool enabled, string expected)
+    {
+        AppSettings.WriteBoolSetting("EnableSSHTunnel", enabled);
+        var listener = Pong();
         try
         {
             string log;
@@ -89,6 +96,92 @@ public class TunnelTests
         }
         finally
         {
+            listener.Stop();
+        }
+    }
+
+    // A firewall on 127.0.0.1 that the tests run: "http" answers a CONNECT with the status given ("HTTP/1.0 200 ..."),
+    // "socks5" takes a user/password login and answers the reply code given; a granted connection is relayed to the
+    // host and port asked for. Returns its port; what the client sent before the relay goes to seen.
+    internal static int Firewall(string kind, string answer, StringBuilder seen)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() =>
+        {
+            using (var client = listener.AcceptTcpClient())
+            {
+                listener.Stop();
+                var stream = client.GetStream();
+                Func<int, byte[]> read = count => { byte[] data = new byte[count]; for (int n = 0; n < count; ) n += stream.Read(data, n, count - n); return data; };
+                string target;
+                if (kind == "http")
+                {
+                    string request = "";
+                    while (!request.EndsWith("\r\n\r\n"))
+                        request += (char)read(1)[0];
+                    seen.Append(request);
+                    target = request.Split(' ')[1];
+                    byte[] reply = Encoding.ASCII.GetBytes(answer + "\r\n\r\n");
+                    stream.Write(reply, 0, reply.Length);
+                }
+                else
+                {
+                    read(read(2)[1]);
+                    stream.Write(new byte[] { 5, 2 }, 0, 2);
+                    seen.Append(Encoding.UTF8.GetString(read(read(2)[1]))).Append(':').Append(Encoding.UTF8.GetString(read(read(1)[0])));
+                    stream.Write(new byte[] { 1, 0 }, 0, 2);
+                    byte[] head = read(4);
+                    target = head[3] == 1 ? new IPAddress(read(4)).ToString() : Encoding.UTF8.GetString(read(read(1)[0]));
+                    byte[] port = read(2);
+                    target += ":" + (port[0] << 8 | port[1]);
+                    stream.Write(new byte[] { 5, byte.Parse(answer), 0, 1, 0, 0, 0, 0, 0, 0 }, 0, 10);
+                }
+                if (answer != "0" && !answer.StartsWith("HTTP/1.0 200"))
+                    return;
+                using (var server = new TcpClient(target.Split(':')[0], int.Parse(target.Split(':')[1])))
+                {
+                    var up = server.GetStream().CopyToAsync(stream);
+                    try { stream.CopyTo(server.GetStream()); } catch (IOException) { }
+                    up.Wait(5000);
+                }
+            }
+        }) { IsBackground = true }.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    // ssh -W through the SOCKS5 firewall of the Firewall* settings: a granted connection reaches the listener,
+    // a refused one fails its channel with the firewall's answer in the server's log
+    [Theory]
+    [InlineData("0", "pong ping\n", null)]
+    [InlineData("5", "", "Forwarding to 127.0.0.1:{0} failed: SOCKS5 proxy error 5: Connection refused.")]
+    public void ForwardingGoesThroughTheSocks5Firewall(string answer, string expected, string logged)
+    {
+        AppSettings.WriteBoolSetting("EnableSSHTunnel", true);
+        var seen = new StringBuilder();
+        AppSettings.WriteSetting("FirewallType", 3);
+        AppSettings.WriteSetting("FirewallHost", "127.0.0.1");
+        AppSettings.WriteSetting("FirewallPort", Firewall("socks5", answer, seen));
+        AppSettings.WriteSetting("FirewallUser", "u");
+        AppSettings.WriteSetting("FirewallPassword", "p");
+        var trace = new StringWriter();
+        var listener = Pong();
+        var tracer = new System.Diagnostics.TextWriterTraceListener(trace);
+        Trace.Listeners.Add(tracer);
+        try
+        {
+            string log;
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            string output = Client("ssh", "-p PORT -W 127.0.0.1:" + port + " alice@127.0.0.1", "ping\n", out log);
+            Assert.True(output == expected, log);
+            Assert.Equal("u:p", seen.ToString());
+            if (logged != null)
+                Assert.Contains(string.Format(logged, port), trace.ToString());
+        }
+        finally
+        {
+            Trace.Listeners.Remove(tracer);
+            AppSettings.WriteSetting("FirewallType", 0);
             listener.Stop();
         }
     }

@@ -510,9 +510,17 @@ namespace PowerShellServer.core
             _channel = channel;
         }
 
+        /// <summary>Connects to host:port, through the Firewall* settings' firewall when one is set</summary>
         public void ev()
         {
-            _client = new TcpClient(_host, _port);
+            FirewallSettings firewall = AppSettings.LoadFirewallSettings();
+            if (firewall == null)
+                _client = new TcpClient(_host, _port);
+            else
+            {
+                _client = new TcpClient(firewall.Host, firewall.Port);
+                firewall.Negotiate(_client.Client, _host, _port);
+            }
             new Thread(Relay) { IsBackground = true }.Start();
         }
 

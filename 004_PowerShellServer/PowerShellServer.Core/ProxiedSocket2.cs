@@ -6,9 +6,9 @@ namespace PowerShellServer.core
 {
 	/// <summary>
 	/// TCP connection component under SshTransport (role of 003 TlsConnection, without the
-	/// proxy and TLS parts): opens or adopts a socket through a SocketConnection, sends raw
-	/// bytes and text lines, reads the version line, and raises the data, connected and
-	/// disconnected events to subclasses.
+	/// TLS part): opens or adopts a socket through a SocketConnection, directly or through a
+	/// firewall, sends raw bytes and text lines, reads the version line, and raises the data,
+	/// connected and disconnected events to subclasses.
 	/// </summary>
 	internal class ProxiedSocket2 : ServerSession, IUploader
 	{
@@ -36,6 +36,12 @@ namespace PowerShellServer.core
 					owner.FireDisconnect(0, "OK");
 				else
 					owner.FireDisconnect(exception.ErrorCode(), exception.GetMessageText());
+			}
+
+			public override void OnSocketConnected(Socket socket)
+			{
+				if (owner.firewall != null && owner.firewall.Type != 0)
+					owner.firewall.Negotiate(socket, owner.remoteHost, owner.remotePort);
 			}
 
 			public override void OnReceive(byte[] data, bool endOfLine)
@@ -66,6 +72,8 @@ namespace PowerShellServer.core
 		private byte[] lineBuffer = null;
 
 		private string lastLine = null;
+
+		private FirewallSettings firewall = null;
 
 		internal ProxiedSocket2(object sink, Socket socket, object syncRoot) : base(syncRoot)
 		{
@@ -109,11 +117,10 @@ namespace PowerShellServer.core
 			Transport.SetLocalHost(value);
 		}
 
-		/// <summary>The firewall (proxy) to connect through: this component connects directly, so one given is refused.</summary>
+		/// <summary>The firewall (proxy) to connect through: a FirewallSettings, or null to connect directly.</summary>
 		public void SetFirewall(object settings)
 		{
-			if (settings != null)
-				throw new ServerException(1117, "Connecting through a firewall is not supported.");
+			firewall = (FirewallSettings)settings;
 		}
 
 		public bool IsConnected()
@@ -190,8 +197,9 @@ namespace PowerShellServer.core
 				ResetTimeout();
 				Transport.ConfigureReceive(lineTerminator, Transport.GetReceiveChunkSize(), acceptData);
 				Transport.BoolToText(singleLineMode);
-				Transport.StringToText(remoteHost);
-				Transport.SetRemotePort(remotePort);
+				bool proxied = firewall != null && firewall.Type != 0;
+				Transport.StringToText(proxied ? firewall.Host : remoteHost);
+				Transport.SetRemotePort(proxied ? firewall.Port : remotePort);
 				Transport.Disconnect(true, wait);
 				if (Transport.IsConnected())
 					Transport.GetSocket().NoDelay = tcpNoDelay;

@@ -1247,6 +1247,18 @@ namespace PowerShellServer.core
 							error = new ServerException(ex2, ConnectionBase.ErrorCode700, "Connection failed: " + ex2.Message);
 						}
 					}
+					if (error == null)
+					{
+						try
+						{
+							OnSocketConnected(ActiveSocket);
+						}
+						catch (ServerException ex3)
+						{
+							error = ex3;
+							ActiveSocket.Close();
+						}
+					}
 				}
 				OnConnectFinished(ActiveSocket);
 			}
@@ -2105,6 +2117,11 @@ namespace PowerShellServer.core
 					rate = GetCurrentSendRate();
 				}
 			}
+		}
+
+		/// <summary>The socket is connected, before the connected event: a firewall is asked for the remote host here.</summary>
+		public virtual void OnSocketConnected(Socket socket)
+		{
 		}
 
 		public virtual void OnClosed(ServerException exception)
