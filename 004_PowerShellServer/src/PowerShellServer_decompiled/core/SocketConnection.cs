@@ -1253,9 +1253,9 @@ namespace PowerShellServer.core
 						{
 							OnSocketConnected(ActiveSocket);
 						}
-						catch (ServerException ex3)
+						catch (Exception ex3)
 						{
-							error = ex3;
+							error = new ServerException(ex3);
 							ActiveSocket.Close();
 						}
 					}
