@@ -400,6 +400,7 @@ namespace App.Text
 								offset += read;
 							}
 							stream.Close();
+							buffer = new ByteBuffer();
 							buffer.AppendBytes(data);
 						}
 						catch (IOException)
@@ -469,11 +470,12 @@ namespace App.Text
 			string result = null;
 			if (values != null)
 			{
-				end = CSystemTime.SmallerOf(end, values.Length - start, 602, 590);
+				end = CSystemTime.SmallerOf(end, values.Length, 602, 590);
 				TextBuilder builder = new TextBuilder();
+				int first = start;
 				while (start < end)
 				{
-					if (start != 0)
+					if (start != first)
 					{
 						builder.Append(separator);
 					}
