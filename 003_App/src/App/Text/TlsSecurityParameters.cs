@@ -310,7 +310,7 @@ namespace App.Text
 				HashHelper.X(outerHash, secret, 0, secret.Length, secret, 0, 841, 803);
 				RecordSession.FinalizeHash(outerHash, array3, 0, array3.Length, 553, 528);
 				byte[] array4 = CryptoUtil.GetHashValue(outerHash);
-				ArrayCopier.d(array4, 0, array, offset, array4.Length);
+				ArrayCopier.d(array4, 0, array, offset, Math.Min(array4.Length, num2));
 				num2 -= array4.Length;
 				offset += array4.Length;
 				num++;
