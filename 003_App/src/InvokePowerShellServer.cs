@@ -75,7 +75,7 @@ namespace PeldeLix.PowerShellServer.Commands
 			set { fCmdletParams.Config = value; }
 		}
 
-        [Parameter(HelpMessage = "The PSCredential object to use for user/password authentication.", Mandatory = false, ParameterSetName = "default", Position = 1)]
+        [Parameter(HelpMessage = "The PSCredential object to use for user/password authentication.", Mandatory = false, ParameterSetName = "default")]
         [Credential]
         [Alias("auth")]
         public PSCredential Credential                                                                {
