@@ -305,7 +305,7 @@ namespace App.Text
 			  || nsoftware.Sys.Internal.Public.SSLSockFilter.AreEqual(name, AsyncResultQueue.GetSubject(cert, 1, 102), 578, 521))
 			  found = cert;
 			}
-			return found != null ? ((ICspAsymmetricAlgorithm)found.PublicKey.Key).CspKeyContainerInfo.KeyContainerName : NullMarker;
+			return found != null ? ((ICspAsymmetricAlgorithm)(found.HasPrivateKey ? found.PrivateKey : found.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName : NullMarker;
 		}
 
 		public string GetPublicKeyBlob(string subject, byte[] publicKeyData)
