@@ -1769,7 +1769,7 @@ namespace App.Text
                 {
                     this.CompleteConnect();
                 }
-                else if (statusLine[9] == 52)
+                else
                 {
                     throw new CodecException(118, HelperElement.Concatenate(StringDecryptor.DecryptText(226261267), BinaryCodec.ToText(statusLine), StringDecryptor.DecodeString(1698793395), 496, 507));
                 }
@@ -1843,13 +1843,14 @@ namespace App.Text
             parts[11] = ComponentBase.CombinedPath;
             parts[12] = StringDecryptor.DecodeString3(1452862005);
             parts[13] = ComponentBase.CombinedPath;
-            parts[14] = ComponentBase.CombinedPath;
+            parts[14] = ComponentBase.NullMarker;
             string request = CodecException.X(parts, 638, 576);
             Transport.Send(BinaryCodec.EncodeUtf8(NetworkHelpers.ToText(request, 457, 420)));
             if (proxyHeaders.Length > 0)
             {
                 Transport.Send(proxyHeaders);
             }
+            Transport.Send(ComponentBase.CrLfBytes);
             proxyStep = 1;
         }
 
