@@ -597,6 +597,7 @@ namespace PowerShellServer.core
 			}
 			else
 			{
+				this.IsIndefinite = false;
 				this.ContentLength = lengthByte;
 			}
 		}

@@ -430,6 +430,7 @@ namespace App.Text
 
             if ((lengthByte & 128) <= 0)
             {
+                IsEmptyLength = false;
                 PayloadLength = lengthByte;
             }
             else
