@@ -83,14 +83,15 @@ namespace App.Text
 			string result;
 			if (!FramedStage.AreEqual(ChunkReader.ToIntPtr(entry.aliases, 10, 62), IntPtr.Zero, 351, 346))
 			{
-				IntPtr alias = RasInterop.ReadPointerAt(ChunkReader.ToIntPtr(entry.aliases, 178, 134), 770, 835);
+				IntPtr cursor = ChunkReader.ToIntPtr(entry.aliases, 178, 134);
+				IntPtr alias = RasInterop.ReadPointerAt(cursor, 770, 835);
 				string text = StringDecryptor.DecodeString4(748154502);
 				while (alias != IntPtr.Zero)
 				{
 					text = FramedStage.Concat(text, (StringLengthHelper.GetLength(text, 866, 871) > 0) ? StringDecryptor.DecodeString2(838501872) : StringDecryptor.DecryptString2(2062723258), 212, 209);
 					text = FramedStage.Concat(text, WinsockServices.ReadAnsiString(alias), 735, 730);
-					entry.aliases = (int)new IntPtr(entry.aliases + CSystemTime.GetPointerSize(568, 581));
-					alias = Marshal.ReadIntPtr((IntPtr)entry.aliases);
+					cursor = new IntPtr(cursor.ToInt64() + CSystemTime.GetPointerSize(568, 581));
+					alias = Marshal.ReadIntPtr(cursor);
 				}
 				result = text;
 			}
