@@ -52,7 +52,7 @@ namespace App.Text
 				this.partIndex++;
 			}
 			var exists=new CryptBlockReader(path).Exists();
-			if(this.partIndex==0&&!exists)
+			if(this.partIndex<=(this.multiPart?1:0)&&!exists)
 			{
 				throw new CodecException(4,HelperElement.Concatenate(StringDecryptor.DecodeString4(748154606),path,StringDecryptor.DecodeString2(838501774),977,986));
 			}
@@ -62,7 +62,7 @@ namespace App.Text
 			}
 			catch (IOException)
 			{
-				if(this.partIndex<=0)
+				if(this.partIndex<=(this.multiPart?1:0))
 				{
 					throw new CodecException(4,StringDecryptor.Decode(1153487633)+path+StringDecryptor.DecryptText(226261309));
 				}
