@@ -156,6 +156,11 @@ namespace App.Text {
 			{
 				this.SetState(1);
 				this.SendCommandText(command);
+				bool flag3 = this.PendingError != null;
+				if (flag3)
+				{
+					throw this.PendingError;
+				}
 			}
 			finally
 			{
@@ -165,11 +170,6 @@ namespace App.Text {
 				{
 					this.CloseSilently();
 				}
-			}
-			bool flag3 = this.PendingError != null;
-			if (flag3)
-			{
-				throw this.PendingError;
 			}
 		}
 
@@ -324,6 +324,11 @@ namespace App.Text {
 			{
 				this.SetState(3);
 				this.DownloadFile();
+				bool flag3 = this.PendingError != null;
+				if (flag3)
+				{
+					throw this.PendingError;
+				}
 			}
 			finally
 			{
