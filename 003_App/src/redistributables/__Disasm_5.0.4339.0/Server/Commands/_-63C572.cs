@@ -323,7 +323,7 @@ namespace App.Text
             for (int i = 0; i < sizes.Length; i++)
             {
                 KeySizes size = sizes[i];
-                if (keySize != GetMinKeySize(size) || keySize > GetSkipSize(size))
+                if (keySize < GetMinKeySize(size) || keySize > GetSkipSize(size))
                 {
                     continue;
                 }
