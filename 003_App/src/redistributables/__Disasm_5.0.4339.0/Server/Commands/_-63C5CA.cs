@@ -111,7 +111,7 @@ namespace App.Text
             bool e;
             try
             {
-                e = this.ContainsName(this.GetCspNames(), name);
+                e = this.ContainsName(this.GetCertificateNames(), name);
             }
             catch (Exception)
             {
