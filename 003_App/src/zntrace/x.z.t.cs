@@ -139,6 +139,10 @@ namespace App.Text
                     match = part;
                 }
             }
+            if (match == null)
+            {
+                return ComponentBase.NullMarker;
+            }
             return RecordStore.GetMode(match.Descriptor);
         }
         private byte[] DecryptContent(byte[] data, string algorithm, Asn1Element parameters)
