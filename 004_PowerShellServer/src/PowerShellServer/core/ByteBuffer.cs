@@ -97,7 +97,7 @@ namespace PowerShellServer.core
         {
             if (buf != null)
             {
-                int iLen = length - offset;
+                int iLen = length;
                 this.EnsureCapacity(iLen);
                 ArrayCopier.a(buf, offset, this.buffer, this.count, iLen);
                 this.count += iLen;
