@@ -123,6 +123,7 @@ namespace PowerShellServer.core
 			lineLength += bytes.Length;
 			if(lineLength > maxLineLength){
 				int breakAt = Math.Max(buffer.LastIndexOf(EnvironmentInfo.SpaceByteArray), buffer.LastIndexOf(EnvironmentInfo.TabByteArray));
+				if(breakAt < 0) return lineLength;
 				int index = breakAt - 1;
 				while(index > 0){
 					byte current = buffer.GetByte(index);
@@ -200,6 +201,7 @@ namespace PowerShellServer.core
 						position = end;
 						encoded.Assign(EnvironmentInfo.SpaceByteArray);
 					} catch(Exception){
+						break;
 					}
 				}
 			}
