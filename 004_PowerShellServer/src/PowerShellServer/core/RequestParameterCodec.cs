@@ -69,7 +69,7 @@ namespace PowerShellServer.core
 
 				string           requestType = buf.ReadString();
 				if(template.Equals("requestType"))
-					return new byte[]{ messageCode };
+					return ByteUtilities.Str2Bytes(requestType);
 
 				bool             wantsReply = buf.ReadBoolean();
 				if(template.Equals("wantsReply"))
