@@ -98,13 +98,13 @@ namespace PowerShellServer.core
         public void LoadFromByteRange(byte[] pData, int offset, int count)
         {
             bbv = ByteUtilities.k(pData, offset, count);
-            if (pData == null || pData.Length == 0 )
+            if (bbv == null || bbv.Length == 0 )
             {
                 CloseStore();
             }
             else
             {
-                OpenStore(bbt, pData, bbq);
+                OpenStore(bbt, bbv, bbq);
             }
         }
 
@@ -193,6 +193,7 @@ namespace PowerShellServer.core
                 }
                 finally
                 {
+                    nativeCurrentCert = intPtr;
                     if (chainContext != IntPtr.Zero)
                     {
                         CertContextFactory.b(chainContext);
@@ -887,6 +888,7 @@ namespace PowerShellServer.core
                     {
                         throw new ServerException(e, 283, e.Message);
                     }
+                    Array.Resize(ref array, pcbSigningBlob);
                 }
                 else
                 {
