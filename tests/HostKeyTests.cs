@@ -144,6 +144,44 @@ public class HostKeyTests : IDisposable
         }
     }
 
+    // The window opened on a saved store certificate selects it again, in whichever store it lies (the store
+    // names are in lower case, as Mono's registry gives them back; certmgr keeps the keys of the certificates)
+    [Fact]
+    public void WindowSelectsTheSavedStoreCertificateAgain()
+    {
+        string[] names = { "storea", "storeb" };
+        foreach (string name in names)
+        {
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\SystemCertificates\\" + name).Close();
+            Run("certmgr", "-add -c -p pfxpw My " + Key(name) + ".legacy.pfx");
+            Store(name, store => store.Add(new X509Certificate2(Key(name) + ".crt")));
+        }
+        try
+        {
+            foreach (string name in names)
+                using (var holder = new StoreSettingsHolder(new Certificate(0, name, "", "CN=" + name)))
+                {
+                    holder.Show();
+                    Assert.Equal("CN=" + name, holder.GetStore().u());
+                    holder.Close();
+                }
+        }
+        finally
+        {
+            foreach (string name in names)
+                foreach (string store in new[] { "My", name })
+                    Store(store, s => s.Remove(new X509Certificate2(Key(name) + ".crt")));
+        }
+    }
+
+    static void Store(string name, Action<X509Store> change)
+    {
+        var store = new X509Store(name, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        change(store);
+        store.Close();
+    }
+
     [Fact]
     public void WrongPfxPasswordIsRefused()
     {

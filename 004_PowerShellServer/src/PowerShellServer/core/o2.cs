@@ -937,10 +937,12 @@ namespace PowerShellServer.core
                     switch (certificate.al())
                     {
                         case 0:
+                            userStoresCombo.SelectedItem = ByteUtilities.f(certificate.ai());
                             SelectCertificate(userCertsList, certificate);
                             break;
 
                         case 1:
+                            systemStoresCombo.SelectedItem = ByteUtilities.f(certificate.ai());
                             SelectCertificate(systemCertsList, certificate);
                             break;
 
@@ -1090,6 +1092,8 @@ namespace PowerShellServer.core
         private void SelectCertificate(ListView listView, Certificate target)
         {
             listView.SelectedItems.Clear();
+            this.selectedCertificate = null;
+            this.clearButton.Enabled = this.okButton.Enabled = false;
             listView.Focus();
 
             foreach (ListViewItem item in listView.Items)
