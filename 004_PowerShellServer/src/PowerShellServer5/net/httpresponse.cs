@@ -92,7 +92,7 @@ using System;
 					while (pos < newHeader.Length && isWhiteSpace(newHeader[pos])) pos++;
 						
 					string val = ByteUtilities.Substring(newHeader, pos).Trim();
-					if (name.Length == 0) 
+					if (name.Length == 0 && result.CountItems() > 0) 
 						((HeaderField)result.Last()).SetValue(val);
 					else
 						result.Append(new HeaderField(name, val));
@@ -174,7 +174,7 @@ using System;
 			}
 			internal string NextToken() 
 			{	
-				start = end + 1; 
+				start = (end == -1) ? 0 : end + Math.Max(1, separator.Length); 
 				if (start < text.Length)
 				{	end = text.IndexOf(separator, start);
 					if (end == -1) end = text.Length; 
@@ -184,7 +184,8 @@ using System;
 			}
 			internal string Remainder() 
 			{
-				return ((end + 1 < text.Length)? text.Substring(end + 1) : "");
+				int rest = (end == -1) ? 0 : end + Math.Max(1, separator.Length);
+				return ((rest < text.Length)? text.Substring(rest) : "");
 			}
 		}
 		
