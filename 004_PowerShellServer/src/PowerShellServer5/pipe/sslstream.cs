@@ -68,14 +68,14 @@ using System;
 					{	//
 						// We're at left margin, emit an extra DOT
 						//
-						buf_in[bufPtr++] = DOT;
+						buf_in[offset + bufPtr++] = DOT;
 						this.atLeftMarginOrFirstChar = false;  // no longer at left margin
 						continue;
 					}
 
 					this.atLeftMarginOrFirstChar  = (this.buf[this.bufStart] == LF);
 
-					buf_in[bufPtr++] = this.buf[this.bufStart++];
+					buf_in[offset + bufPtr++] = this.buf[this.bufStart++];
 						
 				}
 
