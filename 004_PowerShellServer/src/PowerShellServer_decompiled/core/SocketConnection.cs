@@ -97,7 +97,7 @@ namespace PowerShellServer.core
 
 		private bool autoReceive = true;
 
-		private bool linger = true;
+		private bool linger = false;
 
 		private bool debugEnabled = false;
 
