@@ -57,7 +57,7 @@ namespace PowerShellServer.core
 					hashes[i].Initialize();
 				}
 			}
-			while ((num += input.eq(array, num, array.Length - num)) > 0)
+			while ((num += Math.Max(0, input.eq(array, num, array.Length - num))) > 0)
 			{
 				if (num == array.Length)
 				{
