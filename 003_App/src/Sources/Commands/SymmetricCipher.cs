@@ -269,7 +269,15 @@ namespace App.Text
 		}
 		public bool MatchesName(string k)
 		{
-			return SMIMECryptProv.IndexOfText(k, EnvironmentProbe.ToUpperCase(NetworkHelpers.ToText(this, 109, 0), 943, 946), 687, 678) >= 0;
+			string[] names = BinaryCodec.SplitStringIgnoreEmpty(k, StringDecryptor.DecodeString2(838501871), true);
+			for (int i = 0; i < names.Length; i++)
+			{
+				if (names[i].Equals(EnvironmentProbe.ToUpperCase(NetworkHelpers.ToText(this, 109, 0), 943, 946)))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 		public bool SupportsVersion(int version)
 		{

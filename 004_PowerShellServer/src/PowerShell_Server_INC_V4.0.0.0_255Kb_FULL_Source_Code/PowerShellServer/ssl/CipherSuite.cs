@@ -222,7 +222,15 @@ namespace PowerShellServer.core
 
 		public bool MatchesCipherList(string cipherList)
 		{
-			return cipherList.IndexOf(this.ToString().ToUpper()) >= 0;
+			string[] names = ByteUtilities.a(cipherList, ";", true);
+			for (int i = 0; i < names.Length; i++)
+			{
+				if (names[i].Trim().Equals(this.ToString().ToUpper()))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public bool IsVersionSupported(int version)
