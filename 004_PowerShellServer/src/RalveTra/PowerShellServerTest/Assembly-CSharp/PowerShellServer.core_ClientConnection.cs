@@ -314,11 +314,12 @@ namespace PowerShellServer.core
 						if (other.MatchesName(name + "*" + part + "*"))
 						{
 							value += other.GetValue();
-							list.Remove((object)j);
+							list.RemoveAtIndex(j);
 							if (j < i)
 							{
 								i--;
 							}
+							j--;
 							part++;
 						}
 					}
@@ -1031,7 +1032,7 @@ namespace PowerShellServer.core
 
 		internal static int ComputePercent(long A_0, long A_1)
 		{
-			if (A_0 > A_1)
+			if (A_0 > A_1 || A_1 == 0)
 			{
 				return -1;
 			}
