@@ -440,10 +440,12 @@ namespace PowerShellServer.core
 				}
 				uint[] ids = (uint[])algorithmIds.ToArray(typeof(uint));
 				contextInfo.SupportedAlgorithmCount = (uint)ids.Length;
-				fixed (uint* idsPointer = ids)
+				uint* idsPointer = stackalloc uint[ids.Length];
+				for (int i = 0; i < ids.Length; i++)
 				{
-					contextInfo.SupportedAlgorithms = idsPointer;
+					idsPointer[i] = ids[i];
 				}
+				contextInfo.SupportedAlgorithms = idsPointer;
 			}
 			credentials = new CredentialHandle();
 			int status = SspiApi.AcquireCredentialsHandle(null, package, direction, null, (void*)(&contextInfo), 0U, 0U, credentials, (void*)(&expiry));
