@@ -213,7 +213,15 @@ namespace PowerShellServer.core
             string targetName
         )
         {
+            if (String.IsNullOrEmpty(userName))
+            {
+                userName = ReadInputLine("User: ", false, null, null);
+                if (userName == null)
+                    return null;
+            }
             string password = ReadInputLine("Password: ", false, PASSWORD_MASK_CHAR, null);
+            if (password == null)
+                return null;
             SecureString securePassword = new SecureString();
             foreach (char ch in password)
             {
@@ -224,6 +232,8 @@ namespace PowerShellServer.core
         public override SecureString ReadLineAsSecureString()
         {
             string password = ReadInputLine("", false, PASSWORD_MASK_CHAR, null);
+            if (password == null)
+                return null;
             SecureString securePassword = new SecureString();
             foreach (char ch in password)
             {
