@@ -392,6 +392,13 @@ namespace PowerShellServer.core
 				ref context,
 				ref token);
 
+			if (status < 0)
+			{
+				throw new ServerException(276, string.Format(
+					"Error during handshake: {0}",
+					NativeMethods.GetErrorMessage(status)));
+			}
+
 			if (status == SEC_I_CONTINUE_NEEDED && token.Size != 0 &&
 				SspiBufferHelper.GetBufferPointer(token) != IntPtr.Zero)
 			{
@@ -479,6 +486,8 @@ namespace PowerShellServer.core
 				CompleteHandshake(new ServerException(276, message));
 
 				Abort();
+
+				return false;
 			}
 
 			bufferedCount = decryptedCount;
