@@ -128,7 +128,7 @@ namespace PowerShellServer.core {
         public static string UserIdOid = "0.9.2342.19200300.100.1.1";
         public static string EmailMailboxOid = "0.9.2342.19200300.100.1.3";
         public static string EmailAddressOid = "1.2.840.113549.1.9.1";
-        public static string DomainComponentOid = "0.9.2342.19200300.100.1.2.25";
+        public static string DomainComponentOid = "0.9.2342.19200300.100.1.25";
         public static string KeyUsageExtensionOid = "2.5.29.15";
         public static string SubjectAltNameOid = "2.5.29.17";
         public static string BasicConstraintsOid = "2.5.29.19";
@@ -967,6 +967,9 @@ namespace PowerShellServer.core {
                 ok = !(this.ReadByte(data, offset) == 160);
                 if (!ok) {
                     offset = this.ExplicitVersion.ReadFrom(data, offset);
+                    if (!this.ExplicitVersion.Finished) {
+                        return offset;
+                    }
                 } else {
                     this.ExplicitVersion.SetComplete(false);
                 }
