@@ -303,7 +303,9 @@ namespace PowerShellServer.core {
                         byte[] keyBlob = request.m();
                         string keyText = ByteUtilities.f(ByteUtilities.a(keyBlob, "SSH2 PUBLIC KEY", 4));
                         RequestAuthentication(user, service, method, keyText, accepted, methods);
-                        if (accepted[0]) {
+                        if (accepted[0] && !hasSignature) {
+                            string authorizedUser = user;
+                            string authorizedService = service;
                             ByteWriter keyOk = CreateMessage(60);
                             keyOk.b(algorithm);
                             keyOk.a(keyBlob);
@@ -314,6 +316,10 @@ namespace PowerShellServer.core {
                             hasSignature = request.g();
                             algorithm = request.a();
                             keyBlob = request.m();
+                            accepted[0] = string.Equals(user, authorizedUser) && string.Equals(service, authorizedService) && ByteUtilities.d(method, "publickey")
+                                && string.Equals(keyText, ByteUtilities.f(ByteUtilities.a(keyBlob, "SSH2 PUBLIC KEY", 4)));
+                        }
+                        if (accepted[0]) {
                             if (hasSignature) {
                                 Certificate key = new Certificate(10, keyBlob, "", "*");
                                 ByteWriter signed = new ByteWriter();
