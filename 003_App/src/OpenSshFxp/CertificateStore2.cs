@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -16,6 +17,7 @@ namespace App.Text
 		private string subjectFilter = NullMarker;
 		private string storePassword = NullMarker;
 		private byte[] keyBlob = EmptyBytes;
+		private List<string> chainSubjects = new List<string>();
 
 		protected internal CertificateStore2() : base(new global::System.Object())
 		{
@@ -575,6 +577,8 @@ namespace App.Text
 				byte[] data = BinaryCodec.Protect(NetworkHelpers.GetCertificateData(found, 516, 604), StringDecryptor.Decode(1153487847));
 
 				chain.Add(new CryptoSession(data));
+				chainSubjects.Clear();
+				chainSubjects.Add(found.Subject);
 				this.CollectChain(found.Subject, found.Issuer, chain);
 			}
 			return (CryptoSession[])chain.ToArray(typeof(CryptoSession));
@@ -582,8 +586,9 @@ namespace App.Text
 
 		private void CollectChain(string subject, string issuer, ObjectList chain)
 		{
-			if(nsoftware.Sys.Internal.Public.SSLSockFilter.AreEqual(subject, issuer, 860, 791))
+			if(nsoftware.Sys.Internal.Public.SSLSockFilter.AreEqual(subject, issuer, 860, 791) || chainSubjects.Contains(issuer))
 				return;
+			chainSubjects.Add(issuer);
 
 			CertStoreCollector collector = new CertStoreCollector(null, new global::System.Object());
 			string[] userStores = BinaryCodec.SplitString(collector.EnumerateCurrentUserStores(), StringDecryptor.Decode(1153487849), true, false);

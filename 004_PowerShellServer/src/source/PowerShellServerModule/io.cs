@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -11,6 +12,7 @@ namespace PowerShellServer.core
         private string subject = ConnectionBase.EmptyText;
         private string password = ConnectionBase.EmptyText;
         private byte[] encodedCertificate = ConnectionBase.EmptyBytes;
+        private List<string> chainSubjects = new List<string>();
         protected internal CertificateStore()
             : base(new object())
         {
@@ -226,7 +228,7 @@ namespace PowerShellServer.core
             }
             if (found != null)
             {
-                return ((ICspAsymmetricAlgorithm)found.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+                return ((ICspAsymmetricAlgorithm)(found.HasPrivateKey ? found.PrivateKey : found.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName;
             }
             return ConnectionBase.EmptyText;
         }
@@ -430,16 +432,19 @@ namespace PowerShellServer.core
             {
                 byte[] pem = ByteUtilities.ToPem(found.RawData, "CERTIFICATE");
                 chain.Add(new Certificate(pem));
+                chainSubjects.Clear();
+                chainSubjects.Add(found.Subject);
                 AddIssuerChain(found.Subject, found.Issuer, chain);
             }
             return (Certificate[])chain.ToArray(typeof(Certificate));
         }
         private void AddIssuerChain(string subjectName, string issuer, ObjectList chain)
         {
-            if (subjectName.Equals(issuer))
+            if (subjectName.Equals(issuer) || chainSubjects.Contains(issuer))
             {
                 return;
             }
+            chainSubjects.Add(issuer);
             CertificateTool tool = new CertificateTool(null, new object());
             string[] userStores = ByteUtilities.Split(tool.ListCurrentUserStores(), "\r\n", true, false);
             for (int i = 0; i < userStores.Length; i++)
