@@ -956,7 +956,8 @@ namespace PowerShellServer.core {
                 }
                 else if (name.StartsWith("#")) {
                     try {
-                        char decoded = (char)int.Parse(TextCodec.Substring(name, 1));
+                        string digits = TextCodec.Substring(name, 1);
+                        char decoded = (digits.StartsWith("x") || digits.StartsWith("X")) ? (char)int.Parse(digits.Substring(1), System.Globalization.NumberStyles.HexNumber) : (char)int.Parse(digits);
                         this.entityValue.AppendChar(decoded);
                     }
                     catch (System.Exception) {
@@ -1107,7 +1108,7 @@ namespace PowerShellServer.core {
             }
 
             this.PopNamespaceScope();
-            this.defaultNamespace = this.FindNamespaceDeclaration("");
+            this.defaultNamespace = this.FindNamespaceDeclaration("") ?? this.emptyNamespace;
             this.token.Truncate(0);
         }
 
@@ -1185,6 +1186,10 @@ namespace PowerShellServer.core {
 
         private string ResolveElementPrefix(string prefix) {
             NamespaceDeclaration declaration = this.FindNamespaceDeclaration(prefix);
+            if (declaration == null && (prefix == null || prefix.Length == 0)) {
+                return "";
+            }
+
             if (declaration == null) {
                 ServerException error = new ServerException(202, "Unknown element prefix (can't find namespace).");
                 if (!this.IgnoreBadElementPrefixes()) {
