@@ -87,15 +87,15 @@ namespace App.Text
 			HashtableAccessor.Copy(data, offset, array, 0, count);
 			return array;
 		}
-		internal static byte[] Decompress(byte[] data)
+		internal static byte[] DecodeBase64(byte[] data)
 		{
 			return BinaryCodec.RunDecode(1, data);
 		}
-		internal static byte[] DecompressAll(byte[] data)
+		internal static byte[] EncodeBase64(byte[] data)
 		{
-			return BinaryCodec.DecompressRange(data, 0, data.Length);
+			return BinaryCodec.EncodeBase64Range(data, 0, data.Length);
 		}
-		internal static byte[] DecompressRange(byte[] data, int offset, int count)
+		internal static byte[] EncodeBase64Range(byte[] data, int offset, int count)
 		{
 			return BinaryCodec.EncodeRange(1, data, offset, count);
 		}
@@ -426,7 +426,7 @@ namespace App.Text
 				data = BinaryCodec.Slice(data, start, end - start);
 				if (!BinaryCodec.IsAscii(data))
 				{
-					data = BinaryCodec.Decompress(data);
+					data = BinaryCodec.DecodeBase64(data);
 				}
 				result = data;
 			}

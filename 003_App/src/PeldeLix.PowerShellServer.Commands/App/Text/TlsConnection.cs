@@ -1806,11 +1806,11 @@ namespace App.Text
             }
             try
             {
-                decoded = BinaryCodec.Decompress(BinaryCodec.ReadKeyBytes(challenge));
+                decoded = BinaryCodec.DecodeBase64(BinaryCodec.ReadKeyBytes(challenge));
                 response = this.authenticator.Q(scheme, user, this.PeerName, password, host, decoded);
                 if (response != null)
                 {
-                    encoded = BinaryCodec.DecodePlatformText(BinaryCodec.DecompressAll(response));
+                    encoded = BinaryCodec.DecodePlatformText(BinaryCodec.EncodeBase64(response));
                     result = nsoftware.Sys.Internal.Public.SystemCrypto.CryptGetSignerCertificateCallbackDelegate.X(encoded, ComponentBase.CombinedPath, ComponentBase.NullMarker, 646, 718);
                 }
                 else
