@@ -334,7 +334,7 @@ namespace PeldeLix.PowerShellServer.Commands
             {
                 fExistingConnection = true;
                 fConnection.Config = Config;
-                fConnection.Shutdown();
+                fConnection.ApplyConfig();
                 fConnection.Timeout = Timeout;
             }
         }

@@ -99,7 +99,7 @@ namespace PeldeLix.PowerShellServer.Commands
 		}
 
 		/// <summary>Applies the configuration to the encapsulated connection.</summary>
-		internal void Shutdown()
+		internal void ApplyConfig()
 		{
 			session.ApplyConfig();
 		}
