@@ -675,11 +675,11 @@ namespace PowerShellServer.core
 			}
 		}
 
-		public static int GetMacKeyLength(string algorithm, bool transmit)
+		public static int GetMacKeyLength(string algorithm, bool bugCompatible)
 		{
 			if( algorithm.StartsWith(AlgorithmNames.HMAC_SHA1) )
 			{
-				return transmit ? 16 : 20;
+				return bugCompatible ? 16 : 20;
 			}
 			else if( algorithm.StartsWith(AlgorithmNames.HMAC_MD5) )
 			{
