@@ -487,7 +487,7 @@ namespace PowerShellServer.core
                 x509Store.Close();
             }
         }
-        public void ImportGeneratedCertificate(string subjectName, int keyType, int keySize, Certificate issuerCertificate, CertificateInfo issuerInfo, ObjectList extensions, string friendlyName, int validityDays)
+        public void ImportGeneratedCertificate(string subjectName, int keyType, int keySize, Certificate issuerCertificate, CertificateInfo issuerInfo, ObjectList extensions, string providerName, int validityDays)
         {
             byte[] pfx = Base64Util.CreatePfx(subjectName, keyType, password, keySize, issuerCertificate, issuerInfo, extensions, validityDays);
             X509Certificate2 certificate = null;
@@ -508,14 +508,14 @@ namespace PowerShellServer.core
             }
             store.Close();
         }
-        public void ImportPfxFile(string fileName, string pfxPassword, string friendlyName, int flags)
+        public void ImportPfxFile(string fileName, string pfxPassword, string subjectName, int flags)
         {
             store.Open(OpenFlags.ReadWrite);
             X509Certificate2 certificate = new X509Certificate2(File.ReadAllBytes(fileName), (pfxPassword.Length == 0) ? null : pfxPassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
             store.Add(certificate);
             store.Close();
         }
-        public void AddGeneratedCertificate(string subjectName, int keyType, int keySize, Certificate issuerCertificate, CertificateInfo issuerInfo, ObjectList extensions, string friendlyName, int validityDays)
+        public void AddGeneratedCertificate(string subjectName, int keyType, int keySize, Certificate issuerCertificate, CertificateInfo issuerInfo, ObjectList extensions, string providerName, int validityDays)
         {
             byte[] pfx = Base64Util.CreatePfx(subjectName, keyType, password, keySize, issuerCertificate, issuerInfo, extensions, validityDays);
             X509Certificate2 certificate = null;
