@@ -2,7 +2,7 @@ namespace PowerShellServer.core
 {
     /// <summary>
     /// What a store tells of one certificate (subject, issuer, dates, encoded form, ...). The system-store
-    /// classes set it under readable names (io.cs), the native one under the obfuscated ones (WindowsCertStore).
+    /// classes set it under readable names (CertificateStore), the native one under the obfuscated ones (WindowsCertStore).
     /// </summary>
     internal class CertificateInfo
     {

@@ -1,7 +1,7 @@
 namespace App.Text
 {
 	/// <summary>
-	/// Base of Multiplier (SSHFX.cs): an int that another value's can be read from (E) or taken over (T).
+	/// Base of Multiplier: an int that another value's can be read from (E) or taken over (T).
 	/// </summary>
 	internal class NumericBase
 	{
