@@ -269,15 +269,7 @@ namespace App.Text
 		}
 		public bool MatchesName(string k)
 		{
-			string[] names = BinaryCodec.SplitStringIgnoreEmpty(k, StringDecryptor.DecodeString2(838501871), true);
-			for (int i = 0; i < names.Length; i++)
-			{
-				if (names[i].Equals(EnvironmentProbe.ToUpperCase(NetworkHelpers.ToText(this, 109, 0), 943, 946)))
-				{
-					return true;
-				}
-			}
-			return false;
+			return System.Array.IndexOf(BinaryCodec.SplitStringIgnoreEmpty(k, StringDecryptor.DecodeString2(838501871), true), EnvironmentProbe.ToUpperCase(NetworkHelpers.ToText(this, 109, 0), 943, 946)) >= 0;
 		}
 		public bool SupportsVersion(int version)
 		{

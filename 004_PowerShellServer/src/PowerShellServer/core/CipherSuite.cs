@@ -222,15 +222,7 @@ namespace PowerShellServer.core
 
 		public bool MatchesCipherList(string cipherList)
 		{
-			string[] names = ByteUtilities.a(cipherList, ";", true);
-			for (int i = 0; i < names.Length; i++)
-			{
-				if (names[i].Trim().Equals(this.ToString().ToUpper()))
-				{
-					return true;
-				}
-			}
-			return false;
+			return Array.IndexOf(ByteUtilities.a(cipherList, ";", true), this.ToString().ToUpper()) >= 0;
 		}
 
 		public bool IsVersionSupported(int version)
