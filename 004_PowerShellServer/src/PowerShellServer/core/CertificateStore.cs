@@ -534,14 +534,14 @@ namespace PowerShellServer.core
             SignedCertificateSequence signedCertificate = new SignedCertificateSequence();
             signedCertificate.TbsCertificate.ExplicitVersion.WrappedValue = version;
             signedCertificate.TbsCertificate.SerialNumberNode.Content = new BigInteger(1, ByteUtilities.LongToBytes(serialNumber)).ToByteArray();
-            signedCertificate.TbsCertificate.SignatureAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.Sha1WithRsaOid;
+            signedCertificate.TbsCertificate.SignatureAlgorithm.OuterHeader.ObjectId = ObjectIdentifiers.Sha256WithRsaOid;
             signedCertificate.TbsCertificate.IssuerName.WrappedRdnSequence = Base64Util.EncodeDistinguishedName(subject);
             signedCertificate.TbsCertificate.SignatureValue.RValue.TimeStamp = Base64Util.EncodeUtcTime(DateTime.UtcNow);
             signedCertificate.TbsCertificate.SignatureValue.SValue.TimeStamp = Base64Util.EncodeUtcTime(DateTime.UtcNow.AddDays(validityDays));
             signedCertificate.TbsCertificate.SubjectName = request.RequestInfo.Subject;
             signedCertificate.TbsCertificate.SubjectPublicKeyInfoField.AlgorithmIdentifier.OuterHeader.ObjectId = ObjectIdentifiers.RsaEncryptionOid;
             signedCertificate.TbsCertificate.SubjectPublicKeyInfoField.PublicKeyBits = request.RequestInfo.SubjectPublicKeyInfo.PublicKeyBits;
-            signedCertificate.SignatureAlgorithmField.OuterHeader.ObjectId = ObjectIdentifiers.Sha1WithRsaOid;
+            signedCertificate.SignatureAlgorithmField.OuterHeader.ObjectId = ObjectIdentifiers.Sha256WithRsaOid;
             IRemoteSession privateKey = (IRemoteSession)GetPrivateKeyObject(certificateInfo.GetSubject(), password);
             IOutputSession publicKey = (IOutputSession)GetPublicKeyObject(subject, encodedCertificate);
             if (privateKey == null && publicKey == null)
@@ -571,7 +571,7 @@ namespace PowerShellServer.core
             }
             RsaSigner signer = new RsaSigner();
             signer.ImportParameters(rsaParameters);
-            byte[] signature = signer.SignData(signedCertificate.TbsCertificate.GetBytes(), new Sha1Hash());
+            byte[] signature = signer.SignData(signedCertificate.TbsCertificate.GetBytes(), new SHA256Managed());
             if (signature != null && signature.Length > 0 && signature[0] != 0)
             {
                 byte[] bitString = new byte[signature.Length + 1];

@@ -79,6 +79,7 @@ namespace PowerShellServer.core {
         public static string Md2WithRsaOid = "1.2.840.113549.1.1.2";
         public static string Md5WithRsaOid = "1.2.840.113549.1.1.4";
         public static string Sha1WithRsaOid = "1.2.840.113549.1.1.5";
+        public static string Sha256WithRsaOid = "1.2.840.113549.1.1.11";
         public static string DataContentOid = "1.2.840.113549.1.7.1";
         public static string EnvelopedDataOid = "1.2.840.113549.1.7.3";
         public static string SignedDataOid = "1.2.840.113549.1.7.2";
