@@ -259,8 +259,8 @@ namespace nsoftware.Sys.Internal.Public {
 			return SecurityInterop.GetOidName(dwKeyType, pvKey, dwGroupId);
 		}
 
-		public static unsafe bool PFXExportCertStore(IntPtr hCertStore, CRYPT_BLOB blob, string password, uint flags) {
-			return SecurityInterop.PFXExportCertStoreEx(hCertStore, (void*) &blob, password, null, flags);
+		public static unsafe bool PFXExportCertStore(IntPtr hCertStore, ref CRYPT_BLOB blob, string password, uint flags) {
+			fixed (CRYPT_BLOB* pBlob = &blob) return SecurityInterop.PFXExportCertStoreEx(hCertStore, pBlob, password, null, flags);
 		}
 		#endregion
 	}
