@@ -205,10 +205,10 @@ namespace PowerShellServer.core
 			try {
 				Stream inner = stream.InnerStream;
 				length = inner.Length - inner.Position;
-			} catch(IOException){
+			} catch(Exception){
 				try {
 					length = stream.GetLength();
-				} catch(IOException){
+				} catch(Exception){
 					length = 0L;
 				}
 			}
