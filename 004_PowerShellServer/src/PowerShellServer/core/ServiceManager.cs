@@ -37,7 +37,10 @@ namespace PowerShellServer.core
             ServiceController servController = new ServiceController(_ServiceName);
 
             if (servController.Status == ServiceControllerStatus.Running)
+            {
                 servController.Stop();
+                servController.WaitForStatus(ServiceControllerStatus.Stopped);
+            }
             servController.Start();
         }
 
