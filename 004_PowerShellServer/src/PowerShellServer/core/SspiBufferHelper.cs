@@ -192,7 +192,7 @@ namespace PowerShellServer.core
                 if (buffers[1].b == 5 && buffers[1].a > 0)
                 {
                     byte* destination = dataPtr + offset;
-                    byte* source = buffers[0].c + buffers[0].a - buffers[1].a;
+                    byte* source = dataPtr + offset + buffers[0].a - buffers[1].a;
                     Win32Native.CopyMemory(destination, source, buffers[1].a);
                     offset = offset + buffers[1].a;
                 }
