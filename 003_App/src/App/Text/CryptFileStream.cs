@@ -21,7 +21,7 @@ namespace App.Text
 			{
 				if(this.stream!=null)
 				{
-					this.stream.Flush();
+					this.stream.Close();
 				}
 			}
 			catch (IOException)
