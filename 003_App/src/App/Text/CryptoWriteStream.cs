@@ -27,7 +27,6 @@ namespace App.Text
 
 		public override void Flush()
 		{
-			this.FlushTransform(true);
 			this.innerStream.Flush();
 		}
 
@@ -90,6 +89,7 @@ namespace App.Text
 
 		public override void Close()
 		{
+			this.FlushTransform(true);
 			this.Flush();
 			this.innerStream.Close();
 		}
