@@ -306,7 +306,7 @@ namespace PowerShellServer.core
 				}
 				else if (this.certificate.ab() == 2)
 				{
-					packet.b("");
+					packet.b("ssh-dss");
 					IConsoleSession dsaKey = (IConsoleSession)this.certificate.ap();
 					packet.a(dsaKey.cc().at().q());
 					packet.a(dsaKey.cc().au().q());
@@ -331,7 +331,7 @@ namespace PowerShellServer.core
 					}
 					else if (this.certificate.ab() == 2)
 					{
-						text2 = "ssh-dsa ";
+						text2 = "ssh-dss ";
 					}
 					text2 += ByteUtilities.f(ByteUtilities.l(packet.e())).Replace("\r\n", "");
 					if (this.comment.Length > 0)
@@ -627,6 +627,7 @@ namespace PowerShellServer.core
 					this.ThrowPendingErrors();
 					num2 = 0U;
 					text = this.ReadNullTerminated(array);
+					num3 = array.Length - 1;
 					KeyContainer keyContainer = new KeyContainer();
 					try
 					{
